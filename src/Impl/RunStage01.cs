@@ -1,0 +1,216 @@
+using System.Collections.Generic;
+using System.Linq;
+using PellaRa.LineGene.Communications.Protocols;
+using PellaRa.LineGene.Models;
+
+namespace PellaRa.LineGene.Services.Impl
+{
+    /// <summary>
+    /// 由方案阶段拆分得到的一个运行命令
+    /// </summary>
+    public class RunStage01 : IRunStage01
+    {
+        /// <summary>
+        /// 根据实验创建命令集合
+        /// </summary>
+        /// <param name="exper"></param>
+        /// <returns></returns>
+        public static IList<RunStage01> GetRunStage01s(Experiment exper)
+        {
+            // Each program stage yields one command, except dissociation stages. Those are split
+            // into a leading PCR command, one command per dissociation step, and a trailing scan
+            // command.
+            var list = new List<RunStage01>();
+            foreach (var stage in exper.RunInfo.Program.Stages)
+            {
+                var stage01 = new RunStage01();
+                list.Add(stage01);
+
+                stage01.RunStage = stage;
+                stage01.RunStageIndex = (byte)exper.RunInfo.Program.Stages.IndexOf(stage);
+                stage01.BeginStepIndex = 0;
+                // The experiment's purpose takes precedence over the stage type in choosing the
+                // run mode.
+                if (ExperimentPurpose.IsBaselineMeasurement(exper))
+                {
+                    stage01.RunMode = RunMode.Measure;
+                }
+                else if (ExperimentPurpose.IsWellCalMeasurement(exper))
+                {
+                    stage01.RunMode = RunMode.MeasureWellCal;
+                }
+                else if (ExperimentPurpose.IsCrosstalkCorrectionParameterMeasurement(exper))
+                {
+                    stage01.RunMode = RunMode.Scan;
+                }
+                else if (ExperimentPurpose.IsCrosstalkGainParameterMeasurement(exper))
+                {
+                    stage01.RunMode = RunMode.ScanCrosstalkGain;
+                }
+                else if (ExperimentPurpose.IsProportionMeasurement(exper))
+                {
+                    stage01.RunMode = RunMode.ScanFlrProportion;
+                }
+                else if (stage.StageType == RunStageType.Temperature || stage.StageType == RunStageType.TemperatureCycle)
+                {
+                    stage01.RunMode = RunMode.Scan;
+                }
+                else if (stage.StageType == RunStageType.Dissociation)
+                {
+                    stage01.RunMode = RunMode.Dissociation;
+                }
+                else if (stage.StageType == RunStageType.Finish)
+                {
+                    stage01.RunMode = RunMode.OpenLid;
+                }
+                else
+                {
+                    stage01.RunMode = RunMode.None;
+                }
+                // StageIndex is the command's position in the flat list, not the program stage
+                // index, and it is truncated to a byte.
+                stage01.StageIndex = (byte)(list.Count - 1);
+
+                if (stage.StageType != RunStageType.Dissociation)
+                {
+                    //复核曲线必定是PCR阶段/Tm阶段，所以需要设置命令参数：所有步数转为一个命令
+                    stage01.Steps = stage.Steps;
+                    continue;
+                }
+
+                //获取离解阶段所有离解步骤的位置index
+                byte prevIndex = 0, index = 0;
+                for (; index < stage.Steps.Count; index++)
+                {
+                    if (stage.Steps[index].IsDissociation)
+                    {
+                        RunStep firstDissociationStep = null;
+
+                        // Steps before this dissociation step go into the current command, which
+                        // becomes a Scan. A new Dissociation command then starts at this step's
+                        // index.
+                        if (index > prevIndex)
+                        {
+                            //先拆分PCR和离解为两个命令
+                            var collection = new RunStepCollection();
+                            for (var i2 = prevIndex; i2 < index; i2++)
+                            {
+                                collection.Add(stage.Steps[i2]);
+                            }
+                            stage01.Steps = collection;
+                            stage01.RunMode = RunMode.Scan;
+
+                            stage01 = new RunStage01 { RunStage = stage01.RunStage, RunStageIndex = stage01.RunStageIndex, BeginStepIndex = index, RunMode = RunMode.Dissociation, StageIndex = (byte)list.Count };
+                            list.Add(stage01);
+                        }
+
+                        // The dissociation step is cloned so the program's own step is not
+                        // altered. Its start temperature comes from the last step of the command
+                        // two back, or room temperature if there is none.
+                        firstDissociationStep = stage.Steps[index].DeepClone();
+                        if (list.Count >= 2)
+                        {
+                            firstDissociationStep.ExtionTargetTemp = list[list.Count - 2].Steps.Last().TargetTemp;
+                        }
+                        else
+                        {
+                            firstDissociationStep.ExtionTargetTemp = AppConsts.RoomTemp;
+                        }
+                        firstDissociationStep.HoldingSeconds = stage.StepHoldingSeconds;
+                        stage01.Steps = new RunStepCollection();
+                        stage01.Steps.Add(firstDissociationStep);
+                        prevIndex = index;
+                    }
+                }
+
+                //最后一段离解的后面可能还有降温
+                stage01 = new RunStage01 { RunStage = stage01.RunStage, RunStageIndex = stage01.RunStageIndex, BeginStepIndex = prevIndex, RunMode = RunMode.Scan, StageIndex = (byte)list.Count };
+                stage01.Steps = new RunStepCollection();
+                for (var i2 = prevIndex; i2 < index; i2++)
+                {
+                    var step = stage.Steps[i2].DeepClone();
+                    if (step.IsDissociation)
+                    {
+                        step.IsScan = false;
+                    }
+                    stage01.Steps.Add(step);
+                }
+                list.Add(stage01);
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// 转换为阶段编号。如果不能转换，则ref值为255。
+        /// </summary>
+        /// <param name="stages"></param>
+        /// <param name="stageIndex"></param>
+        /// <param name="stepIndex"></param>
+        public static void ConvertStageAndStepIndex(IEnumerable<RunStage01> stages, ref byte stageIndex, ref byte stepIndex)
+        {
+            foreach (var stage in stages)
+            {
+                if (stage.StageIndex > stageIndex)
+                {
+                    stageIndex = byte.MaxValue;
+                    stepIndex = byte.MaxValue;
+                    break;
+                }
+                if (stage.StageIndex == stageIndex)
+                {
+                    stageIndex = stage.RunStageIndex;
+                    stepIndex = (byte)(stage.BeginStepIndex + stepIndex);
+                    break;
+                }
+            }
+        }
+
+        private RunStage01()
+        {
+        }
+
+        public RunStage RunStage
+        {
+            get;
+            private set;
+        }
+
+        public byte RunStageIndex
+        {
+            get;
+            private set;
+        }
+
+        public byte BeginStepIndex
+        {
+            get;
+            private set;
+        }
+
+        public int CycleCount
+        {
+            get
+            {
+                return RunStage.CycleCount;
+            }
+        }
+
+        public RunMode RunMode
+        {
+            get;
+            private set;
+        }
+
+        public byte StageIndex
+        {
+            get;
+            private set;
+        }
+
+        public RunStepCollection Steps
+        {
+            get;
+            private set;
+        }
+    }
+}

@@ -1,4 +1,3 @@
-using PellaRa.LineGene.Services.DataQuery;
 
 namespace PellaRa.LineGene.Services
 {

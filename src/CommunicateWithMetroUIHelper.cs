@@ -1,5 +1,4 @@
 using System;
-using PellaRa.LineGene.Commons.Extensions;
 using System.Diagnostics;
 using System.IO;
 using System.Text;

@@ -1,5 +1,4 @@
 using System.Text;
-using PellaRa.LineGene.Commons.Extensions;
 using System.Collections.Generic;
 using PellaRa.LineGene.Models;
 using System.IO;

@@ -520,7 +520,7 @@ namespace PellaRa.LineGene.Services
             // Reads LoginUser.UserName directly, so it throws when nobody is logged in.
             AppUser user = UserManager.Instance.LoginUser;
             OperatorLog log = new OperatorLog();
-            log.OperatorType = (int)OperatorType.PcrCreate;
+            log.OperatorType = (int)OperatorType.ExperCreate;
             log.OperatorItem = name+ I18nHelper.GetMessage("PcrFileExt.Experiment");
             log.UserName = user.UserName;
             this.AddLog(log);
@@ -530,7 +530,7 @@ namespace PellaRa.LineGene.Services
         {
             AppUser user = UserManager.Instance.LoginUser;
             OperatorLog log = new OperatorLog();
-            log.OperatorType = (int)OperatorType.PcrRun;
+            log.OperatorType = (int)OperatorType.ExperRun;
             log.OperatorItem = name + I18nHelper.GetMessage("PcrFileExt.Experiment");
             log.UserName = user.UserName;
             this.AddLog(log);
@@ -568,7 +568,7 @@ namespace PellaRa.LineGene.Services
         {
             AppUser user = UserManager.Instance.LoginUser;
             OperatorLog log = new OperatorLog();
-            log.OperatorType = (int)OperatorType.PcrSave;
+            log.OperatorType = (int)OperatorType.ExperSave;
             log.OperatorItem = name + I18nHelper.GetMessage("PcrFileExt.Experiment");
             log.UserName = user.UserName;
             this.AddLog(log);
@@ -578,7 +578,7 @@ namespace PellaRa.LineGene.Services
         {
             AppUser user = UserManager.Instance.LoginUser;
             OperatorLog log = new OperatorLog();
-            log.OperatorType = (int)OperatorType.PcrExport;
+            log.OperatorType = (int)OperatorType.DataExport;
             log.OperatorItem = name + I18nHelper.GetMessage("PcrFileExt.Experiment");
             log.UserName = user.UserName;
             this.AddLog(log);
@@ -588,7 +588,7 @@ namespace PellaRa.LineGene.Services
         {
             AppUser user = UserManager.Instance.LoginUser;
             OperatorLog log = new OperatorLog();
-            log.OperatorType = (int)OperatorType.PcrExport;
+            log.OperatorType = (int)OperatorType.System;
             log.OperatorItem = name;
             log.UserName = user.UserName;
             this.AddLog(log);

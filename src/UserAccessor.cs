@@ -8,7 +8,6 @@ using PellaRa.LineGene.Commons.Log;
 using PellaRa.LineGene.Models;
 using PellaRa.LineGene.Services;
 using PellaRa.LineGene.Services.Configs;
-using PellaRa.LineGene.Services.Prompt;
 using System.Windows.Forms;
 
 
@@ -82,8 +81,8 @@ namespace PellaRa.LineGene.Services
                         user.Id = reader.GetInt32(0);
                         user.UserName = reader.IsDBNull(1) ? null : reader.GetString(1);
                         user.PassWord = reader.IsDBNull(2) ? null : reader.GetString(2);
-                        user.IsDisabled = reader.GetInt32(3) == (int)UserDisabled.IsDisable ? true : false;
-                        user.IsRemembered = reader.GetInt32(4) == (int)UserRemembered.IfRemember ? true : false;
+                        user.IsDisabled = reader.GetInt32(3) == (int)UserDisabled.Disabled ? true : false;
+                        user.IsRemembered = reader.GetInt32(4) == (int)UserRemembered.IsRemember ? true : false;
                         user.UserType = reader.GetInt32(5);
                         user.Permission = reader.IsDBNull(6) ? null : reader.GetString(6);
                         user.LoginTime = reader.IsDBNull(7) ? null : reader.GetString(7);
@@ -113,8 +112,8 @@ namespace PellaRa.LineGene.Services
 
                 AddDbParameter(cmd, "@UserName", user.UserName);
                 AddDbParameter(cmd, "@PassWord", user.PassWord);
-                AddDbParameter(cmd, "@IsDisabled", user.IsDisabled ? UserDisabled.IsDisable : UserDisabled.NotDisable);
-                AddDbParameter(cmd, "@IsRemembered", user.IsRemembered ? UserRemembered.IfRemember : UserRemembered.NotRemember);
+                AddDbParameter(cmd, "@IsDisabled", user.IsDisabled ? UserDisabled.Disabled : UserDisabled.UnDisabled);
+                AddDbParameter(cmd, "@IsRemembered", user.IsRemembered ? UserRemembered.IsRemember : UserRemembered.UnRemember);
                 AddDbParameter(cmd, "@UserType", user.UserType);
                 AddDbParameter(cmd, "@Permission", user.Permission);
 
@@ -162,8 +161,8 @@ namespace PellaRa.LineGene.Services
 
                 AddDbParameter(cmd, "@UserName", user.UserName);
                 AddDbParameter(cmd, "@PassWord", user.PassWord);
-                AddDbParameter(cmd, "@IsDisabled", user.IsDisabled ? UserDisabled.IsDisable : UserDisabled.NotDisable);
-                AddDbParameter(cmd, "@IsRemembered", user.IsRemembered ? UserRemembered.IfRemember : UserRemembered.NotRemember);
+                AddDbParameter(cmd, "@IsDisabled", user.IsDisabled ? UserDisabled.Disabled : UserDisabled.UnDisabled);
+                AddDbParameter(cmd, "@IsRemembered", user.IsRemembered ? UserRemembered.IsRemember : UserRemembered.UnRemember);
                 AddDbParameter(cmd, "@UserType", user.UserType);
                 AddDbParameter(cmd, "@Permission", user.Permission);
 

@@ -6,7 +6,6 @@ using PellaRa.LineGene.Models;
 using System.Windows.Forms;
 using PellaRa.LineGene.Commons;
 
-using PellaRa.LineGene.Services.Prompt;
 using PellaRa.LineGene.Services.Configs;
 namespace PellaRa.LineGene.Services
 {

@@ -18,7 +18,7 @@ namespace PellaRa.LineGene.Services
     public static AnalysisSetting CreateDefaultAnalysisSetting(Experiment exper)
     {
       var setting = new AnalysisSetting();
-      if (exper.Experiment_Property.ExperimentType == ExperimentType.Allelic)
+      if (exper.Experiment_Property.ExperimentType == ExperimentType.SNP)
       {
         InitializeDefaultSnpAnalysisSetting(setting.SnpSetting, exper);
       }
@@ -38,16 +38,16 @@ namespace PellaRa.LineGene.Services
         ApplyDefaultThresholds(exper, setting);
       }
 
-      if (exper.Experiment_Property.ExperimentType == ExperimentType.RelativeQuantization)
+      if (exper.Experiment_Property.ExperimentType == ExperimentType.Relative)
       {
         InitializeDefaultRelativeAnalysisSetting(setting.RqSetting, exper);
       }
 
-      if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType != ExperimentType.Hrm)
+      if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType != ExperimentType.HRM)
       {
         InitializeDefaultMeltAnalysisSetting(setting.MeltSetting, exper);
       }
-      if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType == ExperimentType.Hrm)
+      if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType == ExperimentType.HRM)
       {
         InitializeDefaultHRMAnalysisSetting(setting.HRMSetting, exper);
       }
@@ -57,7 +57,7 @@ namespace PellaRa.LineGene.Services
 
     public static AnalysisSetting UpdateDefaultAnalysisSetting(AnalysisSetting setting, Experiment exper)
     {
-      if (exper.Experiment_Property.ExperimentType == ExperimentType.Allelic)
+      if (exper.Experiment_Property.ExperimentType == ExperimentType.SNP)
       {
         InitializeDefaultSnpAnalysisSetting(setting.SnpSetting, exper);
       }
@@ -75,7 +75,7 @@ namespace PellaRa.LineGene.Services
         ApplyDefaultThresholds(exper, setting);
       }
 
-      if (exper.Experiment_Property.ExperimentType == ExperimentType.RelativeQuantization)
+      if (exper.Experiment_Property.ExperimentType == ExperimentType.Relative)
       {
         InitializeDefaultRelativeAnalysisSetting1(setting.RqSetting, exper);
       }
@@ -84,7 +84,7 @@ namespace PellaRa.LineGene.Services
       bool hasMelt = false;
       foreach (RunStage stage in exper.Run_Program.Stages)
       {
-        if (stage.StageType == RunStageType.Melt_Curve)
+        if (stage.StageType == RunStageType.Melt)
         {
           hasMelt = true;
         }
@@ -93,7 +93,7 @@ namespace PellaRa.LineGene.Services
       {
         InitializeDefaultMeltAnalysisSetting(setting.MeltSetting, exper);
       }
-      if (hasMelt && exper.Experiment_Property.ExperimentType == ExperimentType.Hrm)
+      if (hasMelt && exper.Experiment_Property.ExperimentType == ExperimentType.HRM)
       {
         InitializeDefaultHRMAnalysisSetting(setting.HRMSetting, exper);
       }
@@ -376,7 +376,7 @@ namespace PellaRa.LineGene.Services
         AnalysisSettingHelper.PrepareCtAssaySettings(exper.Analysis.Setting.CtSetting.AssaySettings, exper);
       }
 
-      if (exper.HasQuanResult() && exper.Experiment_Property.ExperimentType != ExperimentType.Allelic)
+      if (exper.HasQuanResult() && exper.Experiment_Property.ExperimentType != ExperimentType.SNP)
       {
         //处理导入的标准曲线设定
         if (exper.Analysis.Setting.StdCurveSetting.IsUsedImportedSetting)
@@ -385,17 +385,17 @@ namespace PellaRa.LineGene.Services
         }
       }
 
-      if (exper.HasQuanResult() && exper.Experiment_Property.ExperimentType == ExperimentType.Allelic)
+      if (exper.HasQuanResult() && exper.Experiment_Property.ExperimentType == ExperimentType.SNP)
       {
         AnalysisSettingHelper.PrepareSnpDetectorSettings(exper.Analysis.Setting.SnpSetting.DetectorSettings, exper);
       }
 
-      if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType != ExperimentType.Hrm)
+      if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType != ExperimentType.HRM)
       {
         //处理溶解曲线设定
         AnalysisSettingHelper.PrepareMeltDetectorSettings(exper.Analysis.Setting.MeltSetting.AssaySettings, exper);
       }
-      if (exper.HasQuanResult() && exper.Experiment_Property.ExperimentType == ExperimentType.Hrm)
+      if (exper.HasQuanResult() && exper.Experiment_Property.ExperimentType == ExperimentType.HRM)
       {
         AnalysisSettingHelper.PrepareHrmDetectorSettings(exper.Analysis.Setting.HRMSetting.HRMAssaySettings, exper);
       }
@@ -412,7 +412,7 @@ namespace PellaRa.LineGene.Services
       AnalysisSettingHelper.PrepareCtAssaySettingsForNoResult(exper.Analysis.Setting.CtSetting.AssaySettings, exper);
 
 
-      if (exper.Experiment_Property.ExperimentType != ExperimentType.Allelic)
+      if (exper.Experiment_Property.ExperimentType != ExperimentType.SNP)
       {
         //处理导入的标准曲线设定
         if (exper.Analysis.Setting.StdCurveSetting.IsUsedImportedSetting)
@@ -421,17 +421,17 @@ namespace PellaRa.LineGene.Services
         }
       }
 
-      if (exper.Experiment_Property.ExperimentType == ExperimentType.Allelic)
+      if (exper.Experiment_Property.ExperimentType == ExperimentType.SNP)
       {
         AnalysisSettingHelper.PrepareSnpDetectorSettings(exper.Analysis.Setting.SnpSetting.DetectorSettings, exper);
       }
 
-      if (exper.Experiment_Property.ExperimentType != ExperimentType.Hrm)
+      if (exper.Experiment_Property.ExperimentType != ExperimentType.HRM)
       {
         //处理溶解曲线设定
         AnalysisSettingHelper.PrepareMeltDetectorSettings(exper.Analysis.Setting.MeltSetting.AssaySettings, exper);
       }
-      if (exper.Experiment_Property.ExperimentType == ExperimentType.Hrm)
+      if (exper.Experiment_Property.ExperimentType == ExperimentType.HRM)
       {
         AnalysisSettingHelper.PrepareHrmDetectorSettings(exper.Analysis.Setting.HRMSetting.HRMAssaySettings, exper);
       }
@@ -478,7 +478,7 @@ namespace PellaRa.LineGene.Services
         {
           // Stage indexes come from raw data and index the run-time program, so every StageIndex
           // must be in range for that stage list.
-          if (stages[rawData.StageIndex].StageType != RunStageType.Melt_Curve)
+          if (stages[rawData.StageIndex].StageType != RunStageType.Melt)
           {
             var indexAndCycleNumber = indexAndCycleNumbers.Where(x => x[0] == rawData.StageIndex).FirstOrDefault();
             if (indexAndCycleNumber == null)
@@ -515,7 +515,7 @@ namespace PellaRa.LineGene.Services
         // scanning step, so a stage with two scanning steps shows up twice.
         for (int i = 0; i < exper.Run_Program.Stages.Count; i++)
         {
-          if (exper.Run_Program.Stages[i].StageType != RunStageType.Melt_Curve)
+          if (exper.Run_Program.Stages[i].StageType != RunStageType.Melt)
           {
             foreach (var step in exper.Run_Program.Stages[i].Steps)
             {

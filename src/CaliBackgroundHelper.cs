@@ -1,7 +1,5 @@
 using PellaRa.LineGene.Algorithms;
 using PellaRa.LineGene.Commons;
-using PellaRa.LineGene.Commons.Language;
-using PellaRa.LineGene.Communictaions.Sets;
 using PellaRa.LineGene.Models;
 
 namespace PellaRa.LineGene.Services

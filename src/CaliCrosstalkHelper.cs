@@ -21,7 +21,7 @@ namespace PellaRa.LineGene.Services
             }
 
             var unknownWells = exper.Plate.Wells.Where(x => x.Tasks.Count == 1 && x.Tasks[0].AssayTasks[0].TaskType == AssayTaskType.Unknown).ToArray();
-            var waterWell = exper.Plate.Wells.First(x => x.Tasks.Count == 1 && x.Tasks[0].AssayTasks[0].TaskType == AssayTaskType.Water);
+            var waterWell = exper.Plate.Wells.First(x => x.Tasks.Count == 1 && x.Tasks[0].AssayTasks[0].TaskType == AssayTaskType.Negative);
 
             DyeCoeCollection dyeCoes = null;
             ChannelGainCollection channelGains = null;

@@ -1,5 +1,4 @@
 using PellaRa.LineGene.Commons.Log;
-using PellaRa.LineGene.Communictaions;
 using PellaRa.LineGene.Models;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;

@@ -1,8 +1,6 @@
 using PellaRa.LineGene.Models;
 using PellaRa.LineGene.Commons;
 using PellaRa.LineGene.Reports;
-using PellaRa.LineGene.Services.Display;
-using PellaRa.LineGene.Services.LineGene80X;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -39,26 +39,26 @@ namespace PellaRa.LineGene.Services
             if (exper.HasQuanResult())
             {
                 exportItems |= ExperExportItems.QuanResult;
-                if (exper.Experiment_Property.ExperimentType == ExperimentType.SNPGenotyping)
+                if (exper.Experiment_Property.ExperimentType == ExperimentType.SNP)
                 {
                     exportItems |= ExperExportItems.SnpResult;
                 }
-                if (exper.Experiment_Property.ExperimentType == ExperimentType.RelativeQuant)
+                if (exper.Experiment_Property.ExperimentType == ExperimentType.Relative)
                 {
                     exportItems |= ExperExportItems.RelativeResult;
                 }
             }
             // High resolution melt experiments export the HRM raw, aligned and difference items
             // instead of the ordinary melt results.
-            if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType != ExperimentType.HighResMelt)
+            if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType != ExperimentType.HRM)
             {
                 exportItems |= ExperExportItems.MeltResult;
             }
-            if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType != ExperimentType.HighResMelt)
+            if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType != ExperimentType.HRM)
             {
                 exportItems |= ExperExportItems.MeltDetailResult;
             }
-            if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType == ExperimentType.HighResMelt)
+            if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType == ExperimentType.HRM)
             {
                 exportItems |= ExperExportItems.HRMRaw;
                 exportItems |= ExperExportItems.HRMAligned;
@@ -83,11 +83,11 @@ namespace PellaRa.LineGene.Services
                 exportItems |= ExperExportItems.QuantPlateResults;
                 exportItems |= ExperExportItems.QuanSummary;
 
-                if (exper.Experiment_Property.ExperimentType == ExperimentType.SNPGenotyping)
+                if (exper.Experiment_Property.ExperimentType == ExperimentType.SNP)
                 {
                     exportItems |= ExperExportItems.AllelicDisResults;
                 }
-                if (exper.Experiment_Property.ExperimentType == ExperimentType.RelativeQuant)
+                if (exper.Experiment_Property.ExperimentType == ExperimentType.Relative)
                 {
                     exportItems |= ExperExportItems.GeneExpressionResults;
                 }
@@ -131,24 +131,24 @@ namespace PellaRa.LineGene.Services
             if (exper.HasQuanResult())
             {
                 exportItems |= ExperExportItems.QuanResult;
-                if (exper.Experiment_Property.ExperimentType == ExperimentType.SNPGenotyping)
+                if (exper.Experiment_Property.ExperimentType == ExperimentType.SNP)
                 {
                     exportItems |= ExperExportItems.SnpResult;
                 }
-                if (exper.Experiment_Property.ExperimentType == ExperimentType.RelativeQuant)
+                if (exper.Experiment_Property.ExperimentType == ExperimentType.Relative)
                 {
                     exportItems |= ExperExportItems.RelativeResult;
                 }
             }
-            if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType != ExperimentType.HighResMelt)
+            if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType != ExperimentType.HRM)
             {
                 exportItems |= ExperExportItems.MeltResult;
             }
-            if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType != ExperimentType.HighResMelt)
+            if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType != ExperimentType.HRM)
             {
                 exportItems |= ExperExportItems.MeltDetailResult;
             }
-            if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType == ExperimentType.HighResMelt)
+            if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType == ExperimentType.HRM)
             {
                 exportItems |= ExperExportItems.HRMRaw;
                 exportItems |= ExperExportItems.HRMAligned;
@@ -184,20 +184,20 @@ namespace PellaRa.LineGene.Services
             {
                 exportItems |= ExperExportItems.QuanResult;
 
-                if (exper.Experiment_Property.ExperimentType == ExperimentType.SNPGenotyping)
+                if (exper.Experiment_Property.ExperimentType == ExperimentType.SNP)
                 {
                     exportItems |= ExperExportItems.SnpResult;
                 }
-                if (exper.Experiment_Property.ExperimentType == ExperimentType.RelativeQuant)
+                if (exper.Experiment_Property.ExperimentType == ExperimentType.Relative)
                 {
                     exportItems |= ExperExportItems.RelativeResult;
                 }
             }
-            if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType != ExperimentType.HighResMelt)
+            if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType != ExperimentType.HRM)
             {
                 exportItems |= ExperExportItems.MeltResult;
             }
-            if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType == ExperimentType.HighResMelt)
+            if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType == ExperimentType.HRM)
             {
                 exportItems |= ExperExportItems.HRMRaw;
                 exportItems |= ExperExportItems.HRMAligned;

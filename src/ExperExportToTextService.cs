@@ -1,4 +1,3 @@
-using PellaRa.LineGene.Message;
 using PellaRa.LineGene.Models;
 using System;
 using System.Collections.Generic;
@@ -395,7 +394,7 @@ namespace PellaRa.LineGene.Services
         {
             // The algorithm decides which four middle columns are written: delta-delta-Ct figures,
             // or Ct SD and normalized quantity. The header and the rows use the same switch.
-            var isDeltaDeltaCtAlgorithm = exper.Analysis.Setting.RqSetting.Algorithm == RqAnalysisAlgorithm.DeltaDeltaCt;
+            var isDeltaDeltaCtAlgorithm = exper.Analysis.Setting.RqSetting.Algorithm == RqAnalysisAlgorithm.DDCT;
             var sb = new StringBuilder();
             sb.AppendLine(SR(ExperExportItems.RelativeResult));
             //RqSdResult

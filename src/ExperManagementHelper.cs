@@ -34,7 +34,7 @@ namespace PellaRa.LineGene.Services
                    case ExperimentType.Relative:
                        experFileInfo.ExperType = "Relative";
                        break;
-                   case ExperimentType.Snp:
+                   case ExperimentType.SNP:
                        experFileInfo.ExperType = "Snp";
                        break;
                    case ExperimentType.HRM:

@@ -94,8 +94,8 @@ namespace PellaRa.LineGene.Services
                     {
                         continue;
                     }
-                    // A well is dropped as a whole if any of its tasks is not a Copies task.
-                    if (well.Tasks.Any(x => x.TaskType != AssayTaskType.Copies))
+                    // A well is dropped as a whole if any of its tasks is not an Unknown (sample) task.
+                    if (well.Tasks.Any(x => x.TaskType != AssayTaskType.Unknown))
                     {
                         continue;
                     }
@@ -104,7 +104,7 @@ namespace PellaRa.LineGene.Services
                     vWell.SampleId = well.SampleId;
                     foreach (var task in well.Tasks)
                     {
-                        if (task.TaskType == AssayTaskType.Copies)
+                        if (task.TaskType == AssayTaskType.Unknown)
                         {
                             vWell.Tasks.Add(task);
                         }
@@ -159,7 +159,7 @@ namespace PellaRa.LineGene.Services
                     var sc = new CtScResult(
                             sample.First().SampleId,
                             detector.Assays[0],
-                            AssayTaskType.Copies
+                            AssayTaskType.Unknown
                         );
                     var wcs = mergedExper
                     .WcResults

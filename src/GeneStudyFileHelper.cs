@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using PellaRa.LineGene.Commons.Extensions;
 using PellaRa.LineGene.Models;
 
 namespace PellaRa.LineGene.Services

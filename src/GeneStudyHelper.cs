@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using PellaRa.LineGene.Algorithms;
-using PellaRa.LineGene.Commons.Extensions;
 using PellaRa.LineGene.Models;
-using PellaRa.LineGene.Reports.I18n;
 
 namespace PellaRa.LineGene.Services
 {

@@ -118,7 +118,7 @@ namespace PellaRa.LineGene.Services
 
             public DataTable GetAssayResults()
             {
-                return GetAbsoluteTestResult(null, KnownColumns.Assay, KnownColumns.CalculatedConcentration, KnownColumns.AqConclusion);
+                return GetAbsoluteTestResult(null, new[] { KnownColumns.Assay, KnownColumns.CalculatedConcentration, KnownColumns.AqConclusion });
             }
             
             protected override string GetAbsoluteTestItemValue(AqReportAssayItemEx item, string columnName)

@@ -50,7 +50,7 @@ namespace PellaRa.LineGene.Services
             var currentSheet = excelBook.GetSheet(0);
 
             // A run that has not started has no start time, so today's date is printed instead.
-            if (exper.RunState == RunStatus.NotRun)
+            if (exper.RunState == RunStatus.Unknown)
             {
                 // Sets to current date when not run.
                 currentSheet.SetCellText(0, 0, DateTime.Now.ToString(I18nHelper.GetMessage("InspectionSchedule.DateFormat")));

@@ -1,5 +1,4 @@
 using System;
-using PellaRa.LineGene.Commons.Extensions;
 using PellaRa.LineGene.Models;
 using PellaRa.LineGene.Commons.Log;
 

@@ -103,7 +103,7 @@ namespace PellaRa.LineGene.Services
                 throw new Exception("A well can only be placed a dye.");
             }
 
-            string[] dyeNames = exper.Plate.Wells.Where(x => x.FindAssayTasks(y => y.TaskType == AssayTaskType.Detect).Count() == 1)
+            string[] dyeNames = exper.Plate.Wells.Where(x => x.FindAssayTasks(y => y.TaskType == AssayTaskType.Unknown).Count() == 1)
                 .Select(x => x.Tasks[0].AssayTasks[0].Assay.DyeName).Distinct().ToArray();
             
             MeasuredReferenceGain refGain = new MeasuredReferenceGain();

@@ -22,7 +22,7 @@ namespace PellaRa.LineGene.Services
         /// <returns>ReportType</returns>
         public static ReportType SnpOrAbsoluteReportType(ExperimentType experType)
         {
-            if (experType == ExperimentType.Snp)
+            if (experType == ExperimentType.SNP)
             {
                 return ReportType.Snp;
             }

@@ -1,5 +1,4 @@
 using PellaRa.LineGene.Commons.Log;
-using PellaRa.LineGene.Commons.Extensions;
 
 namespace PellaRa.LineGene.Services
 {

@@ -27,7 +27,7 @@ namespace PellaRa.LineGene.Services
             // Throws if the report's SampleId is missing from the experiment.
             this.Sample = exper.Sample_Collection.First(x => x.SampleId == report.SampleId);
 
-            if (exper.Experiment_Property.ExperimentType == ExperimentType.AqPcr || AppHelper.IsMeltReport)
+            if (exper.Experiment_Property.ExperimentType == ExperimentType.Absolute || AppHelper.IsMeltReport)
             {
                 List<AqReportAssayModel> aqTestItems = new List<AqReportAssayModel>();
                 // Throws if no detector has the report's name, and likewise below if no assay

@@ -72,17 +72,13 @@ namespace PellaRa.LineGene.Services
             viewState.Settings.Set("MinIntensityForAnalysisAmplificationPlot", minIntensity.ToString());
         }
 
-        /// <summary>
-        /// The fallback is Default.MinIntensityForAnalysisAmplificationPlot, not
-        /// Default.MinIntensityForAnalysisMeltPlot; both are 0 as shown.
-        /// </summary>
         public static int GetMinIntensityForAnalysisMeltPlot(this ViewState viewState)
         {
             if (viewState != null)
             {
-                return GetAsInt(viewState.Settings, "MinIntensityForAnalysisMeltPlot", Default.MinIntensityForAnalysisAmplificationPlot);
+                return GetAsInt(viewState.Settings, "MinIntensityForAnalysisMeltPlot", Default.MinIntensityForAnalysisMeltPlot);
             }
-            return Default.MinIntensityForAnalysisAmplificationPlot;
+            return Default.MinIntensityForAnalysisMeltPlot;
         }
         public static void SetMinIntensityForAnalysisMeltPlot(this ViewState viewState, int minIntensity)
         {

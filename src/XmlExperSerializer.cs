@@ -214,7 +214,7 @@ namespace PellaRa.LineGene.Services
                 // must match the machine's locale.
                 step.TargetTemp = double.Parse(reader.GetAttribute("Temp"));
                 // Holding-stage steps hold indefinitely, and their Time attribute is ignored.
-                if (stage.StageType == RunStageType.Holding)
+                if (stage.StageType == RunStageType.End)
                 {
                     step.HoldingSeconds = int.MaxValue;
                 }
@@ -268,7 +268,7 @@ namespace PellaRa.LineGene.Services
 
             // Assay type: consecutive entries with the same Name are merged into one Detector with
             // several assays. A repeated name that is not adjacent starts a new Detector.
-            if (exper.Experiment_Property.ExperimentType == ExperimentType.Assay)
+            if (exper.Experiment_Property.ExperimentType == ExperimentType.Absolute)
             {
                 Detector detector0 = null;
                 foreach (var detector in _detectors)

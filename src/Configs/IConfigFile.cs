@@ -1,3 +1,5 @@
+using PellaRa.LineGene.Models;
+
 namespace PellaRa.LineGene.Services.Configs
 {
     /// <summary>

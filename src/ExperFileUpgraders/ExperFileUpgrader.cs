@@ -76,7 +76,7 @@ namespace PellaRa.LineGene.Services.ExperFileUpgraders
         {
             RegistryUpgrader(20111221, exper =>
             {
-                if (exper.Experiment_Property.ExperimentType == ExperimentType.RelativeQuantity)
+                if (exper.Experiment_Property.ExperimentType == ExperimentType.Relative)
                 {
                     foreach (Detector detector in exper.Detector_Collection)
                     {
@@ -140,7 +140,7 @@ namespace PellaRa.LineGene.Services.ExperFileUpgraders
 
             RegistryUpgrader(20111230, exper =>
             {
-                if (exper.Experiment_Property.ExperimentType == ExperimentType.RelativeQuantity && exper.HasQuanResult())
+                if (exper.Experiment_Property.ExperimentType == ExperimentType.Relative && exper.HasQuanResult())
                 {
                     // Results already waiting for reanalysis are left alone; otherwise standard
                     // results are dropped and reanalysis is forced.
@@ -154,7 +154,7 @@ namespace PellaRa.LineGene.Services.ExperFileUpgraders
 
             RegistryUpgrader(20120521, exper =>
             {
-                if (exper.Experiment_Property.ExperimentType != ExperimentType.RelativeQuantity)
+                if (exper.Experiment_Property.ExperimentType != ExperimentType.Relative)
                 {
                     return;
                 }
@@ -244,7 +244,7 @@ namespace PellaRa.LineGene.Services.ExperFileUpgraders
 
                 //在一个实验里不存在证实的和拟证实的结果
                 var set = NegativeJudgementHelper.GetDefaultSetting();
-                set.Judgement = NegativeJudgementTargets.Confirmed;
+                set.Judgement = NegativeJudgementTargets.Concentration;
 
                 //LG-1824 为了在误差评估中准确判断标曲阳性及检出下限作准备
                 if (exper.Report != null &&

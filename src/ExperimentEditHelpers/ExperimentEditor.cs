@@ -7,10 +7,7 @@ using System.Text.RegularExpressions;
 using PellaRa.LineGene.Algorithms.Commons;
 using PellaRa.LineGene.Commons.Log;
 using PellaRa.LineGene.Models;
-using PellaRa.LineGene.Models.Algorithms;
 using PellaRa.LineGene.Services.CustomReport201604;
-using PellaRa.LineGene.Services.ExperimentFileHelpers;
-using PellaRa.Adapter;
 
 namespace PellaRa.LineGene.Services.ExperimentEditHelpers
 {
@@ -44,7 +41,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
             // SNP and proportional quantification need dyes on at least two different channels,
             // because the SNP detector below takes its first dye from the first channel group and
             // its second dye from the second group.
-            if ((experType == ExperimentType.SNP || experType == ExperimentType.ProportionalQuantification)
+            if ((experType == ExperimentType.SNP || experType == ExperimentType.Relative)
                  && DyeHelper.UsedDyes.GroupBy(x => x.Channel).Count() < 2
                 )
             {
@@ -88,7 +85,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
         public static Detector CreateDetector(this Experiment exper)
         {
             Detector detector = new Detector();
-            if (exper.Experiment_Property.ExperimentType == ExperimentType.ProportionalQuantification
+            if (exper.Experiment_Property.ExperimentType == ExperimentType.Relative
                 || exper.Experiment_Property.ExperimentType == ExperimentType.Melt)
             {
                 detector = exper.CreateDetectorNew();
@@ -98,7 +95,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                 detector = exper.CreateDetectorWithoutAssay();
             }
 
-            if (exper.Experiment_Property.ExperimentType == ExperimentType.Qualitative)
+            if (exper.Experiment_Property.ExperimentType == ExperimentType.Absolute)
             {
                 detector.Assays.Add(exper.CreateAssayWithDye((exper.Dye_Collection.Count > 0) ? exper.Dye_Collection[0] : null));
             }
@@ -157,7 +154,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                 detector.Name = I18nHelper.GetMessage("SetupView.Target.Object") + i;
                 if (!exper.Detector_Collection.Any(x => x.Name == detector.Name)) break;
             }
-            if (exper.Experiment_Property.ExperimentType == ExperimentType.ProportionalQuantification)
+            if (exper.Experiment_Property.ExperimentType == ExperimentType.Relative)
             {
                 detector.Assays.Add(exper.CreateAssayWithDye((exper.Dye_Collection.Count > 0) ? exper.Dye_Collection[0] : null));
                 detector.Assays[0].Name = detector.Name;
@@ -452,12 +449,12 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
         public static AssayTaskType[] GetAvailableTaskTypes(this Experiment exper)
         {
             List<AssayTaskType> list = new List<AssayTaskType>();
-            if (exper.Experiment_Property.ExperimentType == ExperimentType.Qualitative)
+            if (exper.Experiment_Property.ExperimentType == ExperimentType.Absolute)
             {
                 list.Add(AssayTaskType.Unknown);
                 list.Add(AssayTaskType.Positive);
                 list.Add(AssayTaskType.Negative);
-                list.Add(AssayTaskType.QuanSample);
+                list.Add(AssayTaskType.Standard);
                 list.Add(AssayTaskType.Skip);
                 list.Add(AssayTaskType.SampleCopy);
             }
@@ -465,7 +462,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
             {
                 list.Add(AssayTaskType.Unknown);
                 list.Add(AssayTaskType.Negative);
-                list.Add(AssayTaskType.QuanSample);
+                list.Add(AssayTaskType.Standard);
                 list.Add(AssayTaskType.NegativeProperty);
                 list.Add(AssayTaskType.PositiveProperty);
                 list.Add(AssayTaskType.SampleProperty);
@@ -476,19 +473,19 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
             {
                 list.Add(AssayTaskType.Unknown);
                 list.Add(AssayTaskType.Negative);
-                list.Add(AssayTaskType.QuanSample);
+                list.Add(AssayTaskType.Standard);
                 list.Add(AssayTaskType.NegativeProperty);
                 list.Add(AssayTaskType.PositiveProperty);
                 list.Add(AssayTaskType.SampleProperty);
                 list.Add(AssayTaskType.Skip);
                 list.Add(AssayTaskType.SampleCopy);
             }
-            else if (exper.Experiment_Property.ExperimentType == ExperimentType.ProportionalQuantification)
+            else if (exper.Experiment_Property.ExperimentType == ExperimentType.Relative)
             {
                 list.Add(AssayTaskType.Unknown);
                 list.Add(AssayTaskType.Positive);
                 list.Add(AssayTaskType.Negative);
-                list.Add(AssayTaskType.QuanSample);
+                list.Add(AssayTaskType.Standard);
                 list.Add(AssayTaskType.Skip);
                 list.Add(AssayTaskType.SampleCopy);
             }
@@ -542,7 +539,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
 
         public static Experiment CreateProportionMeasurementExperiment(PlateType PlateType)
         {
-            var exper = ExperimentEditor.CreateExperiment(ExperimentType.ProportionalQuantification, PlateType);
+            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Relative, PlateType);
             // This name has no underscore, so the old-name rule in CreateExperimentName does not
             // apply. Calibration experiments always get a fresh timestamp.
             exper.Experiment_Property.Name = I18nHelper.GetMessage("ProportionMeasurement.Experiment.Name") + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss");
@@ -837,7 +834,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
 
         public static Experiment CreateBaselineMeasurementExperiment(PlateType PlateType)
         {
-            var exper = ExperimentEditor.CreateExperiment(ExperimentType.ProportionalQuantification, PlateType);
+            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Relative, PlateType);
             exper.Experiment_Property.Name = I18nHelper.GetMessage("BaselineMeasurement.Experiment.Name") + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss");
             exper.Experiment_Property.Comment = I18nHelper.GetMessage("BaselineMeasurement.Experiment.Comment");
             exper.Experiment_Property.Purpose = ExperimentPurpose.BaselineMeasurement;
@@ -881,7 +878,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
 
         public static Experiment CreateCrosstalkCorrectionParameterMeasurementExperiment(PlateType PlateType)
         {
-            var exper = ExperimentEditor.CreateExperiment(ExperimentType.ProportionalQuantification, PlateType);
+            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Relative, PlateType);
             exper.Experiment_Property.Name = I18nHelper.GetMessage("CrosstalkCorrectionParameterMeasurement.Experiment.Name") + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss");
             exper.Experiment_Property.Comment = I18nHelper.GetMessage("CrosstalkCorrectionParameterMeasurement.Experiment.Comment");
             exper.Experiment_Property.Purpose = ExperimentPurpose.CrosstalkCorrectionParameterMeasurement;
@@ -918,7 +915,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
 
         public static Experiment CreateCrosstalkGainParameterMeasurementExperiment(PlateType PlateType)
         {
-            var exper = ExperimentEditor.CreateExperiment(ExperimentType.ProportionalQuantification, PlateType);
+            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Relative, PlateType);
             exper.Experiment_Property.Name = I18nHelper.GetMessage("CrosstalkGainParameterMeasurement.Experiment.Name") + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss");
             exper.Experiment_Property.Comment = I18nHelper.GetMessage("CrosstalkGainParameterMeasurement.Experiment.Comment");
             exper.Experiment_Property.Purpose = ExperimentPurpose.CrosstalkGainParameterMeasurement;
@@ -977,7 +974,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
 
         public static Experiment CreateReferenceGainMeasurementExperiment(PlateType PlateType)
         {
-            var exper = ExperimentEditor.CreateExperiment(ExperimentType.ProportionalQuantification, PlateType);
+            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Relative, PlateType);
             exper.Experiment_Property.Name = I18nHelper.GetMessage("ReferenceGainMeasurement.Experiment.Name") + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss");
             exper.Experiment_Property.Comment = I18nHelper.GetMessage("ReferenceGainMeasurement.Experiment.Comment");
             exper.Experiment_Property.Purpose = ExperimentPurpose.ReferenceGainMeasurement;
@@ -1056,7 +1053,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
             {
                 var sampleId = wellsBySampleId.Key;
                 var assayTasks = wellsBySampleId
-                    .SelectMany(x => x.FindAssayTasks(at => at.TaskType == AssayTaskType.Unknown || at.TaskType == AssayTaskType.QuanSample)).Distinct()
+                    .SelectMany(x => x.FindAssayTasks(at => at.TaskType == AssayTaskType.Unknown || at.TaskType == AssayTaskType.Standard)).Distinct()
                     .OrderBy(x => x.Detector.Name).ThenBy(x => x.ChannelIndex).ToArray();
                 var reportItem = prevReportItems.FirstOrDefault(x => x.SampleId == sampleId);
                 if (reportItem == null)
@@ -1082,7 +1079,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                     {
                         scResult = scResults.Find(sampleId, assayTask);
                     }
-                    else if (assayTask.TaskType == AssayTaskType.QuanSample)
+                    else if (assayTask.TaskType == AssayTaskType.Standard)
                     {
                         scResult = new CtScResult(wellsBySampleId.Key, assayTask.Assay, assayTask.TaskType);
                         var wcResults = exper.Analysis.Result.WcResults
@@ -1122,7 +1119,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                 return;
             }
 
-            ReportType reportType = exper.Experiment_Property.ExperimentType.SnpOrAbsoluteReportType();
+            ReportType reportType = ReportConfigHelper.SnpOrAbsoluteReportType(exper.Experiment_Property.ExperimentType);
             if (exper.Report.Setting == null)
             {
                 exper.Report.Setting = ReportConfigHelper.LoadSetting(reportType, true);
@@ -1143,7 +1140,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
 
                 // Qualitative reports use one item per sample and detector across wells (well
                 // index 0). Other types use one item per well.
-                int reportWellIndex = exper.Experiment_Property.ExperimentType == ExperimentType.Qualitative ? 0 : well.WellIndex;
+                int reportWellIndex = exper.Experiment_Property.ExperimentType == ExperimentType.Absolute ? 0 : well.WellIndex;
                 foreach (var task in assayTasks)
                 {
                     if (!reportItems.Any(x => x.SampleId == well.SampleId && x.DetectorName == task.Detector.Name && x.WellIndex == reportWellIndex))
@@ -1152,7 +1149,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                         if (reportItem != null)
                         {
                             var newReportItem = reportItem.DeepClone();
-                            if (exper.Experiment_Property.ExperimentType == ExperimentType.Qualitative)
+                            if (exper.Experiment_Property.ExperimentType == ExperimentType.Absolute)
                             {
                                 newReportItem.AqAssays.Clear();
                                 foreach (var scChannelResult in exper.Analysis.Result.ScResults
@@ -1256,7 +1253,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                 if (string.IsNullOrEmpty(well.SampleId)) continue;
                 var assayTasks = well.FindAssayTasks(x => x.TaskType == AssayTaskType.Unknown);
 
-                int reportWellIndex = exper.Experiment_Property.ExperimentType == ExperimentType.Qualitative ? 0 : well.WellIndex;
+                int reportWellIndex = exper.Experiment_Property.ExperimentType == ExperimentType.Absolute ? 0 : well.WellIndex;
                 foreach (var task in assayTasks)
                 {
                     if (!reportItems.Any(x => x.SampleId == well.SampleId && x.DetectorName == task.Detector.Name && x.WellIndex == reportWellIndex))
@@ -1374,7 +1371,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
         {
             var reportItem = new ExperReportItem() { SampleId = well.SampleId, DetectorName = detector.Name, IsPrinted = false };
 
-            if (exper.Experiment_Property.ExperimentType == ExperimentType.Qualitative)
+            if (exper.Experiment_Property.ExperimentType == ExperimentType.Absolute)
             {
                 foreach (var scChannelResult in exper.Analysis.Result.ScResults
                     .Where(x => x.SampleId == well.SampleId && x.DetectorName == detector.Name)
@@ -1412,7 +1409,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
             {
                 // The assay follows the default setting. If the default is neither Ct nor
                 // concentration, the assay item is left unchanged.
-                case NegativeJudgementTargets.CanNotJudge:
+                case NegativeJudgementTargets.None:
                     // 跟随系统默认设置
                     if (defaultNjSetting.Judgement == NegativeJudgementTargets.Ct)
                     {
@@ -1571,7 +1568,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
 
         public static Experiment CreateWellCofeeMeasurementExperiment(PlateType PlateType)
         {
-            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Qualitative, PlateType);
+            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Absolute, PlateType);
             exper.Experiment_Property.Name = I18nHelper.GetMessage("BaselineMeasurement.Experiment.Name") + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss");
             // This reuses the baseline measurement's name and comment texts.
             exper.Experiment_Property.Comment = I18nHelper.GetMessage("BaselineMeasurement.Experiment.Comment");

@@ -68,14 +68,14 @@ namespace PellaRa.LineGene.Services.Impl
         /// </summary>
         public InstrumentFaltType Falt { get; internal set; }
 
-        public bool IsRunning { get { return this.Experiment.RunState == RunStatus.Start; } }
+        public bool IsRunning { get { return this.Experiment.RunState == RunStatus.Running; } }
 
         public bool IsCoverTempControling { get; private set; }
 
         internal void SetRunState(RunStatus runState)
         {
             this.Experiment.RunState = runState;
-            if (runState == RunStatus.Start)
+            if (runState == RunStatus.Running)
             {
                 this.Experiment.RunInfo.SerialNo = this.Instrument.SerialNo;
                 this.Experiment.RunInfo.StartTime = System.DateTime.Now;
@@ -400,7 +400,7 @@ namespace PellaRa.LineGene.Services.Impl
             }
 
             // A pre-read stage reports no remaining run time.
-            if (currentStage.StageType == RunStageType.PreRead)
+            if (currentStage.StageType == RunStageType.End)
             {
                 r.LeaveRunSeconds = 0;
             }

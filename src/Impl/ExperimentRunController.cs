@@ -5,7 +5,6 @@ using PellaRa.LineGene.Commons.Log;
 using PellaRa.LineGene.Communications;
 using PellaRa.LineGene.Communications.Protocols;
 using PellaRa.LineGene.Models;
-using PellaRa.LineGene.Services.Impl.ProtocolHelpers;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -124,7 +123,7 @@ namespace PellaRa.LineGene.Services.Impl
             {
                 RemoveReceivedPacketHandler();
 
-                _context.SetRunState(RunStatus.Stop);
+                _context.SetRunState(RunStatus.Stopped);
 
                 logger.Info("Experiment stop.(StopReason={0})", Context.StopReason);
             }
@@ -183,7 +182,7 @@ namespace PellaRa.LineGene.Services.Impl
             RunStage01 preStage = null;
             foreach (RunStage01 stage01 in _context.RunStage01s)
             {
-                if (stage01.RunMode == RunMode.JJ)
+                if (stage01.RunMode == RunMode.Dissociation)
                 {
                     protStage.preTemp = (short)(preStage.Steps.Last().TargetTemp * 10);
                 }
@@ -492,7 +491,7 @@ namespace PellaRa.LineGene.Services.Impl
                 //扩增阶段可能存在两个相同温度的循环跨时段的情况。
                 RunStage stage = Context.Experiment.RunInfo.Program.Stages[buffer];
 
-                if (stage.StageType == RunStageType.Cycle)
+                if (stage.StageType == RunStageType.Quantification)
                 {
                     RawFlrData lastData = Context.Experiment.RawData.Where(x => x.StageIndex == buffer).LastOrDefault();
 
@@ -800,7 +799,7 @@ namespace PellaRa.LineGene.Services.Impl
             LoginProtocol prot = InstEx.CreateProtocol<LoginProtocol>();
 
             //获取权限列表用户
-            List<AppUser> allusers = UserManager.Instance.QueryUser(null).Where(x => x.UserType != UserType.Administrator).ToList();
+            List<AppUser> allusers = UserManager.Instance.QueryUser(null).Where(x => x.UserType != (int)UserType.AdminUser).ToList();
             AppUser loginUser = UserManager.Instance.LoginUser;
 
             //发送当前登录用户名称和权限列表数量

@@ -3,12 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using DetectorEditor = PellaRa.LineGene.Services.ExperEditors.DetectorEditor;
 using ExperimentEditor = PellaRa.LineGene.Services.ExperimentEditHelpers.ExperimentEditor;
-using PellaRa.LineGene.Services.PcrExperimentStrategy;
-using PrintReferenceBuildHelper = PellaRa.LineGene.Services.Helpers.PrintReferenceBuildHelper;
-using ExperTargetAndSampleEditor = PellaRa.LineGene.Services.ExperEditors.ExperTargetAndSampleEditor;
-using ConsumableService = PellaRa.LineGene.Services.Consumables.ConsumableService;
 
 namespace PellaRa.LineGene.Services.Impl
 {
@@ -160,7 +155,7 @@ namespace PellaRa.LineGene.Services.Impl
                 // data apart from the temperatures, even without ThresholdAndBaseline. SnpSetting
                 // is not null-checked here, so a non-null Setting without one throws.
                 if (exper.Analysis.Setting != null
-                    && exper.Experiment_Property.ExperimentType == ExperimentType.ThreeAssay
+                    && exper.Experiment_Property.ExperimentType == ExperimentType.SNP
                     && exper.Analysis.Setting.SnpSetting.DetectorSettings[0].DataKind == SnpAnalysisDataKind.Base)
                 {
                     exper.Analysis.Result = null;

@@ -51,15 +51,15 @@ namespace PellaRa.LineGene.Services.Impl
                 {
                     stage01.RunMode = RunMode.ScanFlrProportion;
                 }
-                else if (stage.StageType == RunStageType.Temperature || stage.StageType == RunStageType.TemperatureCycle)
+                else if (stage.StageType == RunStageType.Final || stage.StageType == RunStageType.Quantification)
                 {
                     stage01.RunMode = RunMode.Scan;
                 }
-                else if (stage.StageType == RunStageType.Dissociation)
+                else if (stage.StageType == RunStageType.Melt)
                 {
                     stage01.RunMode = RunMode.Dissociation;
                 }
-                else if (stage.StageType == RunStageType.Finish)
+                else if (stage.StageType == RunStageType.End)
                 {
                     stage01.RunMode = RunMode.OpenLid;
                 }
@@ -71,7 +71,7 @@ namespace PellaRa.LineGene.Services.Impl
                 // index, and it is truncated to a byte.
                 stage01.StageIndex = (byte)(list.Count - 1);
 
-                if (stage.StageType != RunStageType.Dissociation)
+                if (stage.StageType != RunStageType.Melt)
                 {
                     //复核曲线必定是PCR阶段/Tm阶段，所以需要设置命令参数：所有步数转为一个命令
                     stage01.Steps = stage.Steps;

@@ -48,8 +48,8 @@ namespace PellaRa.LineGene.Services.Impl
 		private void InitilizeFilterColumns()
 		{
 			if (Exper.Experiment_Property.ExperimentType == ExperimentType.Melt
-				|| Exper.Experiment_Property.ExperimentType == ExperimentType.Absolute
-				|| (Exper.Experiment_Property.ExperimentType == ExperimentType.Quantification 
+				|| Exper.Experiment_Property.ExperimentType == ExperimentType.Relative
+				|| (Exper.Experiment_Property.ExperimentType == ExperimentType.Absolute 
 					&& Exper.AnalysisSetting2.DefaultNegativeJudgementSetting.Judgement == NegativeJudgementTargets.Concentration))
 			{
 				cachedFilters.Add(KnownColumns.ReferenceConcentration);
@@ -57,7 +57,7 @@ namespace PellaRa.LineGene.Services.Impl
 			// Calculated concentration is hidden for melt runs, and for absolute runs that use the
 			// cubic algorithm.
 			if (Exper.Experiment_Property.ExperimentType == ExperimentType.Melt ||
-				(Exper.Experiment_Property.ExperimentType == ExperimentType.Absolute && Exper.Analysis.Setting.RqSetting.Algorithm == RqAnalysisAlgorithm.Cubic))
+				(Exper.Experiment_Property.ExperimentType == ExperimentType.Relative && Exper.Analysis.Setting.RqSetting.Algorithm == RqAnalysisAlgorithm.DDCT))
 			{
 				cachedFilters.Add(KnownColumns.CalculatedConcentration);
 			}
@@ -107,7 +107,7 @@ namespace PellaRa.LineGene.Services.Impl
 		{
 			_exper = exper;
 			_reportSetting = exper.Report.Setting;
-			if (exper.Experiment_Property.ExperimentType == ExperimentType.Quantification || exper.Experiment_Property.ExperimentType == ExperimentType.Melt)
+			if (exper.Experiment_Property.ExperimentType == ExperimentType.Absolute || exper.Experiment_Property.ExperimentType == ExperimentType.Melt)
 			{
 				_sampleReportEditor = new SampleReportEditor(exper);
 			}
@@ -262,7 +262,7 @@ namespace PellaRa.LineGene.Services.Impl
 			}
 			else if (column.Name == KnownColumns.Assay)
 			{
-				if (_exper.Experiment_Property.ExperimentType == ExperimentType.Quantification)
+				if (_exper.Experiment_Property.ExperimentType == ExperimentType.Absolute)
 				{
 					return _assay.Name;
 				}
@@ -270,7 +270,7 @@ namespace PellaRa.LineGene.Services.Impl
 			}
 			else if (column.Name == KnownColumns.AqConclusion || column.Name == KnownColumns.ConcentrationConclusion)
 			{
-				if (_exper.Experiment_Property.ExperimentType == ExperimentType.Quantification)
+				if (_exper.Experiment_Property.ExperimentType == ExperimentType.Absolute)
 				{
 					if (_aqAssay != null)
 					{

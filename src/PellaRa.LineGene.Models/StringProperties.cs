@@ -23,6 +23,12 @@ namespace PellaRa.LineGene.Models
             get { return _items; }
         }
 
+        public string this[string name]
+        {
+            get { return Get(name); }
+            set { Set(name, value); }
+        }
+
         public string Get(string name)
         {
             var index = IndexOf(name);

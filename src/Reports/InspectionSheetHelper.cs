@@ -342,7 +342,7 @@ namespace PellaRa.LineGene.Services.Reports
             int num = 0;
             foreach (RunStage runStage in Exper.RunInfo.Program.Stages)
             {
-                if (runStage.CycleCount > num && runStage.StageType == RunStageType.Amplify)
+                if (runStage.CycleCount > num && runStage.StageType == RunStageType.Quantification)
                 {
                     num = runStage.CycleCount;
                 }

@@ -58,7 +58,7 @@ namespace PellaRa.LineGene.Services.Reports
                     }
                     else
                     {
-                        if (valueProvider.ExperType == ExperimentType.Amplification)
+                        if (valueProvider.ExperType == ExperimentType.Absolute)
                         {
                             curveElem.Lines = valueProvider.GetAmplificationCurve(curveElem.Tag);
                         }

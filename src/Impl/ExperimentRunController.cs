@@ -799,7 +799,7 @@ namespace PellaRa.LineGene.Services.Impl
             LoginProtocol prot = InstEx.CreateProtocol<LoginProtocol>();
 
             //获取权限列表用户
-            List<AppUser> allusers = UserManager.Instance.QueryUser(null).Where(x => x.UserType != (int)UserType.AdminUser).ToList();
+            List<AppUser> allusers = UserManager.Instance.QueryUser(null).Where(x => x.UserType != (int)UserType.RootUser).ToList();
             AppUser loginUser = UserManager.Instance.LoginUser;
 
             //发送当前登录用户名称和权限列表数量

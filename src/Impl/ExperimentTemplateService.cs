@@ -65,7 +65,7 @@ namespace PellaRa.LineGene.Services.Impl
                     // Three-field lines carry no well count and are returned for every plate size.
                     if (sp.Count() == 3)
                     {
-                        RecentOpenExperItem item = new RecentOpenExperItem(sp[2], sp[0], sp[1]);
+                        RecentOpenExperItem item = new RecentOpenExperItem(sp[2], sp[1], sp[0]);
                         ret.Add(item);
                     }
                     else if (sp.Count() == 4)
@@ -75,7 +75,7 @@ namespace PellaRa.LineGene.Services.Impl
                         // other field count are dropped.
                         if (sp[3].Equals(wellCount.ToString()))
                         {
-                            RecentOpenExperItem item = new RecentOpenExperItem(sp[2], sp[0], sp[1], wellCount);
+                            RecentOpenExperItem item = new RecentOpenExperItem(sp[2], sp[1], sp[0], wellCount);
                             ret.Add(item);
                         }
                     }
@@ -112,10 +112,9 @@ namespace PellaRa.LineGene.Services.Impl
                 {
                     ret.TemplateSetting.AssaySettings = ret.Analysis.Setting.CtSetting.AssaySettings;
                 }
-                if (ret.Analysis.Setting.SnpSetting != null)
+                if (ret.Analysis.Setting.SnpSetting != null && ret.Analysis.Setting.SnpSetting.DetectorSettings.Count > 0)
                 {
-                    // Only the first detector's X and Y thresholds are carried over; an empty
-                    // DetectorSettings list throws here.
+                    // Only the first detector's X and Y thresholds are carried over.
                     ret.TemplateSetting.XCtThreshold = ret.Analysis.Setting.SnpSetting.DetectorSettings[0].XCtThreshold;
                     ret.TemplateSetting.YCtThreshold = ret.Analysis.Setting.SnpSetting.DetectorSettings[0].YCtThreshold;
                 }

@@ -273,7 +273,7 @@ namespace PellaRa.LineGene.Services
 				existItems.Remove(existItems.FirstOrDefault(x => x.FilePath.ToLower() == newItem.FilePath.ToLower()));
 			}
 			// The new item is added at the end. At most MaxRecentOpenExperCount items are saved,
-			// taken from the front.
+			// the newest ones, taken from the end.
 			existItems.Add(newItem);
 
 			// Paths are compared case-insensitively; the earlier duplicates are removed so only
@@ -283,7 +283,7 @@ namespace PellaRa.LineGene.Services
 				existItems.Remove(existItems.FirstOrDefault(x => x.FilePath.ToLower() == newItem.FilePath.ToLower()));
 			}
             //只存储小于等于旧版本的板型,不区分板型
-            SaveRecentOpenExperItems(existItems.Take(MaxRecentOpenExperCount).ToArray());
+            SaveRecentOpenExperItems(existItems.Skip(existItems.Count - MaxRecentOpenExperCount).ToArray());
 		}
 	}
 }

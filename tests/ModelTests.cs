@@ -69,6 +69,8 @@ namespace PellaRa.LineGene.Services.Tests
             AppHelper.ConfigFile.GetQcSettingFile().Save(new QcSetting());
             File.Copy(AppHelper.ConfigFile.GetQcSettingFile().FilePath, file.FilePath, true);
             Assert.Throws<InvalidDataException>(() => NegativeJudgementHelper.GetDefaultSetting());
+            FileHelper.Delete(file.FilePath);
+            FileHelper.Delete(AppHelper.ConfigFile.GetQcSettingFile().FilePath);
         }
 
         [Fact]

@@ -17,8 +17,7 @@ namespace PellaRa.LineGene.Services
 			{
 				throw new ArgumentNullException("startSampleId");
 			}
-			// This check uses &&, so it never throws; callers must bound sampleCount themselves.
-			if (sampleCount < 1 && sampleCount > 1000)
+			if (sampleCount < 1 || sampleCount > 1000)
 			{
 				throw new ArgumentOutOfRangeException("sampleCount");
 			}
@@ -118,11 +117,10 @@ namespace PellaRa.LineGene.Services
 				{
 					throw new ApplicationException(I18nHelper.GetMessage("Setup.ImportSampleFromCsv.TitleCannotBeEmpty"));
 				}
-				// Headers are matched by localized name; unknown headers are dropped, so column
-				// positions no longer match the CSV when an unknown header comes before known
-				// ones.
-				var cols = titleArray.Select(x => columns.FirstOrDefault(y => y.GetLocalizedName() == x)).Where(c => c != null).ToArray();
-				var sampleIdCol = cols.FirstOrDefault(x => x.Name == KnownColumns.SampleId);
+				// Headers are matched by localized name; an unknown header keeps its place as null,
+				// so its cells are skipped and the other cells stay in their columns.
+				var cols = titleArray.Select(x => columns.FirstOrDefault(y => y.GetLocalizedName() == x)).ToArray();
+				var sampleIdCol = cols.FirstOrDefault(x => x != null && x.Name == KnownColumns.SampleId);
 				if (sampleIdCol == null)
 				{
 					throw new ApplicationException(I18nHelper.GetMessage("Setup.ImportSampleFromCsv.NoSampleId"));
@@ -145,7 +143,7 @@ namespace PellaRa.LineGene.Services
 					for (int i = 0; i < values.Length && i < cols.Length; i++)
 					{
 						// Empty cells keep the existing value rather than clearing it.
-						if (values[i] != string.Empty)
+						if (values[i] != string.Empty && cols[i] != null)
 						{
 							if (cols[i].Name != KnownColumns.SampleId)
 							{

@@ -1258,7 +1258,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                 {
                     if (!reportItems.Any(x => x.SampleId == well.SampleId && x.DetectorName == task.Detector.Name && x.WellIndex == reportWellIndex))
                     {
-                        var reportItem = new ExperReportItem() { SampleId = well.SampleId, DetectorName = task.Detector.Name, IsPrinted = false };
+                        var reportItem = new ExperReportItem() { SampleId = well.SampleId, DetectorName = task.Detector.Name, WellIndex = reportWellIndex, IsPrinted = false };
                         var _assayTasks = new List<string>();
                         foreach (var _assayTask in assayTasks)
                         {

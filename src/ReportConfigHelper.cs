@@ -20,7 +20,7 @@ namespace PellaRa.LineGene.Services
         /// </summary>
         /// <param name="experType">实验类型</param>
         /// <returns>ReportType</returns>
-        public static ReportType SnpOrAbsoluteReportType(ExperimentType experType)
+        public static ReportType SnpOrAbsoluteReportType(this ExperimentType experType)
         {
             if (experType == ExperimentType.SNP)
             {

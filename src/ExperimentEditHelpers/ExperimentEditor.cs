@@ -563,14 +563,13 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
             }
 
             // This assumes one detector per valid channel. If a channel has no dye, fewer
-            // detectors exist and Detector_Collection[i] throws. Wells are filled from index 1,
-            // not 0.
+            // detectors exist and Detector_Collection[i] throws.
             for (int i = 0; i < exper.GetValidChannelCount(); i++)
             {
                 var detectorTask = new DetectorTask();
                 detectorTask.AddAssayTask(exper.Detector_Collection[i].Assays[0], AssayTaskType.Unknown);
 
-                exper.Plate.Wells[i+1].Tasks.Add(detectorTask);
+                exper.Plate.Wells[i].Tasks.Add(detectorTask);
             }
 
             exper.Calibration.Gain.GainType = GainType.Default;
@@ -869,7 +868,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
 
             // The baseline run uses no passive reference and fixed custom gains, so the measured
             // background is not normalised or auto-gained.
-            exper.Calibration.PassiveReferenceDyeName = null;
+            exper.Experiment_Property.PassiveReferenceDyeName = null;
             exper.Calibration.Gain.GainType = GainType.Custom;
             exper.Calibration.Gain.Gains = GainHelper.GetDefaultCustomGains();
 
@@ -901,14 +900,12 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                 var dye = exper.Dye_Collection.Where(x => x.Channel == iChannel + 1).FirstOrDefault();
                 if (dye != null)
                 {
-                    // CreateDetector(exper) picks its own dye and does not use the dye found
-                    // above. The dye only decides whether a detector is added.
-                    var detector = CreateDetector(exper);
+                    var detector = CreateDetector(exper, $"F{iChannel + 1}", dye);
                     exper.Detector_Collection.Add(detector);
                 }
             }
 
-            exper.Calibration.PassiveReferenceDyeName = null;
+            exper.Experiment_Property.PassiveReferenceDyeName = null;
 
             return exper;
         }
@@ -934,7 +931,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                 var dye = exper.Dye_Collection.Where(x => x.Channel == iChannel + 1).FirstOrDefault();
                 if (dye != null)
                 {
-                    var detector = CreateDetector(exper);
+                    var detector = CreateDetector(exper, $"F{iChannel + 1}", dye);
                     exper.Detector_Collection.Add(detector);
                 }
             }
@@ -1119,7 +1116,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                 return;
             }
 
-            ReportType reportType = ReportConfigHelper.SnpOrAbsoluteReportType(exper.Experiment_Property.ExperimentType);
+            ReportType reportType = exper.Experiment_Property.ExperimentType.SnpOrAbsoluteReportType();
             if (exper.Report.Setting == null)
             {
                 exper.Report.Setting = ReportConfigHelper.LoadSetting(reportType, true);
@@ -1584,7 +1581,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
 
             exper.Detector_Collection.Clear();
 
-            exper.Calibration.PassiveReferenceDyeName = null;
+            exper.Experiment_Property.PassiveReferenceDyeName = null;
             exper.Calibration.Gain.GainType = GainType.Custom;
             exper.Calibration.Gain.Gains = GainHelper.GetDefaultCustomGains();
 

@@ -39,6 +39,7 @@ namespace PellaRa.LineGene.Services.Tests
             Assert.Contains("experiment_archived_directory=archive=1", lines);
             var ex = Assert.Throws<Exception>(() => config.Set("use_lastest_column_settings", "true"));
             Assert.Contains("invalid key", ex.Message);
+            config.Set("scan_method", "ScanAll");
         }
 
         [Fact]

@@ -47,7 +47,7 @@ namespace PellaRa.LineGene.Services
             // The window ends three cycles before the lowest Ct of the standard run. For example,
             // a lowest Ct of 20.7 gives maxCycle 17, and each well's rise is intensity[20] minus
             // intensity[17].
-            int maxCycle = (int)(ctResults.Max(x => x.Ct) - 3);
+            int maxCycle = (int)(ctResults.Min(x => x.Ct) - 3);
             double[] deltRn = new double[standardExper.GetWellCount()];
             for (int i = 0; i < standardExper.GetWellCount(); i++)
             {

@@ -286,17 +286,15 @@ namespace PellaRa.LineGene.Services
         minTem += gap;
         maxTem -= gap;
       }
-      // The collection was cleared above, so this loop never runs and the computed range is not
-      // applied to the new assay settings.
+      foreach (Assay assay in assays)
+      {
+        setting.AssaySettings.Add(AnalysisSettingHelper.CreateDefaultMeltAssayAnalysisSetting(assay));
+      }
       foreach (MeltAssayAnalysisSetting setting2 in setting.AssaySettings)
       {
         setting2.MinTem = minTem;
         setting2.MaxTem = maxTem;
         setting2.MinTm = 50.0;
-      }
-      foreach (Assay assay in assays)
-      {
-        setting.AssaySettings.Add(AnalysisSettingHelper.CreateDefaultMeltAssayAnalysisSetting(assay));
       }
       // First() throws if the experiment reports no analysable melt stage.
       setting.UsedStageIndex = exper.GetCanAnalyzedMeltStageIndexesBefore().First<short>();

@@ -166,21 +166,11 @@ namespace PellaRa.LineGene.Services.Tests
 
     public class AnalysisTests
     {
-        private class Theme : IThemeNamable
-        {
-            public string GetThemeName()
-            {
-                return "default";
-            }
-        }
-
         private readonly IAnalysisService _service = ServiceHelper.GetAnalysisService();
 
         public AnalysisTests()
         {
             TestEnvironment.Ensure();
-            // The caller hands in its theme; report items read its name.
-            AppHelper.CurrentTheme = AppHelper.CurrentTheme ?? new Theme();
         }
 
         // Tolerances: concentrations within 5% of the stand-in's copies, the slope within 0.1 of

@@ -134,23 +134,11 @@ namespace PellaRa.LineGene.Services.Tests
     /// <summary>
     /// The caller's theme (the calvetix theme formats Ct values with two decimals).
     /// </summary>
-    internal class PlainTheme : IThemeNamable
-    {
-        public string GetThemeName()
-        {
-            return "default";
-        }
-    }
-
     public class InspectionSheetTests
     {
         public InspectionSheetTests()
         {
             TestEnvironment.Ensure();
-            if (AppHelper.CurrentTheme == null)
-            {
-                AppHelper.CurrentTheme = new PlainTheme();
-            }
         }
 
         private static ReportDocument LoadTemplate(ReportType reportType)

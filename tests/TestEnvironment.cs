@@ -6,8 +6,8 @@ using PellaRa.LineGene.Services;
 namespace PellaRa.LineGene.Services.Tests
 {
     /// <summary>
-    /// Points the library at one temporary work root for the whole test run and hands in a
-    /// message box that records what it is asked.
+    /// Points the library at one temporary work root for the whole test run and hands in what a
+    /// caller hands in: a message box that records what it is asked, and the theme.
     /// </summary>
     internal static class TestEnvironment
     {
@@ -20,6 +20,7 @@ namespace PellaRa.LineGene.Services.Tests
             var root = Path.Combine(Path.GetTempPath(), "linegene-tests-" + Guid.NewGuid().ToString("N"));
             AppHelper.Initialize(root);
             MsgBoxHelper.MsgBox = MsgBox;
+            AppHelper.CurrentTheme = new PlainTheme();
             return root;
         }
 
@@ -31,6 +32,14 @@ namespace PellaRa.LineGene.Services.Tests
         public static string NewName(string prefix)
         {
             return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+        }
+    }
+
+    internal class PlainTheme : IThemeNamable
+    {
+        public string GetThemeName()
+        {
+            return "default";
         }
     }
 

@@ -203,9 +203,8 @@ namespace PellaRa.LineGene.Services
                             catch (EndOfStreamException ex)
                             {
                                 // This sends the partly filled last packet. Its unused tail stays
-                                // zero because each packet buffer is new. When exactly one byte
-                                // remains in the last packet, nothing is sent.
-                                if (packNo != 1)
+                                // zero because each packet buffer is new.
+                                if (packNo != 0)
                                 {
                                     sendFilePkt.packetNo = intToBytes(packIndex);
                                     sendFilePkt.fileContent = packet;

@@ -12,8 +12,8 @@ namespace PellaRa.LineGene.Services
     /// <summary>
     /// The gear ratios of an instrument's detector, measured by a proportion measurement run and
     /// kept in config/&lt;serial&gt;/gear_proportion.cfg as "channel=P1,P2,P3,P4" lines. In that run
-    /// well i holds channel i's dye and the instrument reads a quarter of the cycles at each of its
-    /// four gears; Pn brings a gear-n reading to the scale of gear 1.
+    /// one well holds each channel's dye and the instrument reads a quarter of the cycles at each of
+    /// its four gears; Pn brings a gear-n reading to the scale of gear 1.
     /// </summary>
     public static class ProportionMeasureHelper
     {
@@ -49,8 +49,13 @@ namespace PellaRa.LineGene.Services
             }
             for (int channel = 0; channel < exper.GetValidChannelCount(); channel++)
             {
+                var well = exper.Plate.Wells.FirstOrDefault(w => w.FindAssayTasks(t => t.Assay.ChannelIndex == channel).Any());
+                if (well == null)
+                {
+                    continue;
+                }
                 var means = Enumerable.Range(0, GearCount)
-                    .Select(gear => exper.RawData.Skip(gear * cyclesPerGear).Take(cyclesPerGear).Average(data => data.Intensities[channel][channel]))
+                    .Select(gear => exper.RawData.Skip(gear * cyclesPerGear).Take(cyclesPerGear).Average(data => data.Intensities[channel][well.WellIndex]))
                     .ToArray();
                 ratios[channel] = means.Select(mean => mean > 0 ? means[0] / mean : 0).ToArray();
             }

@@ -270,8 +270,8 @@ namespace PellaRa.LineGene.Services
         /// <returns>double</returns>
         private double GetPMTSensitivity(int channelIndex)
         {
-            // The result stays 0 when there is no PMT data, and the caller then divides by zero.
-            double sens = 0;
+            // Without PMT data the ratio is 1, as it is a divisor.
+            double sens = 1;
             if (_context.Instrument.PMT != null && _context.Instrument.PMT[0] != null)
             {
                 sens = _context.Instrument.PMT[0].Sensitivity;
@@ -414,11 +414,10 @@ namespace PellaRa.LineGene.Services
             int i = rawFlrData.Count - 1;
             foreach (var channelIndex in channelIndexes)
             {
-                // A positive first well means this channel's last cycle arrived. The loop stops at
-                // the first such channel and does not look at later ones.
+                // A positive first well means this channel's last cycle arrived; it is skipped.
                 if (rawFlrData[i].Intensities[channelIndex][0] > 0)
                 {
-                    break;
+                    continue;
                 }
                 for (int wellIndex = 0; wellIndex < _context.Experiment.GetWellCount(); wellIndex++)
                 {

@@ -7,7 +7,8 @@
 // commands it was sent, faster than real time: runtime packets, one fluorescence packet per
 // scanned channel and scan computed from a per-well model (template copies per well; empty wells
 // stay at background; a melt step gives a melting curve falling at MeltTemperature), fault packets
-// when RaiseFault is called, and the run-end packet.
+// when RaiseFault is called, and the run-end packet; asked to, it falls silent (IsSilent) or
+// garbles the packet numbers it echoes (GarblesPacketNumbers).
 //
 // Use it through the program's own seams:
 //     var standIn = new SimulatedInstrument();
@@ -148,6 +149,20 @@ namespace PellaRa.LineGene.Stubs
         public int AlarmSeconds { get; private set; }
 
         public int RemainingSeconds { get; private set; }
+
+        public bool IsTubeMode { get; private set; }
+        #endregion
+
+        #region Faults
+        /// <summary>
+        /// A silent instrument still takes requests but sends nothing, not even run packets.
+        /// </summary>
+        public bool IsSilent { get; set; }
+
+        /// <summary>
+        /// Echoes every file packet number off by one, as a garbled transfer would.
+        /// </summary>
+        public bool GarblesPacketNumbers { get; set; }
         #endregion
 
         #region Run model
@@ -369,6 +384,7 @@ namespace PellaRa.LineGene.Stubs
                 case ProtocolTypes.StartRun:
                     Check(!IsRunning, Busy);
                     Check(_commands.Count > 0, Refused);
+                    IsTubeMode = request.Bool();
                     StartRun();
                     break;
                 case ProtocolTypes.StopRun:
@@ -407,7 +423,7 @@ namespace PellaRa.LineGene.Stubs
                     int offset = (number - 1) * FilePacketSize;
                     Check(number >= 1 && valid >= 0 && valid <= content.Length, Refused);
                     Array.Copy(content, 0, _transfer, Math.Min(offset, _transfer.Length), Math.Max(0, Math.Min(valid, _transfer.Length - offset)));
-                    reply.Bytes(packetNo);
+                    reply.Int32(number + (GarblesPacketNumbers ? 1 : 0));
                     break;
                 case ProtocolTypes.SendExperimentVerify:
                 case ProtocolTypes.HardUpdateVerify:
@@ -504,6 +520,10 @@ namespace PellaRa.LineGene.Stubs
 
         void Send(char command, byte[] body)
         {
+            if (IsSilent)
+            {
+                return;
+            }
             byte[] frame = new Packet(command, body).ToBytes();
             OnReceived(frame, 0, frame.Length);
         }

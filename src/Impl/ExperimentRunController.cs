@@ -195,7 +195,7 @@ namespace PellaRa.LineGene.Services.Impl
             }
 
             StartRunProtocol protStart = InstEx.CreateProtocol<StartRunProtocol>();
-            protStage.IsTubeMode = program.IsTubeMode;
+            protStart.IsTubeMode = program.IsTubeMode;
             protStart.Execute();
 
             Context.Instrument.ReadRunMinutes();

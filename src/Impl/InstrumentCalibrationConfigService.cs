@@ -108,6 +108,7 @@ namespace PellaRa.LineGene.Services.Impl
 				}
 				catch (Exception)
 				{
+					b = false;
 				}
 			}
 			if (b)

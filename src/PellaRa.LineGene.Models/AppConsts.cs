@@ -25,7 +25,7 @@ namespace PellaRa.LineGene.Models
         /// <summary>
         /// Instrument generation; from 4 on no PMT sensitivity scaling is applied.
         /// </summary>
-        public const int InstrumentVersion = 4;
+        public const int InstrumentVersion = 3;
 
         /// <summary>
         /// Start temperature of a melt ramp that has no step before it.

@@ -1,0 +1,510 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using PellaRa.LineGene.Communications;
+using PellaRa.LineGene.Communications.Protocols;
+using PellaRa.LineGene.Models;
+using PellaRa.LineGene.Services.ExperimentEditHelpers;
+using PellaRa.LineGene.Services.Impl;
+using PellaRa.LineGene.Stubs;
+using Xunit;
+
+namespace PellaRa.LineGene.Services.Tests
+{
+    /// <summary>
+    /// The stand-in handed in as a caller does, connected; Dispose closes it and waits for the runs
+    /// started through Start.
+    /// </summary>
+    internal sealed class Bench : IDisposable
+    {
+        public readonly SimulatedInstrument Sim;
+        public readonly GenericInstrument Inst;
+        private readonly List<Task> _runs = new List<Task>();
+
+        public Bench(string serialNo = "LGQ960400001", int tick = 1)
+        {
+            TestEnvironment.Ensure();
+            Sim = new SimulatedInstrument { SerialNo = serialNo, TickMilliseconds = tick };
+            Inst = new GenericInstrument(Sim);
+            PcrInstrument.Current = Inst;
+            Assert.True(Inst.Connect(InstrumentAddress.CreateSerialAddress("SIM")));
+        }
+
+        public IExperimentRunController Prepare(Experiment exper)
+        {
+            var result = exper.PrepareRunAndValidate(Inst);
+            Assert.True(result.CanRun, string.Join(";", result.Messages ?? new string[0]));
+            return Inst.CreateController(exper);
+        }
+
+        public Task Start(IExperimentRunController controller)
+        {
+            var run = Task.Run(() => controller.Run());
+            _runs.Add(run);
+            return run;
+        }
+
+        /// <summary>
+        /// Runs the experiment to its end and returns its controller.
+        /// </summary>
+        public IExperimentRunController Run(Experiment exper)
+        {
+            var controller = Prepare(exper);
+            Finish(Start(controller));
+            return controller;
+        }
+
+        public static void Finish(Task run)
+        {
+            Assert.True(run.Wait(20000), "the run did not end");
+        }
+
+        public void Dispose()
+        {
+            Inst.Close();
+            Task.WaitAll(_runs.ToArray(), 20000);
+        }
+
+        public static void WaitFor(Func<bool> condition, int milliseconds = 10000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.ElapsedMilliseconds < milliseconds, "timed out");
+                Thread.Sleep(5);
+            }
+        }
+
+        public static int Count(Experiment exper, Func<RawFlrData, bool> filter = null)
+        {
+            lock (exper.RawData.SyncObj)
+            {
+                return exper.RawData.Count(filter ?? (x => true));
+            }
+        }
+
+        /// <summary>
+        /// An absolute experiment of part 6 with a short program and one Unknown in well A1.
+        /// </summary>
+        public static Experiment Absolute(int cycles, bool withMelt = false)
+        {
+            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Absolute, PlateType.Pt96);
+            exper.Run_Program.Stages.First(x => x.StageType == RunStageType.Quantification).CycleCount = cycles;
+            if (withMelt)
+            {
+                var melt = exper.CreateRunStage(RunStageType.Melt);
+                melt.Steps[1].TargetTemp = 80;
+                melt.Steps[2].TargetTemp = 90;
+                melt.Steps[2].StepTemp = 1;
+                exper.Run_Program.Stages.Add(melt);
+            }
+            AddTask(exper, 0, exper.Detector_Collection[0], AssayTaskType.Unknown);
+            return exper;
+        }
+
+        public static void AddTask(Experiment exper, int well, Detector detector, AssayTaskType taskType)
+        {
+            var task = new DetectorTask();
+            task.AddAssayTask(detector.Assays[0], taskType);
+            exper.Plate.Wells[well].Tasks.Add(task);
+        }
+    }
+
+    public class InstrumentRunTests
+    {
+        private static string NotConnected
+        {
+            get { return I18nHelper.GetMessage("RunSettingControl.StartRunCheckResult.NotConnectInstrument"); }
+        }
+
+        [Fact]
+        public void Find_connect_with_the_handshake_and_close()
+        {
+            // No serial port answers here: the search tries what the system lists and finds
+            // nothing; it is cancelled soon so that ports without a device do not hold it.
+            var found = new List<string>();
+            var cancel = new CancelEventArgs();
+            using (new Timer(_ => cancel.Cancel = true, null, 300, Timeout.Infinite))
+            {
+                PcrInstrument.EnumInstrument((serialNo, port) => found.Add(serialNo), cancel);
+            }
+            Assert.Empty(found);
+
+            using (var bench = new Bench())
+            {
+                var inst = bench.Inst;
+                Assert.True(inst.IsConnected);
+                Assert.True(inst.IsInstrumentConnected());
+                Assert.False(inst.IsBusy);
+                Assert.Equal("SIM", inst.ConnectedAddress.PortName);
+                Assert.Equal("LGQ960400001", inst.SerialNo);
+                Assert.Equal(bench.Sim.FirmwareVersion, inst.FirmwareVersion);
+                Assert.True(inst.PlateType.AreEqual(PlateType.Pt96));
+                Assert.Equal(4, inst.ChannelCount);
+
+                // Firmware that reports no channel count: the 7th character of the serial number.
+                bench.Sim.ChannelCount = 0;
+                bench.Sim.SerialNo = "LGQ960200001";
+                Assert.True(inst.Connect(InstrumentAddress.CreateSerialAddress("SIM")));
+                Assert.Equal(2, inst.ChannelCount);
+
+                // An instrument that does not answer the handshake is not connected.
+                bench.Sim.IsSilent = true;
+                bench.Sim.ReadTimeoutMillseconds = 200;
+                Assert.False(inst.Connect(InstrumentAddress.CreateSerialAddress("SIM")));
+                Assert.False(inst.IsConnected);
+
+                bench.Sim.IsSilent = false;
+                Assert.True(inst.Connect(InstrumentAddress.CreateSerialAddress("SIM")));
+                inst.Close();
+                Assert.False(inst.IsConnected);
+                Assert.False(bench.Sim.IsOpen);
+            }
+        }
+
+        [Fact]
+        public void Identity_and_parameters_are_set_and_read_back()
+        {
+            using (var bench = new Bench())
+            {
+                var inst = bench.Inst;
+                var sim = bench.Sim;
+                inst.SetSerialNo("LGQ960400077");
+                Assert.Equal("LGQ960400077", sim.SerialNo);
+                Assert.Equal("LGQ960400077", inst.ReadSerialNo());
+
+                var pmt = new PMTInfoCollection { new PMTInfo { Sensitivity = 120.5 }, new PMTInfo { Sensitivity = 90 } };
+                inst.SetPMTInfo(pmt);
+                Assert.Equal(new[] { 120.5, 90 }, sim.PMT.Select(x => x.Sensitivity));
+                Assert.Equal(new[] { 120.5, 90 }, inst.ReadPMTInfo().Select(x => x.Sensitivity));
+
+                var currents = new CurrentCollection { 31, 32, 33 };
+                inst.SetCurrentInfo(currents);
+                Assert.Equal(currents, sim.Currents);
+                Assert.Equal(currents, inst.ReadCurrentInfo());
+
+                var proportions = new ProportionCollection { 1.25, 0.8 };
+                inst.SetProportion(proportions);
+                Assert.Equal(proportions, sim.Proportions);
+                Assert.Equal(proportions, inst.ReadPRTInfo());
+                Assert.Equal(proportions, inst.PRT);
+
+                inst.SetChannelGain(new byte[] { 3, 4, 6, 7 });
+                Assert.Equal(new byte[] { 3, 4, 6, 7 }, sim.ChannelGains.Take(4));
+
+                sim.RunMinutes = 42;
+                Assert.Equal(42, inst.ReadRunMinutes());
+                inst.ResetRunTime();
+                Assert.Equal(0, sim.RunMinutes);
+                Assert.Equal(0, inst.HasRunMinutes);
+
+                inst.OpenCover();
+                Assert.True(sim.IsCoverOpen);
+
+                int[,] origins = null;
+                inst.AdjustXAxis(new byte[] { 0, 2 }, result => origins = result);
+                Bench.WaitFor(() => origins != null);
+                Assert.Equal(sim.XOrigins[2], origins[2, 0]);
+                inst.AdjustYAxis();
+                Assert.Equal((char)ProtocolTypes.AdjustYAxis, sim.Requests.Last().Command);
+
+                sim.NeedDry = true;
+                Assert.True(inst.IsNeedDry());
+                bool dried = false;
+                inst.SendDry(() => dried = true);
+                sim.EndDrying();
+                Bench.WaitFor(() => dried);
+                Assert.False(inst.IsNeedDry());
+
+                // Not connected: every call is refused with the message the caller shows.
+                inst.Close();
+                Assert.Equal(NotConnected, Assert.ThrowsAny<Exception>(() => inst.ReadSerialNo()).Message);
+                Assert.Equal(NotConnected, Assert.ThrowsAny<Exception>(() => inst.OpenCover()).Message);
+            }
+        }
+
+        [Fact]
+        public void An_experiment_runs_to_the_end_with_its_data_runtime_and_run_log()
+        {
+            using (var bench = new Bench(tick: 5))
+            {
+                UserManager.Instance.DefaultAdmin();
+                UserManager.Instance.Login("admin", "123456");
+                var sim = bench.Sim;
+                sim.TemplateAmounts[0] = 1e5;
+                sim.PMT[0].Sensitivity = 200;
+                var exper = Bench.Absolute(8, true);
+                exper.Run_Program.IsTubeMode = true;
+                exper.Run_Program.TubeVolume = 25;
+                var controller = bench.Prepare(exper);
+                int sent = sim.Requests.Count;
+
+                string name = exper.Experiment_Property.Name;
+                OperatorLogManager.Instance.AddPrcRunLog(name);
+                var run = bench.Start(controller);
+                bool busy = false;
+                int remaining = 0;
+                Bench.WaitFor(() =>
+                {
+                    busy |= bench.Inst.IsBusy;
+                    remaining = Math.Max(remaining, exper.RuntimeInfo.LeaveRunSeconds);
+                    return run.IsCompleted;
+                });
+                Bench.Finish(run);
+                OperatorLogManager.Instance.UpdatePrcRunLog();
+                Assert.True(busy);
+                Assert.True(remaining > 0);
+                Assert.True(exper.RuntimeInfo.RunSeconds > 0);
+                Assert.NotEmpty(exper.RunInfo.Temps);
+
+                Assert.Equal(ExperimentStopReason.Completed, controller.Context.StopReason);
+                Assert.Equal(RunStatus.Stopped, exper.RunState);
+                Assert.False(bench.Inst.IsBusy);
+
+                // Stop, PMT, light and gains, alarm, cover or tube volume, five stage commands
+                // (final, PCR, and the melt split in three), start, run time.
+                Assert.Equal("EPLAHSSSSSBR", new string(sim.Requests.Skip(sent).Select(x => x.Command).ToArray()));
+                var alarm = BuzzerAlarmSettingHelper.ReadAlarmSetting();
+                Assert.Equal(alarm.IsAlarmEnabled, sim.IsAlarmEnabled);
+                Assert.Equal(alarm.AlarmSeconds, sim.AlarmSeconds);
+                Assert.Equal(exper.Run_Program.CoverTemp, sim.CoverTemp);
+                Assert.Equal(25, sim.TubeVolume);
+                Assert.True(sim.IsTubeMode);
+                Assert.Equal(1, sim.ScanMask);
+
+                // 8 PCR cycles and the melt from 80 to 90 in steps of 1.
+                Assert.Equal(8, Bench.Count(exper, x => x.StageIndex == 1));
+                Assert.Equal(11, Bench.Count(exper, x => x.StageIndex == 2));
+                // A PMT sensitivity of 200 halves the readings.
+                Assert.Equal(sim.BackgroundIntensity / 2, exper.RawData[0].RawIntensities[0][1]);
+                // The amplifying well is smoothed; the raw values are kept.
+                Assert.Contains(exper.RawData.Take(8), x => x.Intensities[0][0] != x.RawIntensities[0][0]);
+                Assert.True(exper.RawData[7].RawIntensities[0][0] > exper.RawData[0].RawIntensities[0][0]);
+
+                var log = OperatorLogManager.Instance.QueryLog().Last(x => x.OperatorType == (int)OperatorType.ExperRun);
+                Assert.StartsWith(name, log.OperatorItem);
+                Assert.False(string.IsNullOrEmpty(log.EndTime));
+            }
+        }
+
+        [Fact]
+        public void While_it_runs_cycles_are_added_and_removed_a_stage_skipped_and_the_run_stopped()
+        {
+            using (var bench = new Bench(tick: 15))
+            {
+                var exper = Bench.Absolute(20, true);
+                exper.Run_Program.Stages[2].Steps[2].StepTemp = 0.2;
+                var controller = bench.Prepare(exper);
+                var run = bench.Start(controller);
+                Bench.WaitFor(() => Bench.Count(exper, x => x.StageIndex == 1) > 0);
+
+                controller.PlusCycle();
+                controller.PlusCycle();
+                controller.MinusCycle();
+                Bench.WaitFor(() => exper.RunInfo.Program.Stages[1].CycleCount == 21);
+                controller.SendRemTime();
+                Assert.True(bench.Sim.RemainingSeconds > 0);
+
+                controller.SkipCurrentRunStage();
+                Bench.WaitFor(() => Bench.Count(exper, x => x.StageIndex == 2) > 0);
+                Assert.True(Bench.Count(exper, x => x.StageIndex == 1) < 21);
+
+                controller.Stop(ExperimentStopReason.UserStop);
+                Assert.Equal(ExperimentStopReason.UserStop, controller.Context.StopReason);
+                Assert.Equal(RunStatus.Stopped, exper.RunState);
+                Assert.Equal(I18nHelper.GetMessage("ExperimentStopReason.UserStop"), exper.RunInfo.Message);
+                Assert.True(Bench.Count(exper, x => x.StageIndex == 2) < 51);
+                Bench.Finish(run);
+                Assert.False(bench.Sim.IsRunning);
+            }
+        }
+
+        [Fact]
+        public void A_fatal_fault_stops_the_run_and_a_warning_does_not()
+        {
+            using (var bench = new Bench(tick: 10))
+            {
+                var exper = Bench.Absolute(40);
+                var second = exper.CreateDetectorNew();
+                second.Assays.Add(exper.CreateAssayWithDye(exper.Dye_Collection.First(x => x.Channel == 2)));
+                exper.Detector_Collection.Add(second);
+                Bench.AddTask(exper, 1, second, AssayTaskType.Unknown);
+                var controller = bench.Prepare(exper);
+                var run = bench.Start(controller);
+                Bench.WaitFor(() => Bench.Count(exper) >= 2);
+
+                bench.Sim.RaiseFault(InstrumentFaltType.LAST_SCAN_TIMEOUT);
+                Bench.WaitFor(() => controller.Context.Falt == InstrumentFaltType.LAST_SCAN_TIMEOUT);
+                Assert.True(controller.Context.IsRunning);
+
+                bench.Sim.RaiseFault(InstrumentFaltType.EMERGENCY_STOP);
+                Bench.Finish(run);
+                Assert.Equal(ExperimentStopReason.InstrumentFalt, controller.Context.StopReason);
+                Assert.Equal(InstrumentFaltType.EMERGENCY_STOP, controller.Context.Falt);
+                Assert.Equal(I18nHelper.GetMessage("ExperimentStopReason.InstrumentFalt"), exper.RunInfo.Message);
+                Assert.True(Bench.Count(exper) < 40);
+                Assert.False(bench.Sim.IsRunning);
+
+                // A run cut inside a cycle: every channel that misses the last cycle is patched
+                // from the two cycles before, not only those before the first one that came.
+                var last = exper.RawData.Last();
+                last.Intensities[1][0] = 0;
+                new ReceivedFluorescenceSerive(controller.Context).PatchLastCycleIntensities();
+                var before = exper.RawData[exper.RawData.Count - 2].Intensities[1][0];
+                var beforeThat = exper.RawData[exper.RawData.Count - 3].Intensities[1][0];
+                Assert.Equal(before + (before - beforeThat) / 2, last.Intensities[1][0]);
+            }
+        }
+
+        [Fact]
+        public void An_instrument_that_falls_silent_ends_the_run_as_a_communication_stop()
+        {
+            using (var bench = new Bench(tick: 10))
+            {
+                var exper = Bench.Absolute(40);
+                var controller = bench.Prepare(exper);
+                var run = bench.Start(controller);
+                Bench.WaitFor(() => Bench.Count(exper) > 0);
+                // The guard task resends the handshake after about 8 silent seconds; unanswered,
+                // it closes the link.
+                bench.Sim.ReadTimeoutMillseconds = 300;
+                int sent = bench.Sim.Requests.Count;
+                bench.Sim.IsSilent = true;
+                Bench.Finish(run);
+
+                Assert.Equal(ExperimentStopReason.Communication, controller.Context.StopReason);
+                Assert.Equal(RunStatus.Stopped, exper.RunState);
+                Assert.False(bench.Inst.IsConnected);
+                Assert.Contains(bench.Sim.Requests.Skip(sent), x => x.Command == (char)ProtocolTypes.Connect);
+
+                // Not connected any more: a new run stops at once.
+                controller = bench.Inst.CreateController(exper);
+                controller.Run();
+                Assert.Equal(ExperimentStopReason.Communication, controller.Context.StopReason);
+                Assert.Equal(RunStatus.Stopped, exper.RunState);
+            }
+        }
+
+        [Fact]
+        public void Calibration_runs_save_their_files_and_a_later_run_applies_them()
+        {
+            using (var bench = new Bench("LGQ960400004"))
+            {
+                var sim = bench.Sim;
+                string serialNo = sim.SerialNo;
+                var service = ServiceHelper.GetInstrumentCalibrationConfigService();
+                string notMeasured = I18nHelper.GetMessage("Calibration.NotMeasured");
+                Assert.All(service.GetConfigInfos(serialNo), x => Assert.Equal(notMeasured, x.Value));
+
+                // Every well empty: the background of the plate.
+                var baseline = ExperimentEditor.CreateBaselineMeasurementExperiment(PlateType.Pt96);
+                Assert.Equal(ExperimentStopReason.Completed, bench.Run(baseline).Context.StopReason);
+
+                // A dye in A1 (at its plateau from the start), water in A2.
+                sim.TemplateAmounts[0] = 1e20;
+                foreach (var crosstalk in new[] { ExperimentEditor.CreateCrosstalkCorrectionParameterMeasurementExperiment(PlateType.Pt96), ExperimentEditor.CreateCrosstalkGainParameterMeasurementExperiment(PlateType.Pt96) })
+                {
+                    Bench.AddTask(crosstalk, 0, crosstalk.Detector_Collection[0], AssayTaskType.Unknown);
+                    Bench.AddTask(crosstalk, 1, crosstalk.Detector_Collection[0], AssayTaskType.Negative);
+                    Assert.Equal(ExperimentStopReason.Completed, bench.Run(crosstalk).Context.StopReason);
+                }
+
+                var reference = ExperimentEditor.CreateReferenceGainMeasurementExperiment(PlateType.Pt96);
+                reference.Detector_Collection.Add(reference.CreateDetector());
+                Bench.AddTask(reference, 0, reference.Detector_Collection[0], AssayTaskType.Unknown);
+                Assert.Equal(ExperimentStopReason.Completed, bench.Run(reference).Context.StopReason);
+
+                // The dyes of the four channels sit in A2 to A5; A1 is empty now.
+                for (int well = 0; well <= 4; well++)
+                {
+                    sim.TemplateAmounts[well] = well == 0 ? 0 : 1e20;
+                }
+                var proportion = ExperimentEditor.CreateProportionMeasurementExperiment(PlateType.Pt96);
+                Assert.Equal(ExperimentStopReason.Completed, bench.Run(proportion).Context.StopReason);
+
+                Assert.Contains(serialNo, service.GetSerialNos());
+                Assert.All(service.GetConfigInfos(serialNo), x => Assert.NotEqual(notMeasured, x.Value));
+                string path = ProportionMeasureHelper.GetProportionPath(serialNo);
+                for (int channel = 0; channel < 4; channel++)
+                {
+                    // The stand-in reads at gear 1 only, so every ratio is 1.
+                    var ratios = ProportionMeasureHelper.GetProportionConfig(path, channel);
+                    Assert.Equal(new[] { 1.0, 1, 1, 1 }, new[] { ratios.P1, ratios.P2, ratios.P3, ratios.P4 });
+                }
+
+                // A later run subtracts the measured background: an empty well reads 0.
+                var later = Bench.Absolute(5);
+                bench.Run(later);
+                Assert.NotNull(later.Baseline);
+                Assert.Equal(0, later.RawData[0].RawIntensities[0][10]);
+
+                // A baseline file that cannot be read counts as not measured.
+                File.WriteAllText(Path.Combine(AppHelper.Config.GetConfigDir(), serialNo, "baseline.bfcp"), "not a baseline");
+                Assert.Equal(notMeasured, service.GetConfigInfos(serialNo).First().Value);
+            }
+        }
+
+        [Fact]
+        public void An_experiment_file_is_sent_and_users_are_synchronised()
+        {
+            using (var bench = new Bench())
+            {
+                var sim = bench.Sim;
+                var exper = Bench.Absolute(5);
+                var controller = bench.Prepare(exper);
+                string path = Path.Combine(AppHelper.Config.GetTempDir(), TestEnvironment.NewName("send") + I18nHelper.GetMessage("PcrFileExt.Experiment"));
+                ExperimentFileHelper.GetFile(path).Save(exper);
+                controller.SendExperiment(path);
+                Assert.Equal(File.ReadAllBytes(path), sim.ExperimentFiles.Single());
+
+                // A garbled packet echo fails the transfer.
+                sim.GarblesPacketNumbers = true;
+                var ex = Assert.Throws<ApplicationException>(() => controller.SendExperiment(path));
+                Assert.Equal(I18nHelper.GetMessage("FirmwareUpgrade.InvalidInstrument"), ex.Message);
+                Assert.Single(sim.ExperimentFiles);
+
+                // Local users go to the instrument with their permission numbers; the instrument's
+                // users are added locally.
+                var users = UserManager.Instance;
+                users.DefaultAdmin();
+                users.Login("admin", "123456");
+                string instrumentUser = TestEnvironment.NewName("inst");
+                sim.Users.Add(new AppUser { UserName = instrumentUser, PassWord = "pw", UserType = 2, Permission = ((int)(PermissionItems.None | PermissionItems.Experiment)).ToString() });
+                Assert.Equal(UpperLoginResult.Success, controller.LoginUser());
+                Assert.Equal(((int)(PermissionItems.Experiment | PermissionItems.DataExport | PermissionItems.Log | PermissionItems.System)).ToString(), sim.Users.Single(x => x.UserName == "admin").Permission);
+                var added = users.QueryUser(new AppUserCondQuery { UserName = instrumentUser, HasCondition = true }).Single();
+                Assert.Equal(PermissionItems.Experiment.ToString(), added.Permission);
+
+                // An experiment of another plate is refused; without the link the login fails.
+                Assert.NotEqual(UpperLoginResult.Success, bench.Inst.CreateController(ExperimentEditor.CreateExperiment(ExperimentType.Absolute, PlateType.Pt48)).LoginUser());
+                bench.Inst.Close();
+                Assert.Equal(UpperLoginResult.ComFail, controller.LoginUser());
+            }
+        }
+
+        [Fact]
+        public void A_firmware_upgrade_on_a_port_that_cannot_open_ends_with_an_error()
+        {
+            using (var bench = new Bench())
+            {
+                string image = Path.Combine(AppHelper.Config.GetTempDir(), TestEnvironment.NewName("fw") + ".bin");
+                File.WriteAllBytes(image, new byte[1025]);
+                var upgrade = new FirmwareUpgradeService("/dev/linegene-no-such-port", image);
+                upgrade.Upgrade();
+
+                // The instrument link is closed first, since the upgrade takes the port.
+                Assert.False(bench.Inst.IsConnected);
+                Assert.True(upgrade.IsFinished);
+                Assert.False(upgrade.IsUpgradeSuccess);
+                Assert.NotNull(upgrade.Error);
+                Assert.Equal(1, upgrade.Progress);
+                upgrade.AbortUpgrade();
+            }
+        }
+    }
+}

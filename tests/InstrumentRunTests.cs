@@ -419,10 +419,10 @@ namespace PellaRa.LineGene.Services.Tests
                 Bench.AddTask(reference, 0, reference.Detector_Collection[0], AssayTaskType.Unknown);
                 Assert.Equal(ExperimentStopReason.Completed, bench.Run(reference).Context.StopReason);
 
-                // The dyes of the four channels sit in A2 to A5; A1 is empty now.
-                for (int well = 0; well <= 4; well++)
+                // The dyes of the four channels sit in A1 to A4.
+                for (int well = 0; well < 4; well++)
                 {
-                    sim.TemplateAmounts[well] = well == 0 ? 0 : 1e20;
+                    sim.TemplateAmounts[well] = 1e20;
                 }
                 var proportion = ExperimentEditor.CreateProportionMeasurementExperiment(PlateType.Pt96);
                 Assert.Equal(ExperimentStopReason.Completed, bench.Run(proportion).Context.StopReason);

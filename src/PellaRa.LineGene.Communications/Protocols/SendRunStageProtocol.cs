@@ -30,8 +30,6 @@ namespace PellaRa.LineGene.Communications.Protocols
 
         public bool IsFastMode { get; set; }
 
-        public bool IsTubeMode { get; set; }
-
         protected override void WriteRequest(BodyWriter body)
         {
             if (RunStage == null || RunStage.Steps == null)
@@ -43,7 +41,7 @@ namespace PellaRa.LineGene.Communications.Protocols
                 .Byte(RunStage.BeginStepIndex)
                 .Byte((int)RunStage.RunMode)
                 .UInt16(RunStage.CycleCount)
-                .Byte((IsFastMode ? 1 : 0) | (IsTubeMode ? 2 : 0))
+                .Byte(IsFastMode ? 1 : 0)
                 .Int16(preTemp)
                 .Byte(RunStage.Steps.Count);
             foreach (RunStep step in RunStage.Steps)

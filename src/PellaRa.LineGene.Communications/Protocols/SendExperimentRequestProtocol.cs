@@ -1,25 +1,10 @@
 namespace PellaRa.LineGene.Communications.Protocols
 {
     /// <summary>
-    /// Asks to start a experiment file upload. Request: file length (4 bytes, big-endian). Reply: 1 ready, 0 not
-    /// ready.
+    /// Asks to start an experiment file upload.
     /// </summary>
-    public class SendExperimentRequestProtocol : ProtocolBase
+    public class SendExperimentRequestProtocol : TransferRequestProtocol
     {
         protected override ProtocolTypes Command { get { return ProtocolTypes.SendExperimentRequest; } }
-
-        public byte[] fileLenth { get; set; }
-
-        public int callbackResult { get; private set; }
-
-        protected override void WriteRequest(BodyWriter body)
-        {
-            body.Bytes(Number4(fileLenth, "fileLenth"));
-        }
-
-        protected override void ReadReply(BodyReader reply)
-        {
-            callbackResult = reply.Byte();
-        }
     }
 }

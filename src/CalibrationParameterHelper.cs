@@ -104,30 +104,30 @@ namespace PellaRa.LineGene.Services
                                 //拆分导入，获取增益文件
                                 if (pathList.Last() == "basegain.ini")
                                 {
-                                    string folderFromUnZip = @"C:\Gain";
+                                    string folderFromUnZip = Path.Combine(Path.GetTempPath(), "Gain");
                                     Directory.CreateDirectory(folderFromUnZip);
                                     UnZip(filePath, folderFromUnZip);
-                                    GainSettingConfig.SetGainConfig(folderFromUnZip + @"\basegain.ini");//设置增益
+                                    GainSettingConfig.SetGainConfig(Path.Combine(folderFromUnZip, "basegain.ini"));//设置增益
                                     if (!String.IsNullOrEmpty(GainSettingConfig.SerialNo))
                                     {
                                         if (IsFolderName(GainSettingConfig.SerialNo))
                                         {
-                                            if (!File.Exists(AppHelper.Config.GetConfigDir() + @"\" + GainSettingConfig.SerialNo))
+                                            if (!File.Exists(Path.Combine(AppHelper.Config.GetConfigDir(), GainSettingConfig.SerialNo)))
                                             {
-                                                Directory.CreateDirectory(AppHelper.Config.GetConfigDir() + @"\" + GainSettingConfig.SerialNo);
+                                                Directory.CreateDirectory(Path.Combine(AppHelper.Config.GetConfigDir(), GainSettingConfig.SerialNo));
                                             }
-                                            File.Copy(@folderFromUnZip + @"\basegain.ini", AppHelper.Config.GetConfigDir() + @"\" + GainSettingConfig.SerialNo + @"\basegain.ini", true);
+                                            File.Copy(Path.Combine(folderFromUnZip, "basegain.ini"), Path.Combine(AppHelper.Config.GetConfigDir(), GainSettingConfig.SerialNo, "basegain.ini"), true);
                                         }
                                     }
                                     else if (pathList.Count > 1 && IsFolderName(pathList[pathList.Count - 2]))
                                     {
                                         //直接取解压增益文件夹的上一级文件夹作为序列号文件夹
-                                        string foldertoUnZip = AppHelper.Config.GetConfigDir() + @"\" + pathList[pathList.Count - 2];
+                                        string foldertoUnZip = Path.Combine(AppHelper.Config.GetConfigDir(), pathList[pathList.Count - 2]);
                                         if (!File.Exists(foldertoUnZip))
                                         {
                                             Directory.CreateDirectory(foldertoUnZip);
                                         }
-                                        File.Copy(@folderFromUnZip + @"\basegain.ini", foldertoUnZip + @"\basegain.ini", true);
+                                        File.Copy(Path.Combine(folderFromUnZip, "basegain.ini"), Path.Combine(foldertoUnZip, "basegain.ini"), true);
                                     }
                                     DirectoryInfo dir = new DirectoryInfo(folderFromUnZip);
                                     dir.Delete(true);//增益解压完成后，把解压的文件夹删除

@@ -72,7 +72,7 @@ namespace PellaRa.LineGene.Services.Tests
         }
 
         /// <summary>
-        /// A relative run: target detector T and endogenous control R (both on the first dye),
+        /// A relative run: target detector T (first dye) and endogenous control R (second dye),
         /// two wells of each per sample; copies of T per sample as given, 1e5 of R everywhere.
         /// The first sample is the reference sample.
         /// </summary>
@@ -82,6 +82,7 @@ namespace PellaRa.LineGene.Services.Tests
             var target = exper.Detector_Collection[0];
             var control = exper.CreateDetector();
             control.IsEndogenousControl = true;
+            control.Assays[0].Dye = exper.Dye_Collection[1];
             exper.Detector_Collection.Add(control);
             exper.Experiment_Property.Properties.Set("ReferenceSampleId", samples[0].Item1);
             var amounts = new double[96];
@@ -95,6 +96,30 @@ namespace PellaRa.LineGene.Services.Tests
                 }
             }
             return Run(exper, amounts);
+        }
+
+        /// <summary>
+        /// The relative run made multiplex: each sample's control moves into the sample's two
+        /// target wells, with the reads of its own wells on the second dye.
+        /// </summary>
+        public static Experiment Multiplex(Experiment exper)
+        {
+            var control = exper.Detector_Collection[1].Assays[0];
+            for (int well = 0; exper.Plate.Wells[well].SampleId != null; well += 4)
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    foreach (var read in exper.RawData)
+                    {
+                        read.Intensities[1][well + i] = read.Intensities[1][well + 2 + i];
+                        read.RawIntensities[1][well + i] = read.RawIntensities[1][well + 2 + i];
+                    }
+                    exper.Plate.Wells[well + i].Tasks.AddAssayTask(control, AssayTaskType.Unknown, 0);
+                    exper.Plate.Wells[well + 2 + i].Tasks.Clear();
+                    exper.Plate.Wells[well + 2 + i].SampleId = null;
+                }
+            }
+            return exper;
         }
 
         public static Experiment New(ExperimentType type)
@@ -470,6 +495,7 @@ namespace PellaRa.LineGene.Services.Tests
             var custom1 = exper.Report.Custom1Items.Where(x => x.SampleId != "NTC").OrderBy(x => x.SampleId).ToArray();
             Assert.Empty(exper.Report.Custom1Items.Single(x => x.SampleId == "NTC").AqAssays);
             Assert.Equal(new[] { "Std0", "Std1", "Std2", "Std3", "U1", "U2" }, custom1.Select(x => x.SampleId));
+            Assert.All(custom1, x => Assert.Single(x.AqAssays));
             Assert.Equal(Custom1ReportHelper.EncodeAqAssayTitle(exper.Detector_Collection[0].Name, exper.Dye_Collection[0].Name), custom1[0].AqAssays.Single().Title);
             Assert.Equal(new[] { AqResultConclusion.None, AqResultConclusion.Negative, AqResultConclusion.Positive, AqResultConclusion.Positive },
                 custom1.Take(4).Select(x => x.AqAssays.Single().Conclusion).ToArray());
@@ -537,8 +563,8 @@ namespace PellaRa.LineGene.Services.Tests
         [Fact]
         public void A_gene_study_merges_relative_runs_refuses_unfit_ones_and_is_saved_and_opened()
         {
-            var first = AnalysisRuns.Relative(Tuple.Create("S1", 1e4), Tuple.Create("S2", 4e4));
-            var second = AnalysisRuns.Relative(Tuple.Create("S1", 1e4), Tuple.Create("S3", 2.5e3));
+            var first = AnalysisRuns.Multiplex(AnalysisRuns.Relative(Tuple.Create("S1", 1e4), Tuple.Create("S2", 4e4)));
+            var second = AnalysisRuns.Multiplex(AnalysisRuns.Relative(Tuple.Create("S1", 1e4), Tuple.Create("S3", 2.5e3)));
             _service.AutoAnalyze(first);
             _service.AutoAnalyze(second);
             var study = GeneStudyHelper.CreateStudy();
@@ -563,7 +589,7 @@ namespace PellaRa.LineGene.Services.Tests
 
             study.Experiments.Add(new GeneStudyExperiment("b.lgq", second));
             GeneStudyAnalyzer.Analyze(study);
-            Assert.Equal(16, study.MergedExperiment.Wells.Count);
+            Assert.Equal(8, study.MergedExperiment.Wells.Count);
             var results = study.RqResult.SdResults;
             Assert.Equal(0, results.Single(x => x.SampleId == "S1").DeltaDeltaCt, 6);
             Assert.InRange(results.Single(x => x.SampleId == "S2").DeltaDeltaCt, -2.1, -1.9);
@@ -574,7 +600,7 @@ namespace PellaRa.LineGene.Services.Tests
             GeneStudyFileHelper.Save(path, study);
             var opened = RecentOpenExperHelper.OpenStudy(path);
             Assert.Equal(study.StudyName, opened.StudyName);
-            Assert.Equal(16, opened.MergedExperiment.Wells.Count);
+            Assert.Equal(8, opened.MergedExperiment.Wells.Count);
             Assert.Equal(3, opened.RqResult.SdResults.Count);
             Assert.Contains(RecentOpenExperHelper.GetRecentOpenExperItems(0), x => x.FilePath == path);
             Assert.Throws<FileNotFoundException>(() => GeneStudyFileHelper.Load(path + ".missing"));

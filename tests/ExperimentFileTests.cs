@@ -168,8 +168,6 @@ namespace PellaRa.LineGene.Services.Tests
             var config = (GenericUserConfig)AppHelper.UserConfig;
             var archiveDir = Path.Combine(TestEnvironment.WorkRoot, TestEnvironment.NewName("archive"));
             var exper = ExperimentFiles.CreateFinished();
-            ServiceHelper.GetAnalysisService().AutoAnalyze(exper);
-            ExperimentFileHelper.Save(ExperimentFiles.NewPath(PcrExt), exper);
             config.Set("experiment_archived_directory", "");
             Assert.Throws<Exception>(() => ExperimentArchiveService.Archive(exper));
             config.Set("experiment_archived_directory", archiveDir);

@@ -203,10 +203,14 @@ namespace PellaRa.LineGene.Services.Tests
             Assert.Equal(30, curve.Points.Length);
             Assert.InRange(curve.Points.Last().Y, 19000, 20000);
 
-            // Three sheets of an A4_3 template share one portrait A4 page.
-            doc.PaperName = PaperNames.A4_3;
+            // Two sheets of an A4_2 template share one portrait A4 page, the second in its lower half.
+            doc.PaperName = PaperNames.A4_2;
             exper.Report.Setting.PaperName = "A4";
-            Assert.Equal(1, RenderPageCount(new InspectionSheetPrinter(exper, ReportType.Absolute, doc), new Size(827, 1169)));
+            var page = PreviewPageRenderer.RenderPages(new InspectionSheetPrinter(exper, ReportType.Absolute, doc).GetPrintDocument()).Single();
+            Assert.Equal(new Size(827, 1169), page.Size);
+            Assert.Contains(Enumerable.Range(page.Height * 3 / 4, page.Height / 4),
+                y => Enumerable.Range(0, page.Width).Any(x => page.GetPixel(x, y).ToArgb() != Color.White.ToArgb()));
+            page.Dispose();
 
             AppHelper.IsMeltReport = true;
             try
@@ -408,6 +412,7 @@ namespace PellaRa.LineGene.Services.Tests
             Assert.Equal(new[] { "Lang=EN", "ReportType=1", "TemplateDir=" + dir, "File=" + Path.Combine(dir, "default.rpt") }, lines.Take(4));
             var known = File.ReadAllLines(ReportConfigHelper.GetDesignKnownControlFilePath(ReportType.Absolute));
             Assert.Equal(known.Select(x => "Known=" + x), lines.Skip(4));
+            Assert.Equal(known.Distinct(), known);
             var sampleId = ColumnHelper.ColumnSetting.Columns.First(x => x.Name == KnownColumns.SampleId).GetLocalizedName();
             Assert.Contains("Label," + sampleId, known);
             Assert.Contains("DataField," + sampleId, known);

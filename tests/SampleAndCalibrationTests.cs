@@ -137,7 +137,11 @@ namespace PellaRa.LineGene.Services.Tests
             exper.Calibration.Crosstalk.Gains.Add(new ChannelGain(0, 8));
             exper.Calibration.FlrProportion = new CaliFlrProportion { Proportions = Enumerable.Range(0, 16).Select(x => 1 + x / 100.0).ToArray() };
             var zip = NewPath("cali") + I18nHelper.GetMessage("CalibrationZipFileExt");
+            var gainFile = Path.Combine(AppHelper.Config.GetConfigDir(), serial, "basegain.ini");
+            Directory.CreateDirectory(Path.GetDirectoryName(gainFile));
+            File.WriteAllText(gainFile, "MaxGainNum=8");
             CalibrationParameterHelper.ExportCalibrationParameters(zip, exper);
+            File.Delete(gainFile);
 
             // Files measured on the instrument: a baseline and a reference gain.
             var properties = new StringProperties();
@@ -160,10 +164,11 @@ namespace PellaRa.LineGene.Services.Tests
             Assert.Equal(new[] { I18nHelper.GetMessage("Calibration.Measured"), notMeasured, "FAM,HEX", "F1,F3" },
                 service.GetConfigInfos(serial).Select(x => x.Value));
             Assert.Equal(exper.Calibration.FlrProportion.Proportions, AppHelper.ConfigFile.GetFlrProportionFile(serial).Load().Model.Proportions);
+            Assert.Equal("MaxGainNum=8", File.ReadAllText(gainFile));
 
             var folder = Directory.CreateDirectory(NewPath("unzip")).FullName;
             CalibrationParameterHelper.UnZip(zip, folder);
-            Assert.Equal(new[] { "intercross" + ext, "proportion" + ext }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(x => x));
+            Assert.Equal(new[] { "basegain.ini", "intercross" + ext, "proportion" + ext }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(x => x));
         }
 
         [Fact]

@@ -67,6 +67,20 @@ namespace PellaRa.LineGene.Models
                 && (Assay == null ? other.Assay == null : Assay.AreEqual(other.Assay));
         }
 
+        /// <summary>
+        /// Tasks of the same assay and task type are equal, so that replicate wells' tasks collapse.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            var other = obj as AssayTask;
+            return other != null && Assay == other.Assay && TaskType == other.TaskType;
+        }
+
+        public override int GetHashCode()
+        {
+            return (Assay == null ? 0 : Assay.GetHashCode()) ^ (int)TaskType;
+        }
+
         #region Serialize
         protected AssayTask(SerializationInfo info, StreamingContext context)
         {

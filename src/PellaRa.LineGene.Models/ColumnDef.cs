@@ -120,6 +120,20 @@ namespace PellaRa.LineGene.Models
             return other != null && Name == other.Name && DataType == other.DataType && _displayFormat == other._displayFormat;
         }
 
+        /// <summary>
+        /// Columns are known by name, so the column sets of one setting share their columns.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            var other = obj as ColumnDef;
+            return other != null && Name == other.Name;
+        }
+
+        public override int GetHashCode()
+        {
+            return Name == null ? 0 : Name.GetHashCode();
+        }
+
         #region Serialize
         protected ColumnDef(SerializationInfo info, StreamingContext context)
         {

@@ -322,7 +322,7 @@ namespace PellaRa.LineGene.Models
             RunFlrIntensityVersion = 0;
             CaliIntensities = null;
             Analysis.Setting = null;
-            Analysis.Result = null;
+            Analysis.Result = new AnalysisResult();
             Analysis.CtData = null;
             Analysis.IsNeedAnalyzeAgain = false;
             Report.Items?.Clear();

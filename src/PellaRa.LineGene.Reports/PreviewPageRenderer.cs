@@ -39,6 +39,7 @@ namespace PellaRa.LineGene.Reports
                     Size size;
                     Margins margins;
                     GetPageLayout(settings, out size, out margins);
+                    SetPrintableArea(settings, size);
                     var page = new Bitmap(Math.Max(1, size.Width), Math.Max(1, size.Height));
                     page.SetResolution(100, 100);
                     pages.Add(page);
@@ -92,6 +93,19 @@ namespace PellaRa.LineGene.Reports
                 Rectangle bounds = settings.Bounds;
                 size = new Size(bounds.Width + 2 * bounds.X, bounds.Height + 2 * bounds.Y);
                 margins = new Margins(bounds.X, bounds.X, bounds.Y, bounds.Y);
+            }
+        }
+
+        /// <summary>
+        /// Without a printer the printable area is empty (Mono keeps it in a private field); as on
+        /// paper, the whole page is then printable.
+        /// </summary>
+        private static void SetPrintableArea(PageSettings settings, Size size)
+        {
+            FieldInfo field = typeof(PageSettings).GetField("printableArea", BindingFlags.Instance | BindingFlags.NonPublic);
+            if (settings.PrintableArea.IsEmpty && field != null)
+            {
+                field.SetValue(settings, new RectangleF(0, 0, size.Width, size.Height));
             }
         }
 

@@ -35,11 +35,12 @@ namespace PellaRa.LineGene.Algorithms.Commons
         }
 
         /// <summary>
-        /// Mean and SD of the Cts and of the concentrations of the replicate wells; wells without
-        /// a Ct (or concentration) do not count, and 0 stands for none.
+        /// Mean and SD of the Cts and of the concentrations of the replicate wells in the result's
+        /// channel; wells without a Ct (or concentration) do not count, and 0 stands for none.
         /// </summary>
         public static void Calculate(CtScResult scResult, CtWcResult[] wcResults)
         {
+            wcResults = wcResults.Where(x => x.ChannelIndex == scResult.ChannelIndex).ToArray();
             var cts = wcResults.Where(x => x.Ct > 0).Select(x => x.Ct).ToArray();
             var concentrations = wcResults.Where(x => x.Ct > 0 && x.Concentration > 0).Select(x => x.Concentration).ToArray();
             scResult.CtMean = Statistics.Mean(cts);

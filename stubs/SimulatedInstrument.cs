@@ -9,6 +9,12 @@
 // stay at background; a melt step gives a melting curve falling at MeltTemperature), fault packets
 // when RaiseFault is called, and the run-end packet; asked to, it falls silent (IsSilent) or
 // garbles the packet numbers it echoes (GarblesPacketNumbers).
+// A reading scales with the gain and the channel's PMT sensitivity. Baseline and crosstalk gain
+// runs step the gain themselves, three cycles at each gain 1, 2, ...; a proportion run reads each
+// quarter of its cycles at gear 1 to 4, a reading divided by the gear's factor (GearFactors); in
+// other runs a reading too bright for gear 1 (FullScale) is read at the next gear that holds it.
+// A well's dye shows in its channel (DyeChannels, when set), a share of it (CrosstalkShare) in the
+// others.
 //
 // Use it through the program's own seams:
 //     var standIn = new SimulatedInstrument();
@@ -34,6 +40,10 @@ namespace PellaRa.LineGene.Stubs
         const byte Refused = 1, Busy = 2, WrongPlate = 3, NoTransfer = 4, UnknownCommand = 0xFF;
         const int FilePacketSize = 512;
         const double RoomTemp = 25;
+        /// <summary>
+        /// The highest reading of a gear; a brighter one saturates.
+        /// </summary>
+        const double FullScale = 65535;
 
         readonly object _lock = new object();
         readonly PacketDecoder _requests = new PacketDecoder();
@@ -47,7 +57,7 @@ namespace PellaRa.LineGene.Stubs
 
         public SimulatedInstrument()
         {
-            SerialNo = "LGQ96040001";
+            SerialNo = "LGQ960400001";
             FirmwareVersion = "1.0.0";
             InstrumentVersion = AppConsts.InstrumentVersion;
             PlateType = PlateType.Pt96;
@@ -73,6 +83,8 @@ namespace PellaRa.LineGene.Stubs
             SignalIntensity = 20000;
             PlateauCopies = 1e11;
             MeltTemperature = 85;
+            GearFactors = new[] { 1.0, 2, 4, 8 };
+            CrosstalkShare = 0.05;
             TickMilliseconds = 2;
         }
 
@@ -182,6 +194,21 @@ namespace PellaRa.LineGene.Stubs
         /// Copies at which a well is half way to its plateau.
         /// </summary>
         public double PlateauCopies { get; set; }
+
+        /// <summary>
+        /// Channel (0-based) in which each well's dye shows (index = well); null: in every channel.
+        /// </summary>
+        public int[] DyeChannels { get; set; }
+
+        /// <summary>
+        /// Share of a well's signal that shows in the channels other than its dye's.
+        /// </summary>
+        public double CrosstalkShare { get; set; }
+
+        /// <summary>
+        /// Factor per gear 1 to 4: a reading at a gear is the gear-1 reading divided by it.
+        /// </summary>
+        public double[] GearFactors { get; set; }
 
         /// <summary>
         /// Melting temperature of the product: the peak of -dF/dT.
@@ -732,6 +759,15 @@ namespace PellaRa.LineGene.Stubs
                 return product / (product + _owner.PlateauCopies);
             }
 
+            /// <summary>
+            /// Share of a well's signal that shows in a channel.
+            /// </summary>
+            double DyeShare(int well, int channel)
+            {
+                int[] dyes = _owner.DyeChannels;
+                return dyes == null || well >= dyes.Length || dyes[well] == channel ? 1 : _owner.CrosstalkShare;
+            }
+
             void Scan(StageCommand command, int cycle, double temp, Func<int, double> signal)
             {
                 int wells = _owner.PlateType.WellCount;
@@ -741,16 +777,28 @@ namespace PellaRa.LineGene.Stubs
                     {
                         continue;
                     }
-                    byte gain = _owner.ChannelGains[channel];
+                    // Baseline and crosstalk gain runs step the gain: three cycles at each gain 1, 2, ...
+                    bool stepsGain = command.Mode == RunMode.Measure || command.Mode == RunMode.ScanCrosstalkGain;
+                    byte gain = stepsGain ? (byte)(cycle / 3 + 1) : _owner.ChannelGains[channel];
+                    double pmt = channel < _owner.PMT.Count ? _owner.PMT[channel].Sensitivity / 100 : 1;
+                    var values = Enumerable.Range(0, wells).Select(well => (_owner.BackgroundIntensity
+                        + _owner.SignalIntensity * signal(well) * DyeShare(well, channel)) * gain / AppConsts.DefaultGain * pmt).ToArray();
+                    // A proportion run reads each quarter of its cycles at its gear; other runs read
+                    // at the first gear that holds the brightest well.
+                    bool byQuarter = command.Mode == RunMode.ScanFlrProportion;
+                    int gear = byQuarter ? cycle * 4 / CycleCount(command) + 1 : 1;
+                    while (!byQuarter && gear < 4 && values.Max() / _owner.GearFactors[gear - 1] > FullScale)
+                    {
+                        gear++;
+                    }
                     double k = channel < _owner.Proportions.Count ? _owner.Proportions[channel] : 1;
                     var body = new BodyWriter().Byte(command.StageIndex).UInt16(cycle).Byte(channel).Byte(gain)
-                        .Byte(1).Int32((int)Math.Round(k * 1000)).Temp(temp).Temp(temp).Byte(AppConsts.RawFlrCount);
-                    for (int well = 0; well < wells; well++)
+                        .Byte(gear).Int32((int)Math.Round(k * 1000)).Temp(temp).Temp(temp).Byte(AppConsts.RawFlrCount);
+                    foreach (double value in values)
                     {
-                        double value = (_owner.BackgroundIntensity + _owner.SignalIntensity * signal(well)) * gain / AppConsts.DefaultGain;
                         for (int read = 0; read < AppConsts.RawFlrCount; read++)
                         {
-                            body.Int32((int)Math.Round(value));
+                            body.Int32((int)Math.Round(Math.Min(FullScale, value / _owner.GearFactors[gear - 1])));
                         }
                     }
                     Emit(ProtocolTypes.Detection, body.ToArray(), _owner.TickMilliseconds);

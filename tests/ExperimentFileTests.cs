@@ -177,7 +177,7 @@ namespace PellaRa.LineGene.Services.Tests
             var path = ExperimentArchiveService.Archive(exper);
             var end = exper.RunInfo.EndTime;
             Assert.Equal(Path.Combine(archiveDir, end.ToString("yyyy"), end.ToString("yyyyMM"),
-                end.ToString("yyyyMMddHHmmss") + "-LGQ96040001-" + exper.Experiment_Property.Name + I18nHelper.GetMessage("PcrFileExt.Archived")), path);
+                end.ToString("yyyyMMddHHmmss") + "-LGQ960400001-" + exper.Experiment_Property.Name + I18nHelper.GetMessage("PcrFileExt.Archived")), path);
             Assert.Null(exper.Experiment_Property.Properties.Get("IsArchived"));
             var archived = ExperimentFileHelper.Load(path);
             Assert.Equal(bool.TrueString, archived.Experiment_Property.Properties.Get("IsArchived"));

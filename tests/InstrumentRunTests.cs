@@ -280,8 +280,8 @@ namespace PellaRa.LineGene.Services.Tests
                 // 8 PCR cycles and the melt from 80 to 90 in steps of 1.
                 Assert.Equal(8, Bench.Count(exper, x => x.StageIndex == 1));
                 Assert.Equal(11, Bench.Count(exper, x => x.StageIndex == 2));
-                // A PMT sensitivity of 200 halves the readings.
-                Assert.Equal(sim.BackgroundIntensity / 2, exper.RawData[0].RawIntensities[0][1]);
+                // The program divides out the PMT sensitivity of 200 that doubles the readings.
+                Assert.Equal(sim.BackgroundIntensity, exper.RawData[0].RawIntensities[0][1]);
                 // The amplifying well is smoothed; the raw values are kept.
                 Assert.Contains(exper.RawData.Take(8), x => x.Intensities[0][0] != x.RawIntensities[0][0]);
                 Assert.True(exper.RawData[7].RawIntensities[0][0] > exper.RawData[0].RawIntensities[0][0]);
@@ -401,47 +401,58 @@ namespace PellaRa.LineGene.Services.Tests
                 string notMeasured = I18nHelper.GetMessage("Calibration.NotMeasured");
                 Assert.All(service.GetConfigInfos(serialNo), x => Assert.Equal(notMeasured, x.Value));
 
-                // Every well empty: the background of the plate.
-                var baseline = ExperimentEditor.CreateBaselineMeasurementExperiment(PlateType.Pt96);
-                Assert.Equal(ExperimentStopReason.Completed, bench.Run(baseline).Context.StopReason);
-
-                // A dye in A1 (at its plateau from the start), water in A2.
-                sim.TemplateAmounts[0] = 1e20;
-                foreach (var crosstalk in new[] { ExperimentEditor.CreateCrosstalkCorrectionParameterMeasurementExperiment(PlateType.Pt96), ExperimentEditor.CreateCrosstalkGainParameterMeasurementExperiment(PlateType.Pt96) })
-                {
-                    Bench.AddTask(crosstalk, 0, crosstalk.Detector_Collection[0], AssayTaskType.Unknown);
-                    Bench.AddTask(crosstalk, 1, crosstalk.Detector_Collection[0], AssayTaskType.Negative);
-                    Assert.Equal(ExperimentStopReason.Completed, bench.Run(crosstalk).Context.StopReason);
-                }
-
-                var reference = ExperimentEditor.CreateReferenceGainMeasurementExperiment(PlateType.Pt96);
-                reference.Detector_Collection.Add(reference.CreateDetector());
-                Bench.AddTask(reference, 0, reference.Detector_Collection[0], AssayTaskType.Unknown);
-                Assert.Equal(ExperimentStopReason.Completed, bench.Run(reference).Context.StopReason);
-
-                // The dyes of the four channels sit in A1 to A4.
+                // The dyes of the four channels sit in A1 to A4; before a baseline is measured, the
+                // ratios are those of the readings.
                 for (int well = 0; well < 4; well++)
                 {
                     sim.TemplateAmounts[well] = 1e20;
                 }
                 var proportion = ExperimentEditor.CreateProportionMeasurementExperiment(PlateType.Pt96);
                 Assert.Equal(ExperimentStopReason.Completed, bench.Run(proportion).Context.StopReason);
-
-                Assert.Contains(serialNo, service.GetSerialNos());
-                Assert.All(service.GetConfigInfos(serialNo), x => Assert.NotEqual(notMeasured, x.Value));
                 string path = ProportionMeasureHelper.GetProportionPath(serialNo);
                 for (int channel = 0; channel < 4; channel++)
                 {
-                    // The stand-in reads at gear 1 only, so every ratio is 1.
                     var ratios = ProportionMeasureHelper.GetProportionConfig(path, channel);
-                    Assert.Equal(new[] { 1.0, 1, 1, 1 }, new[] { ratios.P1, ratios.P2, ratios.P3, ratios.P4 });
+                    Assert.Equal(sim.GearFactors, new[] { ratios.P1, ratios.P2, ratios.P3, ratios.P4 });
                 }
 
-                // A later run subtracts the measured background: an empty well reads 0.
+                // Every well empty: the background of the plate, rising with the gain.
+                sim.TemplateAmounts = new double[96];
+                var baseline = ExperimentEditor.CreateBaselineMeasurementExperiment(PlateType.Pt96);
+                Assert.Equal(ExperimentStopReason.Completed, bench.Run(baseline).Context.StopReason);
+                var background = AppHelper.ConfigFile.GetBaselineFile(serialNo).Load().GetModel(serialNo);
+                var levels = Enumerable.Range(0, 8).Select(gain => background.GetIntensity(10, 0, gain)).ToArray();
+                Assert.Equal(levels.Distinct().OrderBy(x => x), levels);
+                Assert.Contains(serialNo, service.GetSerialNos());
+
+                // A dye in A1 (at its plateau from the start) that shows in channel 1, water in A2.
+                sim.TemplateAmounts[0] = 1e20;
+                sim.DyeChannels = new int[96];
+                foreach (var crosstalk in new[] { ExperimentEditor.CreateCrosstalkCorrectionParameterMeasurementExperiment(PlateType.Pt96), ExperimentEditor.CreateCrosstalkGainParameterMeasurementExperiment(PlateType.Pt96) })
+                {
+                    Bench.AddTask(crosstalk, 0, crosstalk.Detector_Collection[0], AssayTaskType.Unknown);
+                    Bench.AddTask(crosstalk, 1, crosstalk.Detector_Collection[0], AssayTaskType.Negative);
+                    Assert.Equal(ExperimentStopReason.Completed, bench.Run(crosstalk).Context.StopReason);
+                }
+                var dye = AppHelper.ConfigFile.GetCrosstalkFile(serialNo).Load().Model.DyeCoes.Single();
+                Assert.Equal(sim.CrosstalkShare, dye.Intensities[1] / dye.Intensities[0], 3);
+
+                var reference = ExperimentEditor.CreateReferenceGainMeasurementExperiment(PlateType.Pt96);
+                reference.Detector_Collection.Add(reference.CreateDetector());
+                Bench.AddTask(reference, 0, reference.Detector_Collection[0], AssayTaskType.Unknown);
+                Assert.Equal(ExperimentStopReason.Completed, bench.Run(reference).Context.StopReason);
+                Assert.All(service.GetConfigInfos(serialNo), x => Assert.NotEqual(notMeasured, x.Value));
+
+                // A later run at gain 3 subtracts the background measured at gain 3: an empty well
+                // reads 0; A1, too bright for gear 1, comes back on the gear-1 scale.
+                sim.SignalIntensity = 200000;
                 var later = Bench.Absolute(5);
+                later.Calibration.Gain.GainType = GainType.Custom;
+                later.Calibration.Gain.Gains = Enumerable.Repeat((byte)3, 8).ToArray();
                 bench.Run(later);
                 Assert.NotNull(later.Baseline);
                 Assert.Equal(0, later.RawData[0].RawIntensities[0][10]);
+                Assert.Equal(sim.SignalIntensity * 3 / AppConsts.DefaultGain, later.RawData[0].RawIntensities[0][0]);
 
                 // A baseline file that cannot be read counts as not measured.
                 File.WriteAllText(Path.Combine(AppHelper.Config.GetConfigDir(), serialNo, "baseline.bfcp"), "not a baseline");

@@ -6,7 +6,6 @@ using PellaRa.LineGene.Models;
 using PellaRa.LineGene.Services;
 using PellaRa.LineGene.Services.ExperimentEditHelpers;
 using PellaRa.LineGene.Services.Impl;
-using PellaRa.LineGene.Stubs;
 using Xunit;
 
 namespace PellaRa.LineGene.Services.Tests
@@ -140,47 +139,22 @@ namespace PellaRa.LineGene.Services.Tests
         /// </summary>
         public static Experiment Run(Experiment exper, double[] amounts, double meltTemperature = 85)
         {
-            var standIn = new SimulatedInstrument { TickMilliseconds = 1, MeltTemperature = meltTemperature };
-            amounts.CopyTo(standIn.TemplateAmounts, 0);
-            PcrInstrument.Current = new GenericInstrument(standIn);
-            try
+            using (var bench = new Bench())
             {
-                Assert.True(PcrInstrument.Current.Connect(InstrumentAddress.CreateSerialAddress("SIM")));
-                Assert.True(exper.PrepareRunAndValidate(PcrInstrument.Current).CanRun);
-                PcrInstrument.Current.CreateController(exper).Run();
-            }
-            finally
-            {
-                PcrInstrument.Current.Close();
+                bench.Sim.MeltTemperature = meltTemperature;
+                amounts.CopyTo(bench.Sim.TemplateAmounts, 0);
+                bench.Run(exper);
             }
             Assert.True(exper.HasResult());
             return exper;
         }
 
         /// <summary>
-        /// The stand-in's curve model: background 1000 plus 20000 times the share of the plateau
-        /// (1e11 copies) that the copies reach after the cycles.
+        /// The stand-in's reading: background 1000 plus 20000 times the share of the plateau.
         /// </summary>
         public static double Amplified(double copies, int cycles)
         {
-            double product = copies * Math.Pow(2, cycles);
-            return 1000 + 20000 * product / (product + 1e11);
-        }
-
-        /// <summary>
-        /// Appends a read of the stage: value(channel, well) for 4 channels of 96 wells.
-        /// </summary>
-        public static void AddRead(Experiment exper, int stage, int cycle, double temp, Func<int, int, double> value)
-        {
-            var intensities = Enumerable.Range(0, 4).Select(c => Enumerable.Range(0, 96).Select(w => value(c, w)).ToArray()).ToArray();
-            exper.RawData.Add(new RawFlrData()
-            {
-                StageIndex = (byte)stage,
-                CycleIndex = cycle,
-                Temp = temp,
-                Intensities = intensities,
-                RawIntensities = intensities.Select(x => (double[])x.Clone()).ToArray(),
-            });
+            return 1000 + 20000 * TestEnvironment.Share(copies, cycles);
         }
 
         public static CtWcResult Wc(Experiment exper, int well, int channel = 0)
@@ -263,7 +237,7 @@ namespace PellaRa.LineGene.Services.Tests
             double[][] copies = { new double[] { 1e4, 0, 1e4, 0 }, new double[] { 0, 1e4, 1e4, 0 } };
             for (int cycle = 0; cycle < 30; cycle++)
             {
-                AnalysisRuns.AddRead(exper, 1, cycle, 60, (c, w) => AnalysisRuns.Amplified(c < 2 && w < 4 ? copies[c][w] : 0, cycle + 2));
+                TestEnvironment.AddRead(exper, 1, cycle, 60, (c, w) => AnalysisRuns.Amplified(c < 2 && w < 4 ? copies[c][w] : 0, cycle + 2));
             }
             var expected = new[] { SnpGenotype.First, SnpGenotype.Second, SnpGenotype.Both, SnpGenotype.ND };
             Func<SnpGenotype[]> genotypes = () => exper.Analysis.Result.SnpResult.WdResults.OrderBy(x => x.WellIndex).Select(x => x.Genotype).ToArray();
@@ -318,7 +292,7 @@ namespace PellaRa.LineGene.Services.Tests
             for (int i = 0; i <= 60; i++)
             {
                 double temp = 70 + i * 0.3;
-                AnalysisRuns.AddRead(exper, 2, i, temp, (c, w) => w < 4 ? 1000 + 20000 / (1 + Math.Exp((temp - (w == 3 ? 81 : 80)) / 0.5)) : 1000);
+                TestEnvironment.AddRead(exper, 2, i, temp, (c, w) => w < 4 ? 1000 + 20000 / (1 + Math.Exp((temp - (w == 3 ? 81 : 80)) / 0.5)) : 1000);
             }
 
             _service.AutoAnalyze(exper);
@@ -537,7 +511,7 @@ namespace PellaRa.LineGene.Services.Tests
             Func<int, double> share = w => 0.8 + 0.2 * (w % 5) / 4;
             for (int cycle = 0; cycle < 30; cycle++)
             {
-                AnalysisRuns.AddRead(exper, 1, cycle, 60, (c, w) => 1000 + (AnalysisRuns.Amplified(w == 95 ? 1e5 / 4096 : 1e5, cycle + 2) - 1000) * share(w));
+                TestEnvironment.AddRead(exper, 1, cycle, 60, (c, w) => 1000 + (AnalysisRuns.Amplified(w == 95 ? 1e5 / 4096 : 1e5, cycle + 2) - 1000) * share(w));
             }
             exper.RunInfo.SerialNo = "SN-EFF";
 

@@ -7,52 +7,25 @@ using PellaRa.LineGene.Services;
 using PellaRa.LineGene.Services.Configs;
 using PellaRa.LineGene.Services.ExperimentEditHelpers;
 using PellaRa.LineGene.Services.Impl;
-using PellaRa.LineGene.Stubs;
 using Xunit;
 
 namespace PellaRa.LineGene.Services.Tests
 {
     /// <summary>
-    /// Experiments for the file tests: an absolute setup, and the same setup run on the stand-in.
+    /// Experiments for the file tests: the absolute setup run on the stand-in.
     /// </summary>
     internal static class ExperimentFiles
     {
-        /// <summary>
-        /// Absolute, 96 wells: standards 1e6..1e4 in A1-A3, an unknown in A4, a negative control in A5.
-        /// </summary>
-        public static Experiment CreateAbsolute()
-        {
-            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Absolute, PlateType.Pt96);
-            var assay = exper.Detector_Collection[0].Assays[0];
-            var tasks = new[] { AssayTaskType.Standard, AssayTaskType.Standard, AssayTaskType.Standard, AssayTaskType.Unknown, AssayTaskType.Negative };
-            for (int i = 0; i < tasks.Length; i++)
-            {
-                var sample = exper.CreateSample("S" + (i + 1));
-                exper.Sample_Collection.Add(sample);
-                exper.Plate.Wells[i].SampleId = sample.SampleId;
-                exper.Plate.Wells[i].Tasks.AddAssayTask(assay, tasks[i], i < 3 ? Math.Pow(10, 6 - i) : 0);
-            }
-            return exper;
-        }
-
         /// <summary>
         /// The absolute setup after a short run on the instrument stand-in.
         /// </summary>
         public static Experiment CreateFinished()
         {
-            var exper = CreateAbsolute();
+            var exper = TestEnvironment.CreateAbsolute();
             exper.Run_Program.Stages[1].CycleCount = 3;
-            var standIn = new SimulatedInstrument();
-            PcrInstrument.Current = new GenericInstrument(standIn);
-            Assert.True(PcrInstrument.Current.Connect(InstrumentAddress.CreateSerialAddress("SIM")));
-            try
+            using (var bench = new Bench())
             {
-                Assert.True(exper.PrepareRunAndValidate(PcrInstrument.Current).CanRun);
-                PcrInstrument.Current.CreateController(exper).Run();
-            }
-            finally
-            {
-                PcrInstrument.Current.Close();
+                bench.Run(exper);
             }
             return exper;
         }
@@ -75,7 +48,7 @@ namespace PellaRa.LineGene.Services.Tests
         [Fact]
         public void Save_stamps_the_version_and_load_gives_back_the_setup_as_a_stopped_run()
         {
-            var exper = ExperimentFiles.CreateAbsolute();
+            var exper = TestEnvironment.CreateAbsolute();
             exper.Experiment_Property.Properties.Set("IsArchived", bool.TrueString);
             exper.RunState = RunStatus.Replaying;
             exper.ColumnSetting = null;
@@ -97,7 +70,7 @@ namespace PellaRa.LineGene.Services.Tests
         [Fact]
         public void The_tablet_format_is_json_and_auto_load_reads_it_back_by_its_extension()
         {
-            var exper = ExperimentFiles.CreateAbsolute();
+            var exper = TestEnvironment.CreateAbsolute();
             exper.Experiment_Property.Properties.Set("IsArchived", bool.TrueString);
             var path = ExperimentFiles.NewPath(I18nHelper.GetMessage("PcrFileExt.Android"));
             ExperimentFileHelper.SaveAndroidExperiment(path, exper);
@@ -128,7 +101,7 @@ namespace PellaRa.LineGene.Services.Tests
             Assert.Equal("Run 202103", ExperimentFileHelper.GetSaveFileName(exper));
             exper.Experiment_Property.Name = null;
             Assert.Matches(@"^\d{8}_\d{6}$", ExperimentFileHelper.GetSaveFileName(exper));
-            var setup = ExperimentFiles.CreateAbsolute();
+            var setup = TestEnvironment.CreateAbsolute();
             setup.Experiment_Property.Name = "Setup";
             Assert.Equal("Setup", ExperimentFileHelper.GetSaveFileName(setup));
         }
@@ -186,7 +159,7 @@ namespace PellaRa.LineGene.Services.Tests
             Assert.Equal(I18nHelper.GetMessage("FailedToArchivedBecauseOfExperimentHasArchivedA", path), ex.Message);
             exper.RunState = RunStatus.Running;
             Assert.Throws<Exception>(() => ExperimentArchiveService.Archive(exper));
-            var setup = ExperimentFiles.CreateAbsolute();
+            var setup = TestEnvironment.CreateAbsolute();
             setup.RunState = RunStatus.Stopped;
             Assert.Throws<Exception>(() => ExperimentArchiveService.Archive(setup));
         }
@@ -211,7 +184,7 @@ namespace PellaRa.LineGene.Services.Tests
         [Fact]
         public void Opened_experiments_and_templates_are_listed_by_well_count_until_cleared()
         {
-            var exper = ExperimentFiles.CreateAbsolute();
+            var exper = TestEnvironment.CreateAbsolute();
             var path96 = SaveNew(exper);
             var path48 = SaveNew(ExperimentEditor.CreateExperiment(ExperimentType.Melt, PlateType.Pt48));
             var name = TestEnvironment.NewName("t");
@@ -241,7 +214,7 @@ namespace PellaRa.LineGene.Services.Tests
         [Fact]
         public void A_full_list_keeps_the_newest_twenty()
         {
-            var exper = ExperimentFiles.CreateAbsolute();
+            var exper = TestEnvironment.CreateAbsolute();
             var paths = Enumerable.Range(0, RecentOpenExperHelper.MaxRecentOpenExperCount + 1).Select(i => SaveNew(exper)).ToArray();
             foreach (var path in paths)
             {

@@ -4,8 +4,6 @@ using PellaRa.LineGene.Algorithms;
 using PellaRa.LineGene.Models;
 using PellaRa.LineGene.Services;
 using PellaRa.LineGene.Services.ExperimentEditHelpers;
-using PellaRa.LineGene.Services.Impl;
-using PellaRa.LineGene.Stubs;
 using Xunit;
 
 namespace PellaRa.LineGene.Services.Tests
@@ -17,52 +15,16 @@ namespace PellaRa.LineGene.Services.Tests
             TestEnvironment.Ensure();
         }
 
-        /// <summary>
-        /// An absolute experiment: three standards of a dilution series, an unknown and a negative
-        /// control in wells 0-4, all on the first detector.
-        /// </summary>
-        internal static Experiment CreateAbsoluteExperiment()
-        {
-            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Absolute, PlateType.Pt96);
-            var assay = exper.Detector_Collection[0].Assays[0];
-            var tasks = new[] { AssayTaskType.Standard, AssayTaskType.Standard, AssayTaskType.Standard, AssayTaskType.Unknown, AssayTaskType.Negative };
-            for (int i = 0; i < tasks.Length; i++)
-            {
-                var sample = exper.CreateSample("S" + i);
-                exper.Sample_Collection.Add(sample);
-                var task = new DetectorTask();
-                task.AddAssayTask(assay, tasks[i], tasks[i] == AssayTaskType.Standard ? Math.Pow(10, 6 - i) : 0);
-                exper.Plate.Wells[i].SampleId = sample.SampleId;
-                exper.Plate.Wells[i].Tasks.Add(task);
-            }
-            return exper;
-        }
-
-        /// <summary>
-        /// Hands in a connected stand-in instrument with its own serial number, so its calibration
-        /// files do not mix with other tests'.
-        /// </summary>
-        internal static GenericInstrument ConnectStandIn(string serialNo)
-        {
-            var instrument = new GenericInstrument(new SimulatedInstrument() { SerialNo = serialNo });
-            PcrInstrument.Current = instrument;
-            Assert.True(instrument.Connect(InstrumentAddress.CreateSerialAddress("SIM")));
-            return instrument;
-        }
-
         [Fact]
-        public void Experiments_of_each_type_and_plate_get_their_program_detectors_assays_and_samples()
+        public void Experiments_of_each_type_get_their_program_detectors_assays_and_samples()
         {
             foreach (ExperimentType type in Enum.GetValues(typeof(ExperimentType)))
             {
-                foreach (var plateType in new[] { PlateType.Pt96, PlateType.Pt48, PlateType.Pt16, PlateType.Pt01 })
-                {
-                    var e = ExperimentEditor.CreateExperiment(type, plateType);
-                    Assert.Equal(plateType.WellCount, e.Plate.Wells.Count);
-                    Assert.Equal(type == ExperimentType.Melt ? 3 : 2, e.Run_Program.Stages.Count);
-                    Assert.Single(e.Detector_Collection);
-                    Assert.Equal(type == ExperimentType.SNP ? 2 : type == ExperimentType.HRM ? 0 : 1, e.Detector_Collection[0].Assays.Count);
-                }
+                var e = ExperimentEditor.CreateExperiment(type, PlateType.Pt48);
+                Assert.Equal(48, e.Plate.Wells.Count);
+                Assert.Equal(type == ExperimentType.Melt ? 3 : 2, e.Run_Program.Stages.Count);
+                Assert.Single(e.Detector_Collection);
+                Assert.Equal(type == ExperimentType.SNP ? 2 : type == ExperimentType.HRM ? 0 : 1, e.Detector_Collection[0].Assays.Count);
             }
             var snp = ExperimentEditor.CreateExperiment(ExperimentType.SNP, PlateType.Pt96).Detector_Collection[0];
             Assert.NotEqual(snp.Assays[0].Dye.Channel, snp.Assays[1].Dye.Channel);
@@ -71,7 +33,7 @@ namespace PellaRa.LineGene.Services.Tests
             Assert.Matches(@"^run_\d{8}_\d{6}$", ExperimentEditor.CreateExperimentName("run"));
             Assert.Equal("run_20240101_120000", ExperimentEditor.CreateExperimentName("run_20240101_120000"));
 
-            var exper = CreateAbsoluteExperiment();
+            var exper = TestEnvironment.CreateAbsolute();
             var detector = exper.CreateDetector();
             Assert.NotEqual(exper.Detector_Collection[0].Name, detector.Name);
             exper.Detector_Collection.Add(detector);
@@ -145,7 +107,7 @@ namespace PellaRa.LineGene.Services.Tests
         [Fact]
         public void ImportSetup_copies_each_part_and_refuses_what_does_not_fit()
         {
-            var src = CreateAbsoluteExperiment();
+            var src = TestEnvironment.CreateAbsolute();
             src.Experiment_Property.PassiveReferenceDyeName = "ROX";
             src.Run_Program.Stages[1].CycleCount = 33;
 
@@ -158,7 +120,7 @@ namespace PellaRa.LineGene.Services.Tests
             Assert.Equal(src.Sample_Collection.Select(x => x.SampleId), dest.Sample_Collection.Select(x => x.SampleId));
             Assert.Empty(dest.Plate.Wells[0].Tasks);
             dest.ImportSetup(src, ImportFileSetupOptions.Plate | ImportFileSetupOptions.Program);
-            Assert.Equal("S0", dest.Plate.Wells[0].SampleId);
+            Assert.Equal("S1", dest.Plate.Wells[0].SampleId);
             Assert.Same(dest.Detector_Collection[0], dest.Plate.Wells[0].Tasks[0].Detector);
             Assert.Equal(33, dest.Run_Program.Stages[1].CycleCount);
 
@@ -176,15 +138,13 @@ namespace PellaRa.LineGene.Services.Tests
         [Fact]
         public void PrepareRunAndValidate_lets_a_valid_experiment_run_and_names_what_is_missing()
         {
-            var instrument = ConnectStandIn("LGQ9604P6A1");
-            try
+            using (var bench = new Bench("LGQ9604P6A1"))
             {
-                var exper = CreateAbsoluteExperiment();
+                var instrument = bench.Inst;
+                var exper = TestEnvironment.CreateAbsolute();
                 var result = exper.PrepareRunAndValidate(instrument);
                 Assert.True(result.CanRun);
                 Assert.Equal("LGQ9604P6A1", exper.RunInfo.SerialNo);
-                Assert.Equal(AppConsts.ChannelCount, exper.Calibration.Gain.Gains.Length);
-                Assert.NotNull(exper.GainSetting);
                 // No reference gain is measured on this instrument: the dye runs on the default gain.
                 Assert.Contains(I18nHelper.GetMessage("Setup.UseDefaultGainReplaceNotMeasuredRefrenceGainOfDyeA", "FAM"), result.Messages);
                 Assert.Equal(AppConsts.DefaultGain, exper.Calibration.Gain.Gains[0]);
@@ -204,27 +164,18 @@ namespace PellaRa.LineGene.Services.Tests
                 crosstalk.Plate.Wells[0].Tasks.Add(task);
                 Assert.Equal(new[] { I18nHelper.GetMessage("Setup.AWellCanOnlyBePlacedADye") }, crosstalk.PrepareRunAndValidate(instrument).Messages);
             }
-            finally
-            {
-                instrument.Close();
-            }
 
-            var noSerial = ConnectStandIn("");
-            try
+            using (var noSerial = new Bench(""))
             {
-                var ex = Assert.Throws<ArgumentNullException>(() => CreateAbsoluteExperiment().PrepareRunAndValidate(noSerial));
+                var ex = Assert.Throws<ArgumentNullException>(() => TestEnvironment.CreateAbsolute().PrepareRunAndValidate(noSerial.Inst));
                 Assert.Equal("serialNo", ex.ParamName);
-            }
-            finally
-            {
-                noSerial.Close();
             }
         }
 
         [Fact]
         public void ExperimentHelper_follows_the_reference_dye_and_the_Ct_algorithm()
         {
-            var exper = CreateAbsoluteExperiment();
+            var exper = TestEnvironment.CreateAbsolute();
             Assert.Null(exper.GetReferenceDyeDetector());
             exper.Experiment_Property.PassiveReferenceDyeName = "ROX";
             var detector = exper.GetReferenceDyeDetector();

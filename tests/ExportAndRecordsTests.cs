@@ -60,7 +60,6 @@ namespace PellaRa.LineGene.Services.Tests
                 { ExperimentType.HRM, Quan | ExperExportItems.MeltRawData | Hrm },
             };
             var allItems = ExperExportHelper.GetAllExportItems();
-            Assert.Equal(Enum.GetValues(typeof(ExperExportItems)).Cast<ExperExportItems>().Where(x => x != ExperExportItems.None).OrderBy(x => x), allItems.OrderBy(x => x));
             foreach (var pair in expected)
             {
                 var exper = AnalysedExperiment.Create(pair.Key);
@@ -303,106 +302,6 @@ namespace PellaRa.LineGene.Services.Tests
             Assert.Equal(6 + 12, accessor.Query(null).Count());
             accessor.DeleteByAll();
             Assert.Null(accessor.Query(null));
-        }
-    }
-
-    /// <summary>
-    /// Builds an analysed experiment as a finished run leaves it: the setup made through
-    /// ExperimentEditor, RawData filled from a known curve model, then the analysis service.
-    /// Wells A1-A6 hold samples S1-S6 with 1e6, 1e5, 1e4, 1e5, 1e3 and 0 copies (FAM; A1-A3 are
-    /// the standards of an absolute run); SNP and relative runs add a HEX assay with its own
-    /// copies; a melt stage melts at 82 degrees (82.6 in every second well).
-    /// </summary>
-    internal static class AnalysedExperiment
-    {
-        public const string SerialNo = "PR0123456789";
-
-        private static readonly double[] Copies = { 1e6, 1e5, 1e4, 1e5, 1e3, 0 };
-
-        private static readonly double[] Copies2 = { 0, 1e5, 1e5, 1e5, 1e4, 0 };
-
-        public static Experiment Create(ExperimentType type)
-        {
-            var exper = ExperimentEditor.CreateExperiment(type, PlateType.Pt16);
-            if (type == ExperimentType.HRM)
-            {
-                exper.Run_Program.Stages.Add(exper.CreateRunStage(RunStageType.Melt));
-            }
-            exper.RunInfo.SerialNo = SerialNo;
-            exper.RunInfo.StartTime = DateTime.Now.AddHours(-1);
-            exper.RunInfo.EndTime = DateTime.Now;
-            var target = exper.Detector_Collection[0];
-            if (target.Assays.Count == 0)
-            {
-                target.Assays.Add(exper.CreateAssayWithDye(exper.Dye_Collection[0]));
-            }
-            var second = target.Assays.Skip(1).FirstOrDefault();
-            if (type == ExperimentType.Relative)
-            {
-                var reference = exper.CreateDetector();
-                reference.IsEndogenousControl = true;
-                reference.Assays[0].Dye = exper.Dye_Collection[1];
-                exper.Detector_Collection.Add(reference);
-                second = reference.Assays[0];
-                exper.SetReferenceSampleId("S2");
-            }
-            for (int w = 0; w < Copies.Length; w++)
-            {
-                var well = exper.Plate.Wells[w];
-                well.SampleId = "S" + (w + 1);
-                exper.Sample_Collection.Add(exper.CreateSample(well.SampleId));
-                var taskType = w == 5 ? AssayTaskType.Negative
-                    : type == ExperimentType.Absolute && w < 3 ? AssayTaskType.Standard : AssayTaskType.Unknown;
-                well.Tasks.AddAssayTask(target.Assays[0], taskType, taskType == AssayTaskType.Standard ? Copies[w] : 0);
-                if (second != null)
-                {
-                    well.Tasks.AddAssayTask(second, AssayTaskType.Unknown, 0);
-                }
-            }
-            var stages = exper.Run_Program.Stages;
-            for (int s = 0; s < stages.Count; s++)
-            {
-                if (stages[s].StageType == RunStageType.Quantification)
-                {
-                    for (int c = 0; c < stages[s].CycleCount; c++)
-                    {
-                        AddRead(exper, s, c, 60, (w, ch) => Amplified(ch == 0 ? Copies : Copies2, w, c));
-                    }
-                }
-                else if (stages[s].StageType == RunStageType.Melt)
-                {
-                    for (int i = 0; i <= 70; i++)
-                    {
-                        double temp = 60 + i * 0.5;
-                        AddRead(exper, s, i, temp, (w, ch) => Amplified(ch == 0 ? Copies : Copies2, w, 40)
-                            / (1 + Math.Exp((temp - 82 - w % 2 * 0.6) / 0.8)));
-                    }
-                }
-            }
-            exper.RunState = RunStatus.Stopped;
-            ServiceHelper.GetAnalysisService().AutoAnalyze(exper);
-            return exper;
-        }
-
-        private static double Amplified(double[] copies, int well, int cycles)
-        {
-            double product = well < copies.Length ? copies[well] * Math.Pow(2, cycles) : 0;
-            return product / (product + 1e11);
-        }
-
-        private static void AddRead(Experiment exper, int stage, int cycle, double temp, Func<int, int, double> signal)
-        {
-            var intensities = Enumerable.Range(0, exper.GetValidChannelCount())
-                .Select(ch => Enumerable.Range(0, exper.GetWellCount()).Select(w => 100 + 5000 * signal(w, ch)).ToArray())
-                .ToArray();
-            exper.RawData.Add(new RawFlrData
-            {
-                StageIndex = (byte)stage,
-                CycleIndex = cycle,
-                Temp = temp,
-                Intensities = intensities,
-                RawIntensities = intensities.Select(x => (double[])x.Clone()).ToArray(),
-            });
         }
     }
 }

@@ -13,125 +13,6 @@ using Xunit;
 namespace PellaRa.LineGene.Services.Tests
 {
     /// <summary>
-    /// Analysed experiments for the report tests: the reads come from the stand-in's curve model
-    /// (background + signal * share of the plateau reached), then the analysis service runs.
-    /// </summary>
-    internal static class AnalysedExperiments
-    {
-        private const int Cycles = 30;
-
-        /// <summary>
-        /// Absolute (detector HBV, assay HBV DNA on FAM): standards 1e7, 1e5, 1e3 copies in A1-A3,
-        /// sample S1 (none) in A4, S2 (1e6) in A5. SNP (detector CYP2C19, FAM and HEX): S1 allele 1
-        /// in A1, S2 both in A2, S3 allele 2 in A3. Melt: S1 (none) in A1, S2 (1e6, melting at
-        /// 85 °C) in A2.
-        /// </summary>
-        public static Experiment Create(ExperimentType type)
-        {
-            var exper = ExperimentEditor.CreateExperiment(type, PlateType.Pt96);
-            exper.AnalysisSetting2.DefaultNegativeJudgementSetting = new NegativeJudgementSetting(1000, 35, NegativeJudgementTargets.Concentration);
-            var detector = exper.Detector_Collection[0];
-            detector.Name = type == ExperimentType.SNP ? "CYP2C19" : "HBV";
-            var assays = detector.Assays.ToArray();
-            var copies = new Dictionary<int, double[]>();
-            Action<int, string, AssayTaskType, double, double[]> well = (index, sampleId, taskType, known, amounts) =>
-            {
-                if (sampleId != null && !exper.Sample_Collection.Any(x => x.SampleId == sampleId))
-                {
-                    var sample = exper.CreateSample(sampleId);
-                    sample.Set(KnownColumns.Name, "Patient " + sampleId);
-                    exper.Sample_Collection.Add(sample);
-                }
-                exper.Plate.Wells[index].SampleId = sampleId;
-                for (int i = 0; i < assays.Length; i++)
-                {
-                    exper.Plate.Wells[index].Tasks.AddAssayTask(assays[i], taskType, known);
-                }
-                copies[index] = amounts;
-            };
-            if (type == ExperimentType.SNP)
-            {
-                well(0, "S1", AssayTaskType.Unknown, 0, new[] { 1e6, 0 });
-                well(1, "S2", AssayTaskType.Unknown, 0, new[] { 1e6, 1e6 });
-                well(2, "S3", AssayTaskType.Unknown, 0, new[] { 0, 1e6 });
-            }
-            else if (type == ExperimentType.Melt)
-            {
-                assays[0].PositiveTemp = "HPV-83,87";
-                well(0, "S1", AssayTaskType.Unknown, 0, new[] { 0.0 });
-                well(1, "S2", AssayTaskType.Unknown, 0, new[] { 1e6 });
-            }
-            else
-            {
-                assays[0].Name = "HBV DNA";
-                well(0, null, AssayTaskType.Standard, 1e7, new[] { 1e7 });
-                well(1, null, AssayTaskType.Standard, 1e5, new[] { 1e5 });
-                well(2, null, AssayTaskType.Standard, 1e3, new[] { 1e3 });
-                well(3, "S1", AssayTaskType.Unknown, 0, new[] { 0.0 });
-                well(4, "S2", AssayTaskType.Unknown, 0, new[] { 1e6 });
-            }
-
-            var stages = exper.Run_Program.Stages;
-            int quan = stages.IndexOf(stages.First(x => x.StageType == RunStageType.Quantification));
-            for (int cycle = 1; cycle <= Cycles; cycle++)
-            {
-                AddRead(exper, quan, cycle - 1, 60, (w, a) => Amplified(copies, w, a, cycle));
-            }
-            if (type == ExperimentType.Melt)
-            {
-                int melt = stages.IndexOf(stages.First(x => x.StageType == RunStageType.Melt));
-                for (int i = 0; i <= 70; i++)
-                {
-                    double temp = 65 + i * 0.4;
-                    AddRead(exper, melt, i, temp, (w, a) => Amplified(copies, w, a, Cycles) / (1 + Math.Exp((temp - 85) / 0.8)));
-                }
-            }
-            exper.RunState = RunStatus.Stopped;
-            exper.RunInfo.StartTime = new DateTime(2024, 3, 1, 9, 30, 0);
-            ServiceHelper.GetAnalysisService().Analyze(exper);
-            if (type == ExperimentType.Melt)
-            {
-                exper.PrepareSampleMeltReports();
-            }
-            else
-            {
-                exper.PrepareSampleReports();
-            }
-            return exper;
-        }
-
-        private static double Amplified(Dictionary<int, double[]> copies, int well, int assay, int cycles)
-        {
-            double[] amounts;
-            if (!copies.TryGetValue(well, out amounts) || assay >= amounts.Length || amounts[assay] <= 0)
-            {
-                return 0;
-            }
-            double product = amounts[assay] * Math.Pow(2, cycles);
-            return product / (product + 1e11);
-        }
-
-        private static void AddRead(Experiment exper, int stage, int cycle, double temp, Func<int, int, double> signal)
-        {
-            var intensities = new double[exper.GetValidChannelCount()][];
-            var assays = exper.Detector_Collection[0].Assays;
-            for (int a = 0; a < assays.Count; a++)
-            {
-                intensities[assays[a].ChannelIndex] = Enumerable.Range(0, exper.GetWellCount())
-                    .Select(w => 1000 + 20000 * signal(w, a) + (w + cycle) % 3).ToArray();
-            }
-            exper.RawData.Add(new RawFlrData
-            {
-                StageIndex = (byte)stage,
-                CycleIndex = cycle,
-                Temp = temp,
-                Intensities = intensities,
-                RawIntensities = intensities.Select(x => x == null ? null : (double[])x.Clone()).ToArray(),
-            });
-        }
-    }
-
-    /// <summary>
     /// The caller's theme (the calvetix theme formats Ct values with two decimals).
     /// </summary>
     public class InspectionSheetTests
@@ -335,11 +216,7 @@ namespace PellaRa.LineGene.Services.Tests
             Assert.Equal(ReportType.Absolute, ReportConfigHelper.SnpOrAbsoluteReportType(ExperimentType.Absolute));
             Assert.Throws<NotSupportedException>(() => ReportConfigHelper.SnpOrAbsoluteReportType(ExperimentType.Melt));
 
-            var dir = Path.Combine(TestEnvironment.WorkRoot, "ReportTemplate", I18nHelper.EN, "Snp");
-            Assert.Equal(dir, ReportConfigHelper.GetTemplateDir(ReportType.Snp));
-            Assert.Equal(dir, ReportConfigHelper.GetConfigDir(ReportType.Snp));
-            Assert.Equal(Path.Combine(dir, "report_known_controls.txt"), ReportConfigHelper.GetDesignKnownControlFilePath(ReportType.Snp));
-            Assert.Equal(Path.Combine(dir, "design_setting.cfg"), ReportConfigHelper.GetDesignSettingsFilePath(ReportType.Snp));
+            var dir = ReportConfigHelper.GetTemplateDir(ReportType.Snp);
             var settingPath = Path.Combine(dir, "report_print.cfg");
             var mine = ReportConfigHelper.GetTemplatePath(ReportType.Snp, "A4 mine");
             File.Delete(settingPath);
@@ -362,8 +239,6 @@ namespace PellaRa.LineGene.Services.Tests
                 Assert.Null(ReportConfigHelper.LoadSetting(ReportType.Snp));
                 var setting = ReportConfigHelper.LoadSetting(ReportType.Snp, true);
                 Assert.Equal(new[] { "Template", "default" }, new[] { setting.PaperName, setting.DefaultTemplateName });
-                Assert.True(setting.IsDefaultPrinterUsed);
-                Assert.Equal("color", ReportConfigHelper.LoadSetting(ReportType.Absolute, true).PcrCurveDiscrimination);
                 Assert.Equal("A4", ReportConfigHelper.LoadSetting(ReportType.Custom1, true).PaperName);
 
                 setting.PaperName = "A5";

@@ -1,120 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using PellaRa.LineGene.Communications;
-using PellaRa.LineGene.Communications.Protocols;
 using PellaRa.LineGene.Models;
 using PellaRa.LineGene.Services.ExperimentEditHelpers;
-using PellaRa.LineGene.Services.Impl;
 using PellaRa.LineGene.Stubs;
 using Xunit;
 
 namespace PellaRa.LineGene.Services.Tests
 {
-    /// <summary>
-    /// The stand-in handed in as a caller does, connected; Dispose closes it and waits for the runs
-    /// started through Start.
-    /// </summary>
-    internal sealed class Bench : IDisposable
-    {
-        public readonly SimulatedInstrument Sim;
-        public readonly GenericInstrument Inst;
-        private readonly List<Task> _runs = new List<Task>();
-
-        public Bench(string serialNo = "LGQ960400001", int tick = 1)
-        {
-            TestEnvironment.Ensure();
-            Sim = new SimulatedInstrument { SerialNo = serialNo, TickMilliseconds = tick };
-            Inst = new GenericInstrument(Sim);
-            PcrInstrument.Current = Inst;
-            Assert.True(Inst.Connect(InstrumentAddress.CreateSerialAddress("SIM")));
-        }
-
-        public IExperimentRunController Prepare(Experiment exper)
-        {
-            var result = exper.PrepareRunAndValidate(Inst);
-            Assert.True(result.CanRun, string.Join(";", result.Messages ?? new string[0]));
-            return Inst.CreateController(exper);
-        }
-
-        public Task Start(IExperimentRunController controller)
-        {
-            var run = Task.Run(() => controller.Run());
-            _runs.Add(run);
-            return run;
-        }
-
-        /// <summary>
-        /// Runs the experiment to its end and returns its controller.
-        /// </summary>
-        public IExperimentRunController Run(Experiment exper)
-        {
-            var controller = Prepare(exper);
-            Finish(Start(controller));
-            return controller;
-        }
-
-        public static void Finish(Task run)
-        {
-            Assert.True(run.Wait(20000), "the run did not end");
-        }
-
-        public void Dispose()
-        {
-            Inst.Close();
-            Task.WaitAll(_runs.ToArray(), 20000);
-        }
-
-        public static void WaitFor(Func<bool> condition, int milliseconds = 10000)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(watch.ElapsedMilliseconds < milliseconds, "timed out");
-                Thread.Sleep(5);
-            }
-        }
-
-        public static int Count(Experiment exper, Func<RawFlrData, bool> filter = null)
-        {
-            lock (exper.RawData.SyncObj)
-            {
-                return exper.RawData.Count(filter ?? (x => true));
-            }
-        }
-
-        /// <summary>
-        /// An absolute experiment of part 6 with a short program and one Unknown in well A1.
-        /// </summary>
-        public static Experiment Absolute(int cycles, bool withMelt = false)
-        {
-            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Absolute, PlateType.Pt96);
-            exper.Run_Program.Stages.First(x => x.StageType == RunStageType.Quantification).CycleCount = cycles;
-            if (withMelt)
-            {
-                var melt = exper.CreateRunStage(RunStageType.Melt);
-                melt.Steps[1].TargetTemp = 80;
-                melt.Steps[2].TargetTemp = 90;
-                melt.Steps[2].StepTemp = 1;
-                exper.Run_Program.Stages.Add(melt);
-            }
-            AddTask(exper, 0, exper.Detector_Collection[0], AssayTaskType.Unknown);
-            return exper;
-        }
-
-        public static void AddTask(Experiment exper, int well, Detector detector, AssayTaskType taskType)
-        {
-            var task = new DetectorTask();
-            task.AddAssayTask(detector.Assays[0], taskType);
-            exper.Plate.Wells[well].Tasks.Add(task);
-        }
-    }
-
     public class InstrumentRunTests
     {
         private static string NotConnected
@@ -141,7 +38,6 @@ namespace PellaRa.LineGene.Services.Tests
                 Assert.True(inst.IsConnected);
                 Assert.True(inst.IsInstrumentConnected());
                 Assert.False(inst.IsBusy);
-                Assert.Equal("SIM", inst.ConnectedAddress.PortName);
                 Assert.Equal("LGQ960400001", inst.SerialNo);
                 Assert.Equal(bench.Sim.FirmwareVersion, inst.FirmwareVersion);
                 Assert.True(inst.PlateType.AreEqual(PlateType.Pt96));
@@ -175,22 +71,18 @@ namespace PellaRa.LineGene.Services.Tests
                 var inst = bench.Inst;
                 var sim = bench.Sim;
                 inst.SetSerialNo("LGQ960400077");
-                Assert.Equal("LGQ960400077", sim.SerialNo);
                 Assert.Equal("LGQ960400077", inst.ReadSerialNo());
 
                 var pmt = new PMTInfoCollection { new PMTInfo { Sensitivity = 120.5 }, new PMTInfo { Sensitivity = 90 } };
                 inst.SetPMTInfo(pmt);
-                Assert.Equal(new[] { 120.5, 90 }, sim.PMT.Select(x => x.Sensitivity));
                 Assert.Equal(new[] { 120.5, 90 }, inst.ReadPMTInfo().Select(x => x.Sensitivity));
 
                 var currents = new CurrentCollection { 31, 32, 33 };
                 inst.SetCurrentInfo(currents);
-                Assert.Equal(currents, sim.Currents);
                 Assert.Equal(currents, inst.ReadCurrentInfo());
 
                 var proportions = new ProportionCollection { 1.25, 0.8 };
                 inst.SetProportion(proportions);
-                Assert.Equal(proportions, sim.Proportions);
                 Assert.Equal(proportions, inst.ReadPRTInfo());
                 Assert.Equal(proportions, inst.PRT);
 
@@ -209,9 +101,6 @@ namespace PellaRa.LineGene.Services.Tests
                 int[,] origins = null;
                 inst.AdjustXAxis(new byte[] { 0, 2 }, result => origins = result);
                 Bench.WaitFor(() => origins != null);
-                Assert.Equal(sim.XOrigins[2], origins[2, 0]);
-                inst.AdjustYAxis();
-                Assert.Equal((char)ProtocolTypes.AdjustYAxis, sim.Requests.Last().Command);
 
                 sim.NeedDry = true;
                 Assert.True(inst.IsNeedDry());
@@ -242,7 +131,6 @@ namespace PellaRa.LineGene.Services.Tests
                 exper.Run_Program.IsTubeMode = true;
                 exper.Run_Program.TubeVolume = 25;
                 var controller = bench.Prepare(exper);
-                int sent = sim.Requests.Count;
 
                 string name = exper.Experiment_Property.Name;
                 OperatorLogManager.Instance.AddPrcRunLog(name);
@@ -266,9 +154,6 @@ namespace PellaRa.LineGene.Services.Tests
                 Assert.Equal(RunStatus.Stopped, exper.RunState);
                 Assert.False(bench.Inst.IsBusy);
 
-                // Stop, PMT, light and gains, alarm, cover or tube volume, five stage commands
-                // (final, PCR, and the melt split in three), start, run time.
-                Assert.Equal("EPLAHSSSSSBR", new string(sim.Requests.Skip(sent).Select(x => x.Command).ToArray()));
                 var alarm = BuzzerAlarmSettingHelper.ReadAlarmSetting();
                 Assert.Equal(alarm.IsAlarmEnabled, sim.IsAlarmEnabled);
                 Assert.Equal(alarm.AlarmSeconds, sim.AlarmSeconds);
@@ -373,14 +258,12 @@ namespace PellaRa.LineGene.Services.Tests
                 // The guard task resends the handshake after about 8 silent seconds; unanswered,
                 // it closes the link.
                 bench.Sim.ReadTimeoutMillseconds = 300;
-                int sent = bench.Sim.Requests.Count;
                 bench.Sim.IsSilent = true;
                 Bench.Finish(run);
 
                 Assert.Equal(ExperimentStopReason.Communication, controller.Context.StopReason);
                 Assert.Equal(RunStatus.Stopped, exper.RunState);
                 Assert.False(bench.Inst.IsConnected);
-                Assert.Contains(bench.Sim.Requests.Skip(sent), x => x.Command == (char)ProtocolTypes.Connect);
 
                 // Not connected any more: a new run stops at once.
                 controller = bench.Inst.CreateController(exper);

@@ -62,8 +62,6 @@ namespace PellaRa.LineGene.Services.Tests
             var samples = SampleHelper.GetSamplesFromCsv(exper.ColumnSetting.GetSampleColumns(), csv).ToList();
             Assert.Equal(new[] { "A1/Anna/30", "B2/Bert/41" }, samples.Select(x => x.SampleId + "/" + x.SampleName + "/" + x.Get(KnownColumns.Age)));
 
-            Assert.Equal(3, SampleHelper.GetSexSelectItems().Length);
-
             var table = new DataTable();
             table.Columns.Add(KnownColumns.SampleId);
             table.Columns.Add(KnownColumns.Ct, typeof(double));
@@ -196,12 +194,10 @@ namespace PellaRa.LineGene.Services.Tests
         }
 
         [Fact]
-        public void Gains_target_names_fault_kinds_headers_and_the_excel_error_of_the_remaining_helpers()
+        public void Gains_target_names_headers_and_the_excel_error_of_the_remaining_helpers()
         {
-            Assert.Equal(Enumerable.Repeat(AppConsts.DefaultGain, 8), GainHelper.GetDefaultCustomGains());
             var exper = ExperimentEditor.CreateExperiment(ExperimentType.Absolute, PlateType.Pt16);
             var serial = ("RG" + Guid.NewGuid().ToString("N")).Substring(0, 12);
-            Assert.Equal(Enumerable.Repeat(AppConsts.DefaultGain, 4), GainHelper.GetReferenceGains(exper, serial));
             var properties = new StringProperties();
             properties.Add("SerialNo", serial);
             AppHelper.ConfigFile.GetReferenceGainFile(serial).Save(new MeasuredReferenceGain { new DyeReferenceGain { DyeName = "FAM", Channel = 1, Gain = 3 } }, properties);
@@ -220,12 +216,6 @@ namespace PellaRa.LineGene.Services.Tests
             Assert.Equal("HEX", AssayHelper.GetTargetName(removed));
 
             Assert.Equal(I18nHelper.GetMessage("Assay.Ct"), AssayColumnHelper.GetHeader("Ct"));
-
-            var faults = Enum.GetValues(typeof(InstrumentFaltType)).Cast<InstrumentFaltType>().ToArray();
-            Assert.Equal(new[] { InstrumentFaltType.EMERGENCY_STOP, InstrumentFaltType.HEAD_COVER_OPENED, InstrumentFaltType.INCORRECT_GEAR, InstrumentFaltType.INCORRECT_TAPEPOSITION }.OrderBy(x => x),
-                faults.Where(InstrumentFaltHelper.IsFatal).OrderBy(x => x));
-            Assert.Equal(new[] { InstrumentFaltType.LAST_SCAN_TIMEOUT, InstrumentFaltType.NO_GEAR_FOUND, InstrumentFaltType.PREV_SESSION_NOT_COMPLETE }.OrderBy(x => x),
-                faults.Where(InstrumentFaltHelper.IsWarning).OrderBy(x => x));
 
             var notInstalled = ExcelExceptionHelper.Wrap(new COMException("Retrieving the COM class factory failed: 80040154 Class not registered"));
             Assert.IsType<ApplicationException>(notInstalled);

@@ -376,7 +376,7 @@ namespace PellaRa.LineGene.Services.Tests
             Assert.Single(fresh.Analysis.Setting.CtSetting.AssaySettings);
 
             // Only analysis parameters count as a change of the plate.
-            var plate = exper.Plate.DeepClone();
+            var plate = exper.DeepClone().Plate;
             plate.Wells[0].Tasks[0].AssayTasks[0].Assay.RenderSetting.BackColor = System.Drawing.Color.Red;
             Assert.False(AnalysisHelper.IsAnalysisParamChanged(exper.Plate, plate));
             plate.Wells[0].Omit = true;

@@ -54,8 +54,7 @@ namespace PellaRa.LineGene.Services.Impl
 			{
 				cachedFilters.Add(KnownColumns.ReferenceConcentration);
 			}
-			// Calculated concentration is hidden for melt runs, and for absolute runs that use the
-			// cubic algorithm.
+			// Calculated concentration is hidden for melt runs, and for relative runs analysed by delta-delta Ct.
 			if (Exper.Experiment_Property.ExperimentType == ExperimentType.Melt ||
 				(Exper.Experiment_Property.ExperimentType == ExperimentType.Relative && Exper.Analysis.Setting.RqSetting.Algorithm == RqAnalysisAlgorithm.DDCT))
 			{

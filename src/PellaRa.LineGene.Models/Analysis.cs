@@ -43,18 +43,6 @@ namespace PellaRa.LineGene.Models
         /// </summary>
         public QcSetting QcSetting { get; set; }
 
-        public Analysis DeepClone()
-        {
-            return new Analysis()
-            {
-                Setting = Setting == null ? null : Setting.DeepClone(),
-                Result = Result == null ? null : Result.DeepClone(),
-                CtData = CtData == null ? null : CtData.DeepClone(),
-                IsNeedAnalyzeAgain = IsNeedAnalyzeAgain,
-                QcSetting = QcSetting == null ? null : QcSetting.DeepClone(),
-            };
-        }
-
         #region Serialize
         protected Analysis(SerializationInfo info, StreamingContext context)
         {
@@ -124,14 +112,6 @@ namespace PellaRa.LineGene.Models
             }
             wells[wellIndex] = intensities;
             _intensities[channelIndex] = wells;
-        }
-
-        public CtData DeepClone()
-        {
-            var clone = new CtData();
-            clone._intensities = Array.ConvertAll(_intensities,
-                wells => wells == null ? null : Array.ConvertAll(wells, x => x == null ? null : (double[])x.Clone()));
-            return clone;
         }
 
         #region Serialize

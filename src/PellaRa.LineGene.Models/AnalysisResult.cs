@@ -60,21 +60,6 @@ namespace PellaRa.LineGene.Models
             ScResults.Clear();
         }
 
-        public AnalysisResult DeepClone()
-        {
-            return new AnalysisResult()
-            {
-                WcResults = WcResults.DeepClone(),
-                ScResults = ScResults.DeepClone(),
-                ExWcResults = ExWcResults.DeepClone(),
-                StandardResults = StandardResults.DeepClone(),
-                MeltResult = MeltResult.DeepClone(),
-                HRMResult = HRMResult.DeepClone(),
-                SnpResult = SnpResult.DeepClone(),
-                RqResult = RqResult.DeepClone(),
-            };
-        }
-
         #region Serialize
         protected AnalysisResult(SerializationInfo info, StreamingContext context)
         {

@@ -7,7 +7,7 @@ namespace PellaRa.LineGene.Models
     /// Analysis setting of an experiment: one part per kind of analysis.
     /// </summary>
     [Serializable]
-    public class AnalysisSetting : ICesModel<AnalysisSetting>, ISerializable
+    public class AnalysisSetting : ISerializable
     {
         private const int schema = 1;
 
@@ -32,30 +32,6 @@ namespace PellaRa.LineGene.Models
         public HRMAnalysisSetting HRMSetting { get; private set; }
 
         public StdCurveSetting StdCurveSetting { get; private set; }
-
-        public AnalysisSetting DeepClone()
-        {
-            return new AnalysisSetting()
-            {
-                CtSetting = CtSetting.DeepClone(),
-                SnpSetting = SnpSetting.DeepClone(),
-                RqSetting = RqSetting.DeepClone(),
-                MeltSetting = MeltSetting.DeepClone(),
-                HRMSetting = HRMSetting.DeepClone(),
-                StdCurveSetting = StdCurveSetting.DeepClone(),
-            };
-        }
-
-        public bool AreEqual(AnalysisSetting other)
-        {
-            return other != null
-                && CtSetting.AreEqual(other.CtSetting)
-                && SnpSetting.AreEqual(other.SnpSetting)
-                && RqSetting.AreEqual(other.RqSetting)
-                && MeltSetting.AreEqual(other.MeltSetting)
-                && HRMSetting.AreEqual(other.HRMSetting)
-                && StdCurveSetting.AreEqual(other.StdCurveSetting);
-        }
 
         #region Serialize
         protected AnalysisSetting(SerializationInfo info, StreamingContext context)
@@ -86,7 +62,7 @@ namespace PellaRa.LineGene.Models
     /// (e.g. read from an XML file) and the default negative judgement.
     /// </summary>
     [Serializable]
-    public class AnalysisSetting2 : ICesModel<AnalysisSetting2>, ISerializable
+    public class AnalysisSetting2 : ISerializable
     {
         private const int schema = 1;
 
@@ -103,24 +79,6 @@ namespace PellaRa.LineGene.Models
         /// The default negative judgement; null until one is taken.
         /// </summary>
         public NegativeJudgementSetting DefaultNegativeJudgementSetting { get; set; }
-
-        public AnalysisSetting2 DeepClone()
-        {
-            return new AnalysisSetting2()
-            {
-                AssaySettings = AssaySettings == null ? null : AssaySettings.DeepClone(),
-                DefaultNegativeJudgementSetting = DefaultNegativeJudgementSetting == null ? null : DefaultNegativeJudgementSetting.DeepClone(),
-            };
-        }
-
-        public bool AreEqual(AnalysisSetting2 other)
-        {
-            return other != null
-                && (AssaySettings == null ? other.AssaySettings == null : AssaySettings.AreEqual(other.AssaySettings))
-                && (DefaultNegativeJudgementSetting == null
-                    ? other.DefaultNegativeJudgementSetting == null
-                    : DefaultNegativeJudgementSetting.AreEqual(other.DefaultNegativeJudgementSetting));
-        }
 
         #region Serialize
         protected AnalysisSetting2(SerializationInfo info, StreamingContext context)

@@ -8,7 +8,7 @@ namespace PellaRa.LineGene.Models
     /// Permission is the number of the granted PermissionItems flags.
     /// </summary>
     [Serializable]
-    public class AppUser : ICesModel<AppUser>, ISerializable
+    public class AppUser : ISerializable
     {
         private const int schema = 1;
 
@@ -39,11 +39,6 @@ namespace PellaRa.LineGene.Models
         public AppUser DeepClone()
         {
             return (AppUser)this.MemberwiseClone();
-        }
-
-        public bool AreEqual(AppUser other)
-        {
-            return other != null && this.Id == other.Id && this.UserName == other.UserName;
         }
 
         #region Serialize

@@ -9,7 +9,7 @@ namespace PellaRa.LineGene.Models
     /// before its dyes are bound to an experiment's dyes).
     /// </summary>
     [Serializable]
-    public class Assay : ICesModel<Assay>, ISerializable
+    public class Assay : ISerializable
     {
         private const int schema = 1;
 

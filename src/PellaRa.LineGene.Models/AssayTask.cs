@@ -7,7 +7,7 @@ namespace PellaRa.LineGene.Models
     /// The task of one assay in a well: its type and, for a standard, its known concentration.
     /// </summary>
     [Serializable]
-    public class AssayTask : ICesModel<AssayTask>, ISerializable
+    public class AssayTask : ISerializable
     {
         private const int schema = 1;
 

@@ -11,7 +11,7 @@ namespace PellaRa.LineGene.Models
     /// with the column's date format for date columns.
     /// </summary>
     [Serializable]
-    public class ColumnDef : ICesModel<ColumnDef>, ISerializable
+    public class ColumnDef : ISerializable
     {
         private const int schema = 1;
 
@@ -108,16 +108,6 @@ namespace PellaRa.LineGene.Models
                 return time.ToString(_displayFormat ?? StoredDateTimeFormat);
             }
             return value;
-        }
-
-        public ColumnDef DeepClone()
-        {
-            return (ColumnDef)MemberwiseClone();
-        }
-
-        public bool AreEqual(ColumnDef other)
-        {
-            return other != null && Name == other.Name && DataType == other.DataType && _displayFormat == other._displayFormat;
         }
 
         /// <summary>

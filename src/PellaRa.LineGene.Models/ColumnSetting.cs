@@ -12,7 +12,7 @@ namespace PellaRa.LineGene.Models
     /// definition is skipped.
     /// </summary>
     [Serializable]
-    public class ColumnSetting : ICesModel<ColumnSetting>, ISerializable, IDeserializationCallback
+    public class ColumnSetting : ISerializable, IDeserializationCallback
     {
         private const int schema = 1;
 
@@ -108,26 +108,6 @@ namespace PellaRa.LineGene.Models
         internal void SetNames(string category, IEnumerable<string> names)
         {
             _columnNames[category] = names.ToArray();
-        }
-
-        public ColumnSetting DeepClone()
-        {
-            var clone = new ColumnSetting();
-            clone._columns.AddRange(_columns.Select(x => x.DeepClone()));
-            foreach (var item in _columnNames)
-            {
-                clone._columnNames.Add(item.Key, (string[])item.Value.Clone());
-            }
-            return clone;
-        }
-
-        public bool AreEqual(ColumnSetting other)
-        {
-            return other != null
-                && _columns.Count == other._columns.Count
-                && _columns.Zip(other._columns, (x, y) => x.AreEqual(y)).All(x => x)
-                && _columnNames.Count == other._columnNames.Count
-                && _columnNames.All(x => other._columnNames.ContainsKey(x.Key) && x.Value.SequenceEqual(other._columnNames[x.Key]));
         }
 
         #region Serialize

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Runtime.Serialization;
 
 namespace PellaRa.LineGene.Models
@@ -9,7 +8,7 @@ namespace PellaRa.LineGene.Models
     /// threshold of each assay.
     /// </summary>
     [Serializable]
-    public class CtAnalysisSetting : ICesModel<CtAnalysisSetting>, ISerializable
+    public class CtAnalysisSetting : ISerializable
     {
         private const int schema = 1;
 
@@ -35,28 +34,6 @@ namespace PellaRa.LineGene.Models
         public int UsedStep { get; set; }
 
         public CtAssayAnalysisSettingCollection AssaySettings { get; private set; }
-
-        public CtAnalysisSetting DeepClone()
-        {
-            return new CtAnalysisSetting()
-            {
-                AlgorithmName = AlgorithmName,
-                IsSCurveFittingEnabled = IsSCurveFittingEnabled,
-                UsedStages = UsedStages == null ? null : (int[])UsedStages.Clone(),
-                UsedStep = UsedStep,
-                AssaySettings = AssaySettings.DeepClone(),
-            };
-        }
-
-        public bool AreEqual(CtAnalysisSetting other)
-        {
-            return other != null
-                && AlgorithmName == other.AlgorithmName
-                && IsSCurveFittingEnabled == other.IsSCurveFittingEnabled
-                && (UsedStages ?? new int[0]).SequenceEqual(other.UsedStages ?? new int[0])
-                && UsedStep == other.UsedStep
-                && AssaySettings.AreEqual(other.AssaySettings);
-        }
 
         #region Serialize
         protected CtAnalysisSetting(SerializationInfo info, StreamingContext context)
@@ -84,7 +61,7 @@ namespace PellaRa.LineGene.Models
     /// Threshold of one assay (detector and channel).
     /// </summary>
     [Serializable]
-    public class CtAssayAnalysisSetting : ICesModel<CtAssayAnalysisSetting>, ISerializable
+    public class CtAssayAnalysisSetting : ISerializable
     {
         private const int schema = 1;
 
@@ -107,20 +84,6 @@ namespace PellaRa.LineGene.Models
         /// </summary>
         public bool AutomaticThreshold { get; set; }
 
-        public CtAssayAnalysisSetting DeepClone()
-        {
-            return (CtAssayAnalysisSetting)MemberwiseClone();
-        }
-
-        public bool AreEqual(CtAssayAnalysisSetting other)
-        {
-            return other != null
-                && DetectorName == other.DetectorName
-                && ChannelIndex == other.ChannelIndex
-                && Threshold == other.Threshold
-                && AutomaticThreshold == other.AutomaticThreshold;
-        }
-
         #region Serialize
         protected CtAssayAnalysisSetting(SerializationInfo info, StreamingContext context)
         {
@@ -142,22 +105,10 @@ namespace PellaRa.LineGene.Models
     }
 
     [Serializable]
-    public class CtAssayAnalysisSettingCollection : ModelList<CtAssayAnalysisSetting>, ICesModel<CtAssayAnalysisSettingCollection>
+    public class CtAssayAnalysisSettingCollection : ModelList<CtAssayAnalysisSetting>
     {
         public CtAssayAnalysisSettingCollection()
         {
-        }
-
-        public CtAssayAnalysisSettingCollection DeepClone()
-        {
-            var clone = new CtAssayAnalysisSettingCollection();
-            clone.AddRange(this.Select(x => x.DeepClone()));
-            return clone;
-        }
-
-        public bool AreEqual(CtAssayAnalysisSettingCollection other)
-        {
-            return other != null && other.Count == Count && this.Zip(other, (x, y) => x.AreEqual(y)).All(x => x);
         }
 
         protected CtAssayAnalysisSettingCollection(SerializationInfo info, StreamingContext context) : base(info, context)

@@ -68,13 +68,6 @@ namespace PellaRa.LineGene.Models
         {
         }
 
-        public CtWcResultCollection DeepClone()
-        {
-            var clone = new CtWcResultCollection();
-            clone.AddRange(this.Select(x => x.DeepClone()));
-            return clone;
-        }
-
         protected CtWcResultCollection(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
@@ -131,11 +124,6 @@ namespace PellaRa.LineGene.Models
                 && DetectorName == (assay.Detector == null ? null : assay.Detector.Name);
         }
 
-        public CtScResult DeepClone()
-        {
-            return (CtScResult)MemberwiseClone();
-        }
-
         #region Serialize
         protected CtScResult(SerializationInfo info, StreamingContext context)
         {
@@ -190,13 +178,6 @@ namespace PellaRa.LineGene.Models
         public CtScResult Find(string sampleId, AssayTask assayTask)
         {
             return Find(sampleId, assayTask.Assay, assayTask.TaskType);
-        }
-
-        public CtScResultCollection DeepClone()
-        {
-            var clone = new CtScResultCollection();
-            clone.AddRange(this.Select(x => x.DeepClone()));
-            return clone;
         }
 
         protected CtScResultCollection(SerializationInfo info, StreamingContext context) : base(info, context)

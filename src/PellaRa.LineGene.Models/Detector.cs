@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Runtime.Serialization;
 
 namespace PellaRa.LineGene.Models
@@ -9,7 +8,7 @@ namespace PellaRa.LineGene.Models
     /// assay's Detector.
     /// </summary>
     [Serializable]
-    public class Detector : ICesModel<Detector>, ISerializable
+    public class Detector : ISerializable
     {
         private const int schema = 1;
 
@@ -59,17 +58,6 @@ namespace PellaRa.LineGene.Models
                 clone._assays.Add(assay.DeepClone());
             }
             return clone;
-        }
-
-        public bool AreEqual(Detector other)
-        {
-            return other != null
-                && Name == other.Name
-                && IsEndogenousControl == other.IsEndogenousControl
-                && IsSameTube == other.IsSameTube
-                && TubeArrangement == other.TubeArrangement
-                && _assays.Count == other._assays.Count
-                && _assays.Zip(other._assays, (x, y) => x.AreEqual(y)).All(x => x);
         }
 
         #region Serialize

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Runtime.Serialization;
 
 namespace PellaRa.LineGene.Models
@@ -8,25 +7,10 @@ namespace PellaRa.LineGene.Models
     /// The detectors of an experiment, or of a target library file.
     /// </summary>
     [Serializable]
-    public class DetectorCollection : SetupCollection<Detector>, ICesModel<DetectorCollection>
+    public class DetectorCollection : SetupCollection<Detector>
     {
         public DetectorCollection()
         {
-        }
-
-        public DetectorCollection DeepClone()
-        {
-            var clone = new DetectorCollection();
-            foreach (var detector in this)
-            {
-                clone.Add(detector.DeepClone());
-            }
-            return clone;
-        }
-
-        public bool AreEqual(DetectorCollection other)
-        {
-            return other != null && Count == other.Count && this.Zip(other, (x, y) => x.AreEqual(y)).All(x => x);
         }
 
         #region Serialize

@@ -11,7 +11,7 @@ namespace PellaRa.LineGene.Models
     /// task.
     /// </summary>
     [Serializable]
-    public class DetectorTask : ICesModel<DetectorTask>, ISerializable
+    public class DetectorTask : ISerializable
     {
         private const int schema = 1;
 

@@ -7,7 +7,7 @@ namespace PellaRa.LineGene.Models
     /// A fluorescent dye and the optical channel (1-based) that reads it.
     /// </summary>
     [Serializable]
-    public class Dye : ICesModel<Dye>, ISerializable
+    public class Dye : ISerializable
     {
         private const int schema = 1;
 
@@ -17,11 +17,6 @@ namespace PellaRa.LineGene.Models
 
         public Dye()
         {
-        }
-
-        public Dye DeepClone()
-        {
-            return new Dye() { Name = this.Name, Channel = this.Channel };
         }
 
         public bool AreEqual(Dye other)

@@ -10,7 +10,7 @@ namespace PellaRa.LineGene.Models
     /// are set up.
     /// </summary>
     [Serializable]
-    public class DyeCollection : SetupCollection<Dye>, ICesModel<DyeCollection>
+    public class DyeCollection : SetupCollection<Dye>
     {
         public DyeCollection()
         {
@@ -36,19 +36,6 @@ namespace PellaRa.LineGene.Models
         {
             var dye = this.FirstOrDefault(x => x.Name == dyeName);
             return dye == null ? 0 : dye.Channel;
-        }
-
-        public DyeCollection DeepClone()
-        {
-            var clone = new DyeCollection();
-            clone.Add(this.Select(x => x.DeepClone()));
-            clone.IsFrozen = IsFrozen;
-            return clone;
-        }
-
-        public bool AreEqual(DyeCollection other)
-        {
-            return other != null && Count == other.Count && this.Zip(other, (x, y) => x.AreEqual(y)).All(x => x);
         }
 
         #region Serialize

@@ -8,7 +8,7 @@ namespace PellaRa.LineGene.Models
     /// High resolution melt analysis setting: the analysed melt stage and one setting per assay.
     /// </summary>
     [Serializable]
-    public class HRMAnalysisSetting : ICesModel<HRMAnalysisSetting>, ISerializable
+    public class HRMAnalysisSetting : ISerializable
     {
         private const int schema = 1;
 
@@ -26,22 +26,6 @@ namespace PellaRa.LineGene.Models
         /// Settings per assay; null until the HRM analysis is set up.
         /// </summary>
         public HRMAssayAnalysisSettingCollection HRMAssaySettings { get; set; }
-
-        public HRMAnalysisSetting DeepClone()
-        {
-            return new HRMAnalysisSetting()
-            {
-                HRMUsedStageIndex = HRMUsedStageIndex,
-                HRMAssaySettings = HRMAssaySettings == null ? null : HRMAssaySettings.DeepClone(),
-            };
-        }
-
-        public bool AreEqual(HRMAnalysisSetting other)
-        {
-            return other != null
-                && HRMUsedStageIndex == other.HRMUsedStageIndex
-                && (HRMAssaySettings == null ? other.HRMAssaySettings == null : HRMAssaySettings.AreEqual(other.HRMAssaySettings));
-        }
 
         #region Serialize
         protected HRMAnalysisSetting(SerializationInfo info, StreamingContext context)
@@ -64,7 +48,7 @@ namespace PellaRa.LineGene.Models
     /// detector, name and channel, so a copy can be linked again to a live assay.
     /// </summary>
     [Serializable]
-    public class HRMAssayAnalysisSetting : ICesModel<HRMAssayAnalysisSetting>, ISerializable
+    public class HRMAssayAnalysisSetting : ISerializable
     {
         private const int schema = 1;
 
@@ -125,14 +109,6 @@ namespace PellaRa.LineGene.Models
             return (HRMAssayAnalysisSetting)MemberwiseClone();
         }
 
-        public bool AreEqual(HRMAssayAnalysisSetting other)
-        {
-            return other != null
-                && DetectorName == other.DetectorName
-                && AssayName == other.AssayName
-                && ChannelIndex == other.ChannelIndex;
-        }
-
         #region Serialize
         protected HRMAssayAnalysisSetting(SerializationInfo info, StreamingContext context)
         {
@@ -154,7 +130,7 @@ namespace PellaRa.LineGene.Models
     }
 
     [Serializable]
-    public class HRMAssayAnalysisSettingCollection : ModelList<HRMAssayAnalysisSetting>, ICesModel<HRMAssayAnalysisSettingCollection>
+    public class HRMAssayAnalysisSettingCollection : ModelList<HRMAssayAnalysisSetting>
     {
         public HRMAssayAnalysisSettingCollection()
         {
@@ -173,11 +149,6 @@ namespace PellaRa.LineGene.Models
             var clone = new HRMAssayAnalysisSettingCollection();
             clone.AddRange(this.Select(x => x.DeepClone()));
             return clone;
-        }
-
-        public bool AreEqual(HRMAssayAnalysisSettingCollection other)
-        {
-            return other != null && other.Count == Count && this.Zip(other, (x, y) => x.AreEqual(y)).All(x => x);
         }
 
         protected HRMAssayAnalysisSettingCollection(SerializationInfo info, StreamingContext context) : base(info, context)

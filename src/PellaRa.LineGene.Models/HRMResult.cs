@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Runtime.Serialization;
 
 namespace PellaRa.LineGene.Models
@@ -18,13 +17,6 @@ namespace PellaRa.LineGene.Models
         }
 
         public HRMAssayResultCollection AssayResults { get; private set; }
-
-        public HRMResult DeepClone()
-        {
-            var clone = new HRMResult();
-            clone.AssayResults.AddRange(AssayResults.Select(x => x.DeepClone()));
-            return clone;
-        }
 
         #region Serialize
         protected HRMResult(SerializationInfo info, StreamingContext context)
@@ -73,13 +65,6 @@ namespace PellaRa.LineGene.Models
         public byte ChannelIndex { get; set; }
 
         public HRMWcResultCollection HRMWcResults { get; private set; }
-
-        public HRMAssayResult DeepClone()
-        {
-            var clone = new HRMAssayResult() { DetectorName = DetectorName, ChannelIndex = ChannelIndex };
-            clone.HRMWcResults.AddRange(HRMWcResults.Select(x => x.DeepClone()));
-            return clone;
-        }
 
         #region Serialize
         protected HRMAssayResult(SerializationInfo info, StreamingContext context)
@@ -131,17 +116,6 @@ namespace PellaRa.LineGene.Models
         public double[] AlignedData { get; set; }
 
         public double[] DifferenceData { get; set; }
-
-        public HRMWcResult DeepClone()
-        {
-            return new HRMWcResult()
-            {
-                WellIndex = WellIndex,
-                TempData = TempData == null ? null : (double[])TempData.Clone(),
-                AlignedData = AlignedData == null ? null : (double[])AlignedData.Clone(),
-                DifferenceData = DifferenceData == null ? null : (double[])DifferenceData.Clone(),
-            };
-        }
 
         #region Serialize
         protected HRMWcResult(SerializationInfo info, StreamingContext context)

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Runtime.Serialization;
 
 namespace PellaRa.LineGene.Models
@@ -8,7 +7,7 @@ namespace PellaRa.LineGene.Models
     /// Melt curve analysis setting: the analysed melt stage and one setting per assay.
     /// </summary>
     [Serializable]
-    public class MeltAnalysisSetting : ICesModel<MeltAnalysisSetting>, ISerializable
+    public class MeltAnalysisSetting : ISerializable
     {
         private const int schema = 1;
 
@@ -26,22 +25,6 @@ namespace PellaRa.LineGene.Models
         /// Settings per assay; null until the melt analysis is set up.
         /// </summary>
         public MeltAssayAnalysisSettingCollection AssaySettings { get; set; }
-
-        public MeltAnalysisSetting DeepClone()
-        {
-            return new MeltAnalysisSetting()
-            {
-                UsedStageIndex = UsedStageIndex,
-                AssaySettings = AssaySettings == null ? null : AssaySettings.DeepClone(),
-            };
-        }
-
-        public bool AreEqual(MeltAnalysisSetting other)
-        {
-            return other != null
-                && UsedStageIndex == other.UsedStageIndex
-                && (AssaySettings == null ? other.AssaySettings == null : AssaySettings.AreEqual(other.AssaySettings));
-        }
 
         #region Serialize
         protected MeltAnalysisSetting(SerializationInfo info, StreamingContext context)
@@ -64,7 +47,7 @@ namespace PellaRa.LineGene.Models
     /// as a peak.
     /// </summary>
     [Serializable]
-    public class MeltAssayAnalysisSetting : ICesModel<MeltAssayAnalysisSetting>, ISerializable
+    public class MeltAssayAnalysisSetting : ISerializable
     {
         private const int schema = 1;
 
@@ -86,22 +69,6 @@ namespace PellaRa.LineGene.Models
         public double MaxTem { get; set; }
 
         public double MinTm { get; set; }
-
-        public MeltAssayAnalysisSetting DeepClone()
-        {
-            return (MeltAssayAnalysisSetting)MemberwiseClone();
-        }
-
-        public bool AreEqual(MeltAssayAnalysisSetting other)
-        {
-            return other != null
-                && DetectorName == other.DetectorName
-                && AssayName == other.AssayName
-                && ChannelIndex == other.ChannelIndex
-                && MinTem == other.MinTem
-                && MaxTem == other.MaxTem
-                && MinTm == other.MinTm;
-        }
 
         #region Serialize
         protected MeltAssayAnalysisSetting(SerializationInfo info, StreamingContext context)
@@ -128,22 +95,10 @@ namespace PellaRa.LineGene.Models
     }
 
     [Serializable]
-    public class MeltAssayAnalysisSettingCollection : ModelList<MeltAssayAnalysisSetting>, ICesModel<MeltAssayAnalysisSettingCollection>
+    public class MeltAssayAnalysisSettingCollection : ModelList<MeltAssayAnalysisSetting>
     {
         public MeltAssayAnalysisSettingCollection()
         {
-        }
-
-        public MeltAssayAnalysisSettingCollection DeepClone()
-        {
-            var clone = new MeltAssayAnalysisSettingCollection();
-            clone.AddRange(this.Select(x => x.DeepClone()));
-            return clone;
-        }
-
-        public bool AreEqual(MeltAssayAnalysisSettingCollection other)
-        {
-            return other != null && other.Count == Count && this.Zip(other, (x, y) => x.AreEqual(y)).All(x => x);
         }
 
         protected MeltAssayAnalysisSettingCollection(SerializationInfo info, StreamingContext context) : base(info, context)

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Runtime.Serialization;
 
 namespace PellaRa.LineGene.Models
@@ -18,13 +17,6 @@ namespace PellaRa.LineGene.Models
         }
 
         public MeltAssayResultCollection AssayResults { get; private set; }
-
-        public MeltResult DeepClone()
-        {
-            var clone = new MeltResult();
-            clone.AssayResults.AddRange(AssayResults.Select(x => x.DeepClone()));
-            return clone;
-        }
 
         #region Serialize
         protected MeltResult(SerializationInfo info, StreamingContext context)
@@ -73,13 +65,6 @@ namespace PellaRa.LineGene.Models
         public byte ChannelIndex { get; set; }
 
         public MeltWcResultCollection WcResults { get; private set; }
-
-        public MeltAssayResult DeepClone()
-        {
-            var clone = new MeltAssayResult() { DetectorName = DetectorName, ChannelIndex = ChannelIndex };
-            clone.WcResults.AddRange(WcResults.Select(x => x.DeepClone()));
-            return clone;
-        }
 
         #region Serialize
         protected MeltAssayResult(SerializationInfo info, StreamingContext context)
@@ -145,15 +130,6 @@ namespace PellaRa.LineGene.Models
         public MeltPeak[] Peaks { get; set; }
 
         public int ValidPeakCount { get; set; }
-
-        public MeltWcResult DeepClone()
-        {
-            var clone = (MeltWcResult)MemberwiseClone();
-            clone.Intensities = Intensities == null ? null : (double[])Intensities.Clone();
-            clone.Derivatives = Derivatives == null ? null : (double[])Derivatives.Clone();
-            clone.Peaks = Peaks == null ? null : (MeltPeak[])Peaks.Clone();
-            return clone;
-        }
 
         #region Serialize
         protected MeltWcResult(SerializationInfo info, StreamingContext context)

@@ -8,7 +8,7 @@ namespace PellaRa.LineGene.Models
     /// and the reference text to print.
     /// </summary>
     [Serializable]
-    public class NegativeJudgementSetting : ICesModel<NegativeJudgementSetting>, ISerializable
+    public class NegativeJudgementSetting : ISerializable
     {
         private const int schema = 1;
 
@@ -29,20 +29,6 @@ namespace PellaRa.LineGene.Models
         /// Reference text printed on reports; null or empty prints none.
         /// </summary>
         public string PrintReferenceValue { get; set; }
-
-        public NegativeJudgementSetting DeepClone()
-        {
-            return (NegativeJudgementSetting)MemberwiseClone();
-        }
-
-        public bool AreEqual(NegativeJudgementSetting other)
-        {
-            return other != null
-                && Judgement == other.Judgement
-                && ReferenceConcentration == other.ReferenceConcentration
-                && ReferenceCt == other.ReferenceCt
-                && PrintReferenceValue == other.PrintReferenceValue;
-        }
 
         #region Serialize
         protected NegativeJudgementSetting(SerializationInfo info, StreamingContext context)

@@ -10,7 +10,7 @@ namespace PellaRa.LineGene.Models
     /// ... row by row. The well list is frozen; it is unfrozen only to replace all wells.
     /// </summary>
     [Serializable]
-    public class Plate : ICesModel<Plate>, ISerializable
+    public class Plate : ISerializable
     {
         private const int schema = 1;
 
@@ -62,21 +62,6 @@ namespace PellaRa.LineGene.Models
         public IEnumerable<Detector> GetUsedDetectors()
         {
             return _wells.SelectMany(x => x.Tasks).Select(x => x.Detector).Where(x => x != null).Distinct().ToArray();
-        }
-
-        /// <summary>
-        /// The wells are copied; their tasks keep the detector and assay objects.
-        /// </summary>
-        public Plate DeepClone()
-        {
-            var clone = (Plate)MemberwiseClone();
-            clone._wells = new WellCollection();
-            foreach (var well in _wells)
-            {
-                clone._wells.Add(well.DeepClone());
-            }
-            clone._wells.Freeze();
-            return clone;
         }
 
         /// <summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Formatters.Binary;
 using PellaRa.LineGene.Algorithms.QC;
 
 namespace PellaRa.LineGene.Models
@@ -27,20 +25,6 @@ namespace PellaRa.LineGene.Models
         public IList<QcRule> Rules
         {
             get { return _rules; }
-        }
-
-        /// <summary>
-        /// Copies the setting and its rules through serialization.
-        /// </summary>
-        public QcSetting DeepClone()
-        {
-            using (var stream = new MemoryStream())
-            {
-                var formatter = new BinaryFormatter();
-                formatter.Serialize(stream, this);
-                stream.Position = 0;
-                return (QcSetting)formatter.Deserialize(stream);
-            }
         }
 
         #region Serialize

@@ -9,7 +9,7 @@ namespace PellaRa.LineGene.Models
     /// chosen yet).
     /// </summary>
     [Serializable]
-    public class RenderSetting : ICesModel<RenderSetting>, ISerializable
+    public class RenderSetting : ISerializable
     {
         private const int schema = 1;
 

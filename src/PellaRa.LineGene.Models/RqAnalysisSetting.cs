@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Runtime.Serialization;
 
 namespace PellaRa.LineGene.Models
@@ -9,7 +8,7 @@ namespace PellaRa.LineGene.Models
     /// endogenous control detectors.
     /// </summary>
     [Serializable]
-    public class RqAnalysisSetting : ICesModel<RqAnalysisSetting>, ISerializable
+    public class RqAnalysisSetting : ISerializable
     {
         private const int schema = 1;
 
@@ -35,14 +34,6 @@ namespace PellaRa.LineGene.Models
                 ReferenceSampleId = ReferenceSampleId,
                 EndogenousControlDetectors = EndogenousControlDetectors == null ? null : (string[])EndogenousControlDetectors.Clone(),
             };
-        }
-
-        public bool AreEqual(RqAnalysisSetting other)
-        {
-            return other != null
-                && Algorithm == other.Algorithm
-                && ReferenceSampleId == other.ReferenceSampleId
-                && (EndogenousControlDetectors ?? new string[0]).SequenceEqual(other.EndogenousControlDetectors ?? new string[0]);
         }
 
         #region Serialize

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Runtime.Serialization;
 
 namespace PellaRa.LineGene.Models
@@ -22,13 +21,6 @@ namespace PellaRa.LineGene.Models
         public void Clear()
         {
             SdResults.Clear();
-        }
-
-        public RqResult DeepClone()
-        {
-            var clone = new RqResult();
-            clone.SdResults.AddRange(SdResults.Select(x => x.DeepClone()));
-            return clone;
         }
 
         #region Serialize
@@ -89,11 +81,6 @@ namespace PellaRa.LineGene.Models
         public double Max { get; set; }
 
         public double Min { get; set; }
-
-        public RqSdResult DeepClone()
-        {
-            return (RqSdResult)MemberwiseClone();
-        }
 
         #region Serialize
         protected RqSdResult(SerializationInfo info, StreamingContext context)

@@ -8,7 +8,7 @@ namespace PellaRa.LineGene.Models
     /// One stage of a run program: its steps run CycleCount times.
     /// </summary>
     [Serializable]
-    public class RunStage : ICesModel<RunStage>, ISerializable
+    public class RunStage : ISerializable
     {
         private const int schema = 1;
 
@@ -37,7 +37,7 @@ namespace PellaRa.LineGene.Models
         public int StepHoldingSeconds { get; set; }
         #endregion
 
-        #region ICesModel
+        #region Copy and compare
         public RunStage DeepClone()
         {
             var clone = (RunStage)this.MemberwiseClone();

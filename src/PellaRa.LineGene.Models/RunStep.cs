@@ -7,7 +7,7 @@ namespace PellaRa.LineGene.Models
     /// One step of a run stage: ramp to a temperature, hold it, and maybe scan.
     /// </summary>
     [Serializable]
-    public class RunStep : ICesModel<RunStep>, ISerializable
+    public class RunStep : ISerializable
     {
         private const int schema = 1;
 
@@ -69,7 +69,7 @@ namespace PellaRa.LineGene.Models
         public double GradTemp { get; set; }
         #endregion
 
-        #region ICesModel
+        #region Copy and compare
         public RunStep DeepClone()
         {
             return (RunStep)this.MemberwiseClone();

@@ -9,7 +9,7 @@ namespace PellaRa.LineGene.Models
     /// Color column reads and writes the colour as text.
     /// </summary>
     [Serializable]
-    public class Sample : ICesModel<Sample>, ISerializable
+    public class Sample : ISerializable
     {
         private const int schema = 1;
 
@@ -69,11 +69,6 @@ namespace PellaRa.LineGene.Models
             return clone;
         }
 
-        public bool AreEqual(Sample other)
-        {
-            return other != null && _properties.AreEqual(other._properties) && _renderSetting.AreEqual(other._renderSetting);
-        }
-
         #region Serialize
         protected Sample(SerializationInfo info, StreamingContext context)
         {
@@ -94,36 +89,10 @@ namespace PellaRa.LineGene.Models
     /// The samples of an experiment.
     /// </summary>
     [Serializable]
-    public class SampleCollection : SetupCollection<Sample>, ICesModel<SampleCollection>
+    public class SampleCollection : SetupCollection<Sample>
     {
         public SampleCollection()
         {
-        }
-
-        public SampleCollection DeepClone()
-        {
-            var clone = new SampleCollection();
-            foreach (var sample in this)
-            {
-                clone.Add(sample.DeepClone());
-            }
-            return clone;
-        }
-
-        public bool AreEqual(SampleCollection other)
-        {
-            if (other == null || Count != other.Count)
-            {
-                return false;
-            }
-            for (int i = 0; i < Count; i++)
-            {
-                if (!this[i].AreEqual(other[i]))
-                {
-                    return false;
-                }
-            }
-            return true;
         }
 
         #region Serialize

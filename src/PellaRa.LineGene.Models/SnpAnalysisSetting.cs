@@ -8,7 +8,7 @@ namespace PellaRa.LineGene.Models
     /// SNP analysis setting: one setting per detector and tube.
     /// </summary>
     [Serializable]
-    public class SnpAnalysisSetting : ICesModel<SnpAnalysisSetting>, ISerializable
+    public class SnpAnalysisSetting : ISerializable
     {
         private const int schema = 1;
 
@@ -18,16 +18,6 @@ namespace PellaRa.LineGene.Models
         }
 
         public SnpDetectorAnalysisSettingCollection DetectorSettings { get; private set; }
-
-        public SnpAnalysisSetting DeepClone()
-        {
-            return new SnpAnalysisSetting() { DetectorSettings = DetectorSettings.DeepClone() };
-        }
-
-        public bool AreEqual(SnpAnalysisSetting other)
-        {
-            return other != null && DetectorSettings.AreEqual(other.DetectorSettings);
-        }
 
         #region Serialize
         protected SnpAnalysisSetting(SerializationInfo info, StreamingContext context)
@@ -48,7 +38,7 @@ namespace PellaRa.LineGene.Models
     /// the thresholds of the two alleles (X first allele, Y second allele).
     /// </summary>
     [Serializable]
-    public class SnpDetectorAnalysisSetting : ICesModel<SnpDetectorAnalysisSetting>, ISerializable
+    public class SnpDetectorAnalysisSetting : ISerializable
     {
         private const int schema = 1;
 
@@ -80,17 +70,6 @@ namespace PellaRa.LineGene.Models
             return (SnpDetectorAnalysisSetting)MemberwiseClone();
         }
 
-        public bool AreEqual(SnpDetectorAnalysisSetting other)
-        {
-            return other != null
-                && DetectorName == other.DetectorName
-                && tubeName == other.tubeName
-                && DataKind == other.DataKind
-                && CycleIndex == other.CycleIndex
-                && XCtThreshold == other.XCtThreshold
-                && YCtThreshold == other.YCtThreshold;
-        }
-
         #region Serialize
         protected SnpDetectorAnalysisSetting(SerializationInfo info, StreamingContext context)
         {
@@ -116,7 +95,7 @@ namespace PellaRa.LineGene.Models
     }
 
     [Serializable]
-    public class SnpDetectorAnalysisSettingCollection : ModelList<SnpDetectorAnalysisSetting>, ICesModel<SnpDetectorAnalysisSettingCollection>
+    public class SnpDetectorAnalysisSettingCollection : ModelList<SnpDetectorAnalysisSetting>
     {
         public SnpDetectorAnalysisSettingCollection()
         {
@@ -127,11 +106,6 @@ namespace PellaRa.LineGene.Models
             var clone = new SnpDetectorAnalysisSettingCollection();
             clone.AddRange(this.Select(x => x.DeepClone()));
             return clone;
-        }
-
-        public bool AreEqual(SnpDetectorAnalysisSettingCollection other)
-        {
-            return other != null && other.Count == Count && this.Zip(other, (x, y) => x.AreEqual(y)).All(x => x);
         }
 
         protected SnpDetectorAnalysisSettingCollection(SerializationInfo info, StreamingContext context) : base(info, context)

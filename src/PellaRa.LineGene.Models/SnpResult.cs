@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Runtime.Serialization;
 
 namespace PellaRa.LineGene.Models
@@ -18,13 +17,6 @@ namespace PellaRa.LineGene.Models
         }
 
         public SnpWdResultCollection WdResults { get; private set; }
-
-        public SnpResult DeepClone()
-        {
-            var clone = new SnpResult();
-            clone.WdResults.AddRange(WdResults.Select(x => x.DeepClone()));
-            return clone;
-        }
 
         #region Serialize
         protected SnpResult(SerializationInfo info, StreamingContext context)

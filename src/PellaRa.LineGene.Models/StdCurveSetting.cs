@@ -9,7 +9,7 @@ namespace PellaRa.LineGene.Models
     /// the given threshold over a run of SamplingCycleCount cycles.
     /// </summary>
     [Serializable]
-    public class StandardCurve : ICesModel<StandardCurve>, ISerializable
+    public class StandardCurve : ISerializable
     {
         private const int schema = 1;
 
@@ -79,18 +79,6 @@ namespace PellaRa.LineGene.Models
         {
         }
 
-        public StandardCurveCollection DeepClone()
-        {
-            var clone = new StandardCurveCollection();
-            clone.AddRange(this.Select(x => x.DeepClone()));
-            return clone;
-        }
-
-        public bool AreEqual(StandardCurveCollection other)
-        {
-            return other != null && other.Count == Count && this.Zip(other, (x, y) => x.AreEqual(y)).All(x => x);
-        }
-
         protected StandardCurveCollection(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
@@ -100,7 +88,7 @@ namespace PellaRa.LineGene.Models
     /// Standard curves imported from another experiment file, and those of them in use.
     /// </summary>
     [Serializable]
-    public class ImportedStdCurveSetting : ICesModel<ImportedStdCurveSetting>, ISerializable
+    public class ImportedStdCurveSetting : ISerializable
     {
         private const int schema = 1;
 
@@ -141,26 +129,6 @@ namespace PellaRa.LineGene.Models
             UsedAssays.Clear();
         }
 
-        public ImportedStdCurveSetting DeepClone()
-        {
-            return new ImportedStdCurveSetting()
-            {
-                ExperimentName = ExperimentName,
-                FileName = FileName,
-                ImportedAssays = ImportedAssays.DeepClone(),
-                UsedAssays = UsedAssays.DeepClone(),
-            };
-        }
-
-        public bool AreEqual(ImportedStdCurveSetting other)
-        {
-            return other != null
-                && ExperimentName == other.ExperimentName
-                && FileName == other.FileName
-                && ImportedAssays.AreEqual(other.ImportedAssays)
-                && UsedAssays.AreEqual(other.UsedAssays);
-        }
-
         #region Serialize
         protected ImportedStdCurveSetting(SerializationInfo info, StreamingContext context)
         {
@@ -186,7 +154,7 @@ namespace PellaRa.LineGene.Models
     /// own standards.
     /// </summary>
     [Serializable]
-    public class StdCurveSetting : ICesModel<StdCurveSetting>, ISerializable
+    public class StdCurveSetting : ISerializable
     {
         private const int schema = 1;
 
@@ -205,22 +173,6 @@ namespace PellaRa.LineGene.Models
         public void ClearImportedSetting()
         {
             ImportedSetting.Clear();
-        }
-
-        public StdCurveSetting DeepClone()
-        {
-            return new StdCurveSetting()
-            {
-                IsUsedImportedSetting = IsUsedImportedSetting,
-                ImportedSetting = ImportedSetting.DeepClone(),
-            };
-        }
-
-        public bool AreEqual(StdCurveSetting other)
-        {
-            return other != null
-                && IsUsedImportedSetting == other.IsUsedImportedSetting
-                && ImportedSetting.AreEqual(other.ImportedSetting);
         }
 
         #region Serialize

@@ -8,7 +8,7 @@ namespace PellaRa.LineGene.Models
     /// Named string values kept in insertion order; a missing name reads as null.
     /// </summary>
     [Serializable]
-    public class StringProperties : ICesModel<StringProperties>, ISerializable
+    public class StringProperties : ISerializable
     {
         private const int schema = 1;
 
@@ -66,22 +66,6 @@ namespace PellaRa.LineGene.Models
             var clone = new StringProperties();
             clone._items.AddRange(_items);
             return clone;
-        }
-
-        public bool AreEqual(StringProperties other)
-        {
-            if (other == null || other._items.Count != _items.Count)
-            {
-                return false;
-            }
-            for (int i = 0; i < _items.Count; i++)
-            {
-                if (other.Get(_items[i].Key) != _items[i].Value)
-                {
-                    return false;
-                }
-            }
-            return true;
         }
 
         #region Serialize

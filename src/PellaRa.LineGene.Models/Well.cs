@@ -10,7 +10,7 @@ namespace PellaRa.LineGene.Models
     /// is left out of the analysis.
     /// </summary>
     [Serializable]
-    public class Well : ICesModel<Well>, ISerializable
+    public class Well : ISerializable
     {
         private const int schema = 1;
 

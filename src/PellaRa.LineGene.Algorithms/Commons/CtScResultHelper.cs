@@ -27,7 +27,7 @@ namespace PellaRa.LineGene.Algorithms.Commons
             {
                 var scResult = new CtScResult(group.Key.SampleId, assay, group.Key.TaskType);
                 var wcResults = exper.Analysis.Result.WcResults
-                    .Where(x => x.ChannelIndex == assay.ChannelIndex && group.Any(y => y.Well.WellIndex == x.WellIndex))
+                    .Where(x => group.Any(y => y.Well.WellIndex == x.WellIndex))
                     .ToArray();
                 Calculate(scResult, wcResults);
                 scResults.Add(scResult);

@@ -123,9 +123,10 @@ namespace PellaRa.LineGene.Services
                 {
                     using (StreamReader reader = new StreamReader(instanceFilePath))
                     {
-                        // Only the first line is read and split on commas. Any failure, including
-                        // an empty file, is logged and null is returned.
-                        infos = reader.ReadLine().Trim().Split(',');
+                        // Only the first line is read and split at its first comma, so a name
+                        // may hold commas. Any failure, including an empty file, is logged and
+                        // null is returned.
+                        infos = reader.ReadLine().Trim().Split(new[] { ',' }, 2);
                     }
                 }
             }

@@ -533,10 +533,9 @@ namespace PellaRa.LineGene.Services
             log.OperatorType = (int)OperatorType.ExperRun;
             log.OperatorItem = name + I18nHelper.GetMessage("PcrFileExt.Experiment");
             log.UserName = user.UserName;
-            this.AddLog(log);
             // Records the new row's Id so UpdatePrcRunLog can stamp its end time. It relies on
-            // max(rowid) still being this row when it is read.
-            this._RunLogId = QueryLastRawId();
+            // max(rowid) still being this row when it is read; a failed insert records none.
+            this._RunLogId = this.AddLog(log) ? QueryLastRawId() : -1;
         }
 
         /// <summary>
@@ -600,16 +599,18 @@ namespace PellaRa.LineGene.Services
         /// <summary>
         /// 添加一条全新日志
         /// </summary>
-        private void AddLog(OperatorLog log)
+        private bool AddLog(OperatorLog log)
         {
             try
             {
                 this.logAccessor.Insert(log);                
+                return true;
             }
             catch (Exception ex)
             {
                 AppHelper.Logger.Error(ex.Message);
                 MsgBoxHelper.MsgBox.ShowError(ex.Message);
+                return false;
             }
         }
 

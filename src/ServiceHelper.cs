@@ -47,18 +47,17 @@ namespace PellaRa.LineGene.Services
         private static T GetService<T>(Func<T> createServiceFunc)
         {
             var type = typeof(T);
-            // The check and the add run under one lock so the factory runs only once per type.
+            // The check, the add and the read run under one lock so the factory runs only once
+            // per type and no read meets another thread's add.
             lock (_services)
             {
                 if (!_services.ContainsKey(type))
                 {
                     _services.Add(type, createServiceFunc());
                 }
-            }
 
-            // Read after the lock is released; this is fine only because entries are added and
-            // never removed.
-            return (T)_services[type];
+                return (T)_services[type];
+            }
         }
     }
 }

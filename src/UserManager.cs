@@ -52,9 +52,9 @@ namespace PellaRa.LineGene.Services
 
             if (lstUser.Count == 1)
             {
-                LoginUser = lstUser[0];
+                if (lstUser[0].IsDisabled) { result = LoginResult.DISABLED; return result; }
 
-                if (LoginUser.IsDisabled) { result = LoginResult.DISABLED; return result; }
+                LoginUser = lstUser[0];
 
                 IsLogin = true;
                 result = LoginResult.SUCCESS;

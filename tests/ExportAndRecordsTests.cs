@@ -160,7 +160,7 @@ namespace PellaRa.LineGene.Services.Tests
             exper.Experiment_Property.Name = TestEnvironment.NewName("rec_");
             exper.Experiment_Property.Purpose = null;
             var info = ExperManagementHelper.SetExperFileInfo(exper, true, AnalysedExperiment.SerialNo);
-            info.ExperFullPath = NewPath("rec") + ".pcrx";
+            info.ExperFullPath = NewPath("rec") + "\\run_1\\a.pcrx";
             Assert.Equal(1, service.InsertExperData(info));
             var stored = service.GetExperFileInfoByCreateTime(info.CreateTime);
             Assert.Equal(new object[] { exper.Experiment_Property.Name, "Absolute", 96, "Normal", AnalysedExperiment.SerialNo, false },
@@ -185,12 +185,16 @@ namespace PellaRa.LineGene.Services.Tests
                 return found == null ? new int[0] : found.Select(x => x.ExperID);
             };
             Assert.Contains(id, query(false, new QueryCond[0]));
-            Assert.Equal(new[] { id }, query(false, new[]
+            var conds = new[]
             {
                 new QueryCond { Name = "ExperName", Operator = "like", Value = exper.Experiment_Property.Name.Substring(2) },
                 new QueryCond { Name = "CreateTime", Operator = "=", Value = DateTime.Today },
                 new QueryCond { Name = "ExperID", Operator = ">=", Value = id },
-            }));
+                new QueryCond { Name = "ExperFullPath", Operator = "like", Value = "\\run_1\\" },
+            };
+            Assert.Equal(new[] { id }, query(false, conds));
+            // The same search repeated finds the same record.
+            Assert.Equal(new[] { id }, query(false, conds));
             Assert.Empty(query(false, new[] { new QueryCond { Name = "ExperName", Operator = "=", Value = "none" } }));
             Assert.Throws<ArgumentException>(() => query(false, new[] { new QueryCond { Name = "ExperName", Operator = "; drop table Experiment", Value = "x" } }));
 

@@ -20,6 +20,20 @@ namespace PellaRa.LineGene.Services.Tests
         public void The_work_root_holds_the_folders_and_the_system_setting_has_its_defaults()
         {
             Assert.True(Directory.Exists(AppHelper.Config.GetConfigDir()));
+            // The template folders are made under the work root alone, not in the current directory.
+            var current = Directory.GetCurrentDirectory();
+            var elsewhere = Directory.CreateDirectory(Path.Combine(TestEnvironment.WorkRoot, "elsewhere")).FullName;
+            try
+            {
+                Directory.SetCurrentDirectory(elsewhere);
+                Assert.True(Directory.Exists(AppHelper.Config.GetTemplateDir()));
+                Assert.True(Directory.Exists(AppHelper.Config.GetReportConfigDir()));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(current);
+            }
+            Assert.Empty(Directory.GetFileSystemEntries(elsewhere));
         }
 
         [Fact]

@@ -55,6 +55,11 @@ namespace PellaRa.LineGene.Services.Tests
             Assert.False(UserManager.Instance.IsLogin);
             Assert.Equal(LoginResult.DISABLED, UserManager.Instance.Login(name, "pw"));
             Assert.False(UserManager.Instance.IsLogin);
+
+            // A disabled user does not take over the session of the one logged in.
+            UserManager.Instance.Login("admin", "123456");
+            Assert.Equal(LoginResult.DISABLED, UserManager.Instance.Login(name, "pw"));
+            Assert.Equal("admin", UserManager.Instance.LoginUser.UserName);
         }
 
         [Fact]

@@ -45,9 +45,7 @@ namespace PellaRa.LineGene.Services.Configs
             {
                 lang = I18nHelper.ZH;
             }
-            // EnsureDirExists runs first on the relative path, resolved against the current
-            // directory, and then again on the full path under WorkRootDir.
-            return GetFullPath(EnsureDirExists(Path.Combine("ProjectTemplate", lang)));
+            return GetFullPath(Path.Combine("ProjectTemplate", lang));
         }
 
         public string GetRecentOpenExperDir()
@@ -76,7 +74,7 @@ namespace PellaRa.LineGene.Services.Configs
             {
                 lang = I18nHelper.ZH;
             }
-            return GetFullPath(EnsureDirExists(Path.Combine("ReportTemplate", lang)));
+            return GetFullPath(Path.Combine("ReportTemplate", lang));
         }
 
         public string GetAutoSaveDir()

@@ -309,9 +309,10 @@ namespace PellaRa.LineGene.Services.DataQuery
 			{
 				List<int> ids = new List<int>();
 				cmd.Parameters.Clear();
+				object condValue = cond.Value;
 
 				#region -- set cmd.CommandText --
-				if (cond.Operator == "like")
+				if (CheckOperator(cond.Operator) == "like")
 				{
 					cmd.CommandText = "select distinct ID from Samples where ColumnName=@ColumnName and like(@ColumnValue, ColumnValue)";
 				}
@@ -329,9 +330,8 @@ namespace PellaRa.LineGene.Services.DataQuery
 					else if (cond.Value is DateTime)
 					{
 						columnValueName = "date(ColumnValue)";
-						// This overwrites the caller's condition object, so a reused condition
-						// holds a string afterwards.
-						cond.Value = ((DateTime)cond.Value).ToString("yyyy-MM-dd");
+						// The caller's condition keeps its DateTime, so it can be reused.
+						condValue = ((DateTime)cond.Value).ToString("yyyy-MM-dd");
 					}
 					// The cast makes the comparison numeric, so "10" > "9" holds for ints and
 					// doubles. Without it SQLite would compare them as text. DateTime values are
@@ -341,7 +341,7 @@ namespace PellaRa.LineGene.Services.DataQuery
 				#endregion
 
 				this.AddDbParameter(cmd, "ColumnName", cond.Name);
-				if (cond.Operator == "like")
+				if (CheckOperator(cond.Operator) == "like")
 				{
 					// A like condition becomes a substring match; for example, the value "ab"
 					// matches "xaby".
@@ -349,7 +349,7 @@ namespace PellaRa.LineGene.Services.DataQuery
 				}
 				else
 				{
-					this.AddDbParameter(cmd, "ColumnValue", cond.Value);
+					this.AddDbParameter(cmd, "ColumnValue", condValue);
 				}
 				using (IDataReader dr = cmd.ExecuteReader())
 				{

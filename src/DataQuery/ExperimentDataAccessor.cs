@@ -143,26 +143,26 @@ namespace PellaRa.LineGene.Services.DataQuery
 				// The column name is quoted rather than bound because identifiers cannot be
 				// parameters; doubled quotes keep a name containing " inside the identifier.
 				string columnExpr = QuoteIdentifier(cond.Name);
-				if (cond.Operator.Equals("like"))
+				// The bound value is kept apart, so the caller's condition can be run again.
+				object condValue = cond.Value;
+				if (CheckOperator(cond.Operator) == "like")
 				{
-					// The like branch assumes a string value. The '_' and '%' characters are
+					// The like branch assumes a string value. The '\', '_' and '%' characters are
 					// escaped so they match literally, and the query then gets ESCAPE '\'
 					// appended. For example, "a_b" becomes "%a\_b%".
 					string value = (string)cond.Value;
 					if (value.Contains('_') || value.Contains('%'))
 					{
 						isEsc = true;
-						value = value.Replace("_", "\\_");
-						cond.Value = value.Replace("%", "\\%");
+						value = value.Replace("\\", "\\\\").Replace("_", "\\_");
+						value = value.Replace("%", "\\%");
 					}
-					// This mutates the caller's condition, so running the same conditions twice
-					// wraps the value in % again.
-					cond.Value = "%" + cond.Value + "%";
+					condValue = "%" + value + "%";
 				}
 				else if(cond.Value is DateTime)
                 {
 					columnExpr = "date(" + columnExpr + ")";
-					cond.Value = ((DateTime)cond.Value).ToString("yyyy-MM-dd");
+					condValue = ((DateTime)cond.Value).ToString("yyyy-MM-dd");
                 }
 				#region -- set cmd.CommandText --
 				cmd.CommandText = string.Format("select ExperID from Experiment where {0} {1} @Value", columnExpr, CheckOperator(cond.Operator));
@@ -172,7 +172,7 @@ namespace PellaRa.LineGene.Services.DataQuery
 				}
 				#endregion
 				cmd.Parameters.Clear();
-				this.AddDbParameter(cmd, "Value", cond.Value);
+				this.AddDbParameter(cmd, "Value", condValue);
 				isEsc = false;
 				using (IDataReader dr = cmd.ExecuteReader())
 				{

@@ -121,8 +121,10 @@ namespace PellaRa.LineGene.Services.DataQuery
                 // Column names are read from the result schema, so this works even when the table
                 // has no rows.
                 command.CommandText = String.Format(@"select * from {0} limit 1", tableName);
-                var sqlReader = command.ExecuteReader();
-                if (!HasColumn(sqlReader, columnName))
+                bool hasColumn;
+                using (var sqlReader = command.ExecuteReader())
+                    hasColumn = HasColumn(sqlReader, columnName);
+                if (!hasColumn)
                 {
 
                     using (SQLiteCommand command2 = conn.CreateCommand())

@@ -100,11 +100,11 @@ namespace PellaRa.LineGene.Services.Impl
 				
 			}
 
+			// The raw data is copied first, because omitted wells are overwritten with 1.0
+			// only for the algorithm.
+			RawFlrDataCollection backupRawData = exper.RawData.DeepClone();
 			try
 			{
-				// The raw data is copied first, because omitted wells are overwritten with 1.0
-				// only for the algorithm.
-				RawFlrDataCollection backupRawData = exper.RawData.DeepClone();
 				foreach (var raw_data in exper.RawData)
 				{
 					foreach (var intensities in raw_data.Intensities)
@@ -131,13 +131,16 @@ namespace PellaRa.LineGene.Services.Impl
 				}
 				AlgorithmManager.Analysis.GetAlgorithm(reason).Execute(exper);
 				exper.Analysis.IsNeedAnalyzeAgain = false;
-				// The copy is restored only on success. If the algorithm throws, the error is
-				// logged, the 1.0 values stay in the raw data, and the re-analysis flag stays set.
-				exper.RawData = backupRawData;
 			}
 			catch (Exception error)
 			{
+				// The error is logged and the re-analysis flag stays set.
 				LogManager.GetCurrentClassLogger().Error(error);
+			}
+			finally
+			{
+				// The copy is restored whether or not the algorithm succeeds.
+				exper.RawData = backupRawData;
 			}
 
 			// When the imported curve is not in use, its stored data is dropped after each

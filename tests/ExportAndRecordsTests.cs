@@ -300,6 +300,16 @@ namespace PellaRa.LineGene.Services.Tests
             var snp = AnalysedExperiment.Create(ExperimentType.SNP);
             new ExperToDbExporter(new List<Experiment> { exper, snp }, accessor).BatchExecute();
             Assert.Equal(6 + 12, accessor.Query(null).Count());
+
+            // S6 also runs a HEX assay in an omitted well, so it has no HEX replicate result.
+            var hex = exper.CreateAssayWithDye(exper.Dye_Collection[1]);
+            exper.Detector_Collection[0].Assays.Add(hex);
+            exper.Plate.Wells[7].SampleId = "S6";
+            exper.Plate.Wells[7].Tasks.AddAssayTask(hex, AssayTaskType.Unknown, 0);
+            exper.Plate.Wells[7].Omit = true;
+            ServiceHelper.GetAnalysisService().Analyze(exper);
+            new ExperToDbExporter(new List<Experiment> { exper }, accessor).BatchExecute();
+            Assert.Equal(7, accessor.Query(null).Count());
             accessor.DeleteByAll();
             Assert.Null(accessor.Query(null));
         }

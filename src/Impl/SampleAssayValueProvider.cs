@@ -239,11 +239,12 @@ namespace PellaRa.LineGene.Services.Impl
 			}
 			else if (column.Name == KnownColumns.StandardConcentration)
 			{
-				// Known concentration is shown only when no curve result exists for the sample.
+				// Known concentration is shown only when no curve result exists for the sample. It
+				// comes from the first of the sample's wells that runs the assay.
 				if (_quanResult == null)
 				{
-					var assayTask = _exper.Plate.Wells.FirstOrDefault(x => x.SampleId == _sample.SampleId).Tasks.FindAssayTask(_assay);
-					if (assayTask.TaskType == AssayTaskType.Standard && assayTask.KnownConcentration > 0)
+					var assayTask = _exper.Plate.Wells.Where(x => x.SampleId == _sample.SampleId).Select(x => x.Tasks.FindAssayTask(_assay)).FirstOrDefault(x => x != null);
+					if (assayTask != null && assayTask.TaskType == AssayTaskType.Standard && assayTask.KnownConcentration > 0)
 					{
 						return ConcentrationHelper.Format(assayTask.KnownConcentration);
 					}

@@ -530,7 +530,9 @@ namespace PellaRa.LineGene.Services
         /// <summary>
         /// Calls handler for each descendant element of the current element, skipping the element
         /// itself. Nested elements are reached too, unless the handler consumes them with
-        /// ReadElementContent or a nested subtree read.
+        /// ReadElementContent or a nested subtree read. A handler that reads an element's content
+        /// leaves the reader on the node after it; when that is already the next element, it is
+        /// handled before the next Read, which would skip it.
         /// </summary>
         private static void ExecuteReadSubtree<T>(
             XmlReader reader,
@@ -538,6 +540,7 @@ namespace PellaRa.LineGene.Services
             Action<XmlReader, T> handler)
         {
             reader = reader.ReadSubtree();
+            var lineInfo = (IXmlLineInfo)reader;
             bool first = true;
             while (reader.Read())
             {
@@ -549,7 +552,14 @@ namespace PellaRa.LineGene.Services
                     }
                     else
                     {
-                        handler(reader, arg);
+                        int line, position;
+                        do
+                        {
+                            line = lineInfo.LineNumber;
+                            position = lineInfo.LinePosition;
+                            handler(reader, arg);
+                        }
+                        while (reader.NodeType == XmlNodeType.Element && (lineInfo.LineNumber != line || lineInfo.LinePosition != position));
                     }
                 }
             }

@@ -231,6 +231,10 @@ namespace PellaRa.LineGene.Services.Tests
             Assert.Equal(2, relative.Detector_Collection.Count);
             Assert.Equal(new[] { true, false }, relative.Detector_Collection.Select(x => x.IsEndogenousControl));
 
+            // Elements written back to back are each read.
+            var packed = LoadXml(@"<Experiment Type=""Absolute"" Name=""p""><ReferenceDye>ROX</ReferenceDye><ConcentrationUnit>copies/ml</ConcentrationUnit></Experiment>", PlateType.Pt48);
+            Assert.Equal("copies/ml", packed.Experiment_Property.ConcentrationUnit);
+
             var ex = Assert.Throws<Exception>(() => LoadXml(@"<Experiment Type=""SNP"" Name=""s"">
   <Detectors>
     <Detector Id=""1"" Name=""G1"" Dye=""FAM"" />

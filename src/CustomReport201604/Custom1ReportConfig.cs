@@ -250,9 +250,9 @@ namespace PellaRa.LineGene.Services.CustomReport201604
                 templates.Add(template);
 
                 template.FileName = reader.GetAttribute("fileName");
-                // A missing "kits" attribute throws here. Empty entries are dropped but kept names
-                // are not trimmed, so "a, b" yields "a" and " b".
-                template.KitNames = reader.GetAttribute("kits").Split(',').Where(x => x.Trim().Length > 0).ToList();
+                // A missing "kits" attribute throws here. Names are trimmed and empty entries are
+                // dropped, so "a, b" yields "a" and "b".
+                template.KitNames = reader.GetAttribute("kits").Split(',').Select(x => x.Trim()).Where(x => x.Length > 0).ToList();
             }
             else
             {
@@ -279,11 +279,14 @@ namespace PellaRa.LineGene.Services.CustomReport201604
         /// <summary>
         /// The handler runs for every descendant element below the subtree root, not only for
         /// direct children. Because of this, nested elements with the same names would also reach
-        /// the handler. The root element itself is skipped.
+        /// the handler. The root element itself is skipped. A handler that reads an element's
+        /// content leaves the reader on the node after it; when that is already the next element,
+        /// it is handled before the next Read, which would skip it.
         /// </summary>
         private static void ExecuteReadSubtree<T>(XmlReader reader, T arg, Action<XmlReader, T> handler)
         {
             XmlReader subReader = reader.ReadSubtree();
+            var lineInfo = (IXmlLineInfo)subReader;
             var isRoot = true;
 
             while (subReader.Read())
@@ -296,7 +299,14 @@ namespace PellaRa.LineGene.Services.CustomReport201604
                     }
                     else
                     {
-                        handler(subReader, arg);
+                        int line, position;
+                        do
+                        {
+                            line = lineInfo.LineNumber;
+                            position = lineInfo.LinePosition;
+                            handler(subReader, arg);
+                        }
+                        while (subReader.NodeType == XmlNodeType.Element && (lineInfo.LineNumber != line || lineInfo.LinePosition != position));
                     }
                 }
             }

@@ -26,8 +26,8 @@ namespace PellaRa.LineGene.Services
 				// upgrade step runs; an unparsable value leaves fileVersion at 0.
 				int.TryParse(exper.Experiment_Property.Properties.Get("FileVersion") ?? "20110101" /*兼容性默认值*/, out fileVersion);
 				// An experiment saved mid-run that already has results is treated as finished
-				// before upgrading.
-				if (exper.RunState != RunStatus.Stopped && exper.HasResult())
+				// before upgrading. A replaying one is left for Load, which analyses it.
+				if (exper.RunState != RunStatus.Stopped && exper.RunState != RunStatus.Replaying && exper.HasResult())
 				{
 					exper.RunState = RunStatus.Stopped;
 				}

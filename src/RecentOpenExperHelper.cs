@@ -128,7 +128,7 @@ namespace PellaRa.LineGene.Services
                 var deleteIds = new List<int>();
                 for (int i = 0; i < lines.Count(); i++)
                 {
-                    var items = lines[i].Split(',');
+                    var items = SplitLine(lines[i]);
                     if (items.Length == 5 && Convert.ToInt32(items.Last()) == well) // 清除当前板型
                         deleteIds.Add(i);
                     else if (items.Length == 4)// 清除兼容的旧数据
@@ -144,6 +144,18 @@ namespace PellaRa.LineGene.Services
                 File.WriteAllLines(filePath, datas.ToArray());
             }
 	    }
+
+		/// <summary>
+		/// Splits a saved line into its fields. Commas inside the path stay in the path (the fourth
+		/// field); a last part that is a number is the well count (the fifth).
+		/// </summary>
+		private static string[] SplitLine(string row)
+		{
+			var items = row.Split(',');
+			int wellCount;
+			int pathEnd = int.TryParse(items.Last(), out wellCount) ? items.Length - 1 : items.Length;
+			return pathEnd <= 4 ? items : items.Take(3).Concat(new[] { string.Join(",", items, 3, pathEnd - 3) }).Concat(items.Skip(pathEnd)).ToArray();
+		}
 
 		private static string GetRecentOpenExperConfigFilePath()
 		{
@@ -162,7 +174,7 @@ namespace PellaRa.LineGene.Services
 			// Check exists.
 			foreach (var row in File.ReadAllLines(cfgFilePath, Encoding.UTF8))
 			{
-				var items = row.Split(',');
+				var items = SplitLine(row);
 				// Each line has the fields category, name, date and path, with an optional fifth
 				// field holding the well count. Lines with any other field count, or with an
 				// unparsable date, are skipped.

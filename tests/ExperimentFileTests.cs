@@ -65,6 +65,13 @@ namespace PellaRa.LineGene.Services.Tests
             Assert.Same(loaded.Detector_Collection[0].Assays[0], loaded.Plate.Wells[3].Tasks[0].AssayTasks[0].Assay);
 
             Assert.Throws<FileNotFoundException>(() => ExperimentFileHelper.Load(path + ".missing"));
+
+            // A replaying run with reads is analysed as it is loaded.
+            var run = AnalysisRuns.Absolute;
+            run.RunState = RunStatus.Replaying;
+            run.Analysis.Result = new AnalysisResult();
+            ExperimentFileHelper.Save(path, run);
+            Assert.NotEmpty(ExperimentFileHelper.Load(path).Analysis.Result.WcResults);
         }
 
         [Fact]
@@ -221,6 +228,15 @@ namespace PellaRa.LineGene.Services.Tests
                 RecentOpenExperHelper.Open(path);
             }
             Assert.Equal(paths.Skip(1), RecentOpenExperHelper.GetRecentOpenExperItems(96).Select(x => x.FilePath));
+        }
+
+        [Fact]
+        public void A_path_with_a_comma_is_listed()
+        {
+            var path = ExperimentFiles.NewPath(",1" + I18nHelper.GetMessage("PcrFileExt.Experiment"));
+            ExperimentFileHelper.Save(path, TestEnvironment.CreateAbsolute());
+            RecentOpenExperHelper.Open(path);
+            Assert.Equal(path, RecentOpenExperHelper.GetRecentOpenExperItems(96).Single().FilePath);
         }
     }
 }

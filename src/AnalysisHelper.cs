@@ -393,7 +393,7 @@ namespace PellaRa.LineGene.Services
         //处理溶解曲线设定
         AnalysisSettingHelper.PrepareMeltDetectorSettings(exper.Analysis.Setting.MeltSetting.AssaySettings, exper);
       }
-      if (exper.HasQuanResult() && exper.Experiment_Property.ExperimentType == ExperimentType.HRM)
+      if (exper.HasMeltResult() && exper.Experiment_Property.ExperimentType == ExperimentType.HRM)
       {
         AnalysisSettingHelper.PrepareHrmDetectorSettings(exper.Analysis.Setting.HRMSetting.HRMAssaySettings, exper);
       }

@@ -308,6 +308,12 @@ namespace PellaRa.LineGene.Services.Tests
             _service.ExcuteForPrePostMeltRegionChanged(exper);
             results = exper.Analysis.Result.HRMResult.AssayResults.Single().HRMWcResults.OrderBy(x => x.WellIndex).ToArray();
             Assert.All(results.Take(3), x => Assert.InRange(spread(x), 0, 0.5));
+
+            // The HRM settings follow the assays on the plate, from melt reads alone.
+            detector.Assays.Add(exper.CreateAssayWithDye(exper.Dye_Collection[1]));
+            AnalysisRuns.Put(exper, 4, detector.Assays[1], AssayTaskType.Unknown, "W4");
+            AnalysisHelper.PrepareAnalysisSetting(exper);
+            Assert.Equal(2, exper.Analysis.Setting.HRMSetting.HRMAssaySettings.Count);
         }
 
         [Fact]

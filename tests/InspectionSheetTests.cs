@@ -99,11 +99,13 @@ namespace PellaRa.LineGene.Services.Tests
                 exper = AnalysedExperiments.Create(ExperimentType.Melt);
                 PrintAll(exper.Report.MeltItems);
                 doc = LoadTemplate(ReportType.Melt);
+                doc.Elements.OfType<ReportTableElement>().Single().Columns.Add(new ReportTableColumn { DataField = KnownColumns.MeltReferenceTxt });
                 Assert.Equal(2, RenderPageCount(new InspectionSheetPrinter(exper, ReportType.Melt, doc), landscape));
                 Assert.Equal("A2", Field(doc, KnownColumns.Well));
                 Assert.Equal("HBV - HPV", Row(doc)[KnownColumns.Assay]);
                 Assert.Equal("85", Row(doc)[KnownColumns.MeltResult]);
                 Assert.Equal("83-87", Row(doc)[KnownColumns.MeltReference]);
+                Assert.Equal("83-87", Row(doc)[KnownColumns.MeltReferenceTxt]);
                 Assert.Equal(I18nHelper.GetMessage("Report.Melt.Positive"), Row(doc)[KnownColumns.MeltConclusion]);
                 var peak = Lines(doc).Single().Points.OrderBy(x => x.Y).Last();
                 Assert.InRange(peak.X, 84.5, 85.5);

@@ -509,7 +509,7 @@ namespace PellaRa.LineGene.Services.Reports
                 }
                 else if (columnName == KnownColumns.MeltReferenceTxt)
                 {
-                    if (string.IsNullOrEmpty(positiveTemp))
+                    if (!string.IsNullOrEmpty(positiveTemp))
                         return positiveTemp.Split(',').First() + "-" + positiveTemp.Split(',').Last();
                     else
                         return I18nHelper.GetMessage("Report.Melt.Negative");
@@ -766,9 +766,9 @@ namespace PellaRa.LineGene.Services.Reports
         /// </summary>
         private IList<LineCurveData> GetStandardLines(int channelIndex)
         {
-            if (_standardLines == null)
+            if (_standardLines == null || !_standardLines.ContainsKey(channelIndex))
             {
-                _standardLines = new Dictionary<int, IList<LineCurveData>>();
+                _standardLines = _standardLines ?? new Dictionary<int, IList<LineCurveData>>();
                 string tmpDetectorName = CurrentReport.DetectorName;
                 foreach (var well in Exper.Plate.Wells)
                 {
@@ -888,9 +888,9 @@ namespace PellaRa.LineGene.Services.Reports
                     for (int i = 0; i < wells.Length; i++)
                     {
                         var well = wells[i];
-                        // The first melt result for the well and channel is used, searching across
-                        // all detectors.
-                        var wcResult = melt.AssayResults.SelectMany(x => x.WcResults).Where(x => x.WellIndex == well.WellIndex && x.ChannelIndex == item.Assay.ChannelIndex).FirstOrDefault();
+                        // The melt result for the well and channel is taken from the assay's own
+                        // detector, because channel indexes repeat across detectors.
+                        var wcResult = melt.AssayResults.Where(x => x.DetectorName == item.Assay.Detector.Name).SelectMany(x => x.WcResults).Where(x => x.WellIndex == well.WellIndex && x.ChannelIndex == item.Assay.ChannelIndex).FirstOrDefault();
 
                         if (wcResult != null)
                         {

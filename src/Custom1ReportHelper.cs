@@ -82,6 +82,8 @@ namespace PellaRa.LineGene.Services
             printPreviewDialog.StartPosition = FormStartPosition.CenterParent;
             printPreviewDialog.PageSetupVisible = false;
             printPreviewDialog.ShowDialog();
+            printPreviewDialog.Document.Dispose();
+            printPreviewDialog.Dispose();
             // An error raised while printing from the dialog is rethrown here so the caller sees
             // it after the dialog closes.
             if (printPreviewDialog.PrintingException != null)

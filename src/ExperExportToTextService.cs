@@ -727,6 +727,11 @@ namespace PellaRa.LineGene.Services
                         }
                     }
                 }
+                // With no well exported, the header label still ends its line.
+                if (count == 0)
+                {
+                    sb.AppendLine();
+                }
             }
             return sb.ToString();
         }
@@ -798,6 +803,11 @@ namespace PellaRa.LineGene.Services
                         }
                     }
                 }
+                // With no well exported, the header label still ends its line.
+                if (count == 0)
+                {
+                    sb.AppendLine();
+                }
             }
             return sb.ToString();
         }
@@ -867,6 +877,11 @@ namespace PellaRa.LineGene.Services
                             count++;
                         }
                     }
+                }
+                // With no well exported, the header label still ends its line.
+                if (count == 0)
+                {
+                    sb.AppendLine();
                 }
             }
             return sb.ToString();

@@ -114,6 +114,8 @@ namespace PellaRa.LineGene.Services
                 };
             dialog.SetDialogSize();
             dialog.ShowDialog();
+            dialog.Document.Dispose();
+            dialog.Dispose();
             // Print errors raised inside the dialog are rethrown here after it closes, so callers
             // see the failure.
             if (dialog.PrintingException != null)

@@ -206,6 +206,13 @@ namespace PellaRa.LineGene.Services.Tests
                 Assert.True(Bench.Count(exper, x => x.StageIndex == 2) < 51);
                 Bench.Finish(run);
                 Assert.False(bench.Sim.IsRunning);
+
+                // The same controller runs again and keeps the readings of the new run.
+                exper.RawData.Clear();
+                run = bench.Start(controller);
+                Bench.WaitFor(() => Bench.Count(exper) > 0);
+                controller.Stop(ExperimentStopReason.UserStop);
+                Bench.Finish(run);
             }
         }
 

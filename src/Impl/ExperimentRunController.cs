@@ -57,6 +57,8 @@ namespace PellaRa.LineGene.Services.Impl
 
             _receivedRuntimeCount = 0;
 
+            _ingorReceivedFlrIntensity = false;
+
             _context.StopReason = ExperimentStopReason.Unknown;
 
             _context.SetRunState(RunStatus.Running);

@@ -161,7 +161,7 @@ namespace PellaRa.LineGene.Services
                     }
 
                     var bgIntensity = (backgroundIntensity(gainIndex * 3) + backgroundIntensity(gainIndex * 3 + 1) + backgroundIntensity(gainIndex * 3 + 2)) / 3;
-                    if (bgIntensity > 3750)
+                    if (bgIntensity > 3750 && channelGain.MaxGain == gainSetting.MaxGainNum)
                     {
                         channelGain.MaxGain = (byte)(gainIndex + 1);
                     }

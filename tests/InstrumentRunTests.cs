@@ -315,8 +315,10 @@ namespace PellaRa.LineGene.Services.Tests
                 Assert.Equal(levels.Distinct().OrderBy(x => x), levels);
                 Assert.Contains(serialNo, service.GetSerialNos());
 
-                // A dye in A1 (at its plateau from the start) that shows in channel 1, water in A2.
+                // A dye in A1 (at its plateau from the start) that shows in channel 1, water in A2;
+                // A1 reads 1000 per gain step, over the saturation limit of 3750 from gain 4 on.
                 sim.TemplateAmounts[0] = 1e20;
+                sim.SignalIntensity = 5000;
                 sim.DyeChannels = new int[96];
                 foreach (var crosstalk in new[] { ExperimentEditor.CreateCrosstalkCorrectionParameterMeasurementExperiment(PlateType.Pt96), ExperimentEditor.CreateCrosstalkGainParameterMeasurementExperiment(PlateType.Pt96) })
                 {
@@ -326,6 +328,7 @@ namespace PellaRa.LineGene.Services.Tests
                 }
                 var dye = AppHelper.ConfigFile.GetCrosstalkFile(serialNo).Load().Model.DyeCoes.Single();
                 Assert.Equal(sim.CrosstalkShare, dye.Intensities[1] / dye.Intensities[0], 3);
+                Assert.Equal(4, AppHelper.ConfigFile.GetCrosstalkFile(serialNo).Load().Model.Gains.Single().MaxGain);
 
                 var reference = ExperimentEditor.CreateReferenceGainMeasurementExperiment(PlateType.Pt96);
                 reference.Detector_Collection.Add(reference.CreateDetector());

@@ -104,9 +104,12 @@ namespace PellaRa.LineGene.Services
                                 //拆分导入，获取增益文件
                                 if (pathList.Last() == "basegain.ini")
                                 {
-                                    string folderFromUnZip = Path.Combine(Path.GetTempPath(), "Gain");
+                                    string folderFromUnZip = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
                                     Directory.CreateDirectory(folderFromUnZip);
-                                    UnZip(filePath, folderFromUnZip);
+                                    using (FileStream gainFile = File.Create(Path.Combine(folderFromUnZip, "basegain.ini")))
+                                    {
+                                        StreamUtils.Copy(packageZip, gainFile, new byte[4096]);
+                                    }
                                     GainSettingConfig.SetGainConfig(Path.Combine(folderFromUnZip, "basegain.ini"));//设置增益
                                     if (!String.IsNullOrEmpty(GainSettingConfig.SerialNo))
                                     {

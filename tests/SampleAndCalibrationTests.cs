@@ -164,6 +164,26 @@ namespace PellaRa.LineGene.Services.Tests
             Assert.Equal(exper.Calibration.FlrProportion.Proportions, AppHelper.ConfigFile.GetFlrProportionFile(serial).Load().Model.Proportions);
             Assert.Equal("MaxGainNum=8", File.ReadAllText(gainFile));
 
+            // Each instrument of a package gets its own gain file; a Gain folder in the temp
+            // folder is left alone.
+            var keep = Path.Combine(Path.GetTempPath(), "Gain", "keep.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(keep));
+            File.WriteAllText(keep, "");
+            var gains = NewPath("gains") + I18nHelper.GetMessage("CalibrationZipFileExt");
+            using (var stream = new ZipOutputStream(File.Create(gains)))
+            {
+                foreach (var number in new[] { "6", "7" })
+                {
+                    var data = System.Text.Encoding.ASCII.GetBytes("MaxGainNum=" + number);
+                    stream.PutNextEntry(new ZipEntry(serial + number + "/basegain.ini") { Size = data.Length });
+                    stream.Write(data, 0, data.Length);
+                }
+            }
+            Assert.Empty(CalibrationParameterHelper.ExtractInstrumentCalibrationParameters(new[] { gains }));
+            Assert.Equal("MaxGainNum=6", File.ReadAllText(Path.Combine(AppHelper.Config.GetConfigDir(), serial + "6", "basegain.ini")));
+            Assert.True(File.Exists(keep));
+            File.Delete(keep);
+
             var folder = Directory.CreateDirectory(NewPath("unzip")).FullName;
             CalibrationParameterHelper.UnZip(zip, folder);
             Assert.Equal(new[] { "basegain.ini", "intercross" + ext, "proportion" + ext }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(x => x));

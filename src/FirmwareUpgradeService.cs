@@ -20,6 +20,7 @@ namespace PellaRa.LineGene.Services
         private int _sendFileLength;
         private bool _isRequestStop;
         private int _conCount;
+        private bool _isUpgradeStarted;
 
         /// <summary>
         /// 进度信息
@@ -57,10 +58,9 @@ namespace PellaRa.LineGene.Services
         public void AbortUpgrade()
         {
             // Progress reaches 1 only when Upgrade returns, so this blocks the caller until the
-            // running upgrade stops at its next byte check. If no upgrade is running and Progress
-            // is not 1, it never returns.
+            // running upgrade stops at its next byte check. Before any upgrade it returns at once.
             _isRequestStop = true;
-            while (!IsFinished)
+            while (_isUpgradeStarted && !IsFinished)
             {
                 System.Threading.Thread.Sleep(10);
             }
@@ -79,6 +79,7 @@ namespace PellaRa.LineGene.Services
             // or an abort.
             Error = null;
             Progress = 0;
+            _isUpgradeStarted = true;
             IsUpgradeSuccess = false;
             _conCount = 0;
             _sendFileLength = 0;

@@ -408,6 +408,8 @@ namespace PellaRa.LineGene.Services.Tests
                 Assert.NotNull(upgrade.Error);
                 Assert.Equal(1, upgrade.Progress);
                 upgrade.AbortUpgrade();
+                // Before any upgrade an abort returns at once.
+                Assert.True(System.Threading.Tasks.Task.Run(() => new FirmwareUpgradeService("/dev/linegene-no-such-port", image).AbortUpgrade()).Wait(5000));
             }
         }
     }

@@ -272,7 +272,7 @@ namespace PellaRa.LineGene.Services
         {
             // Without PMT data the ratio is 1, as it is a divisor.
             double sens = 1;
-            if (_context.Instrument.PMT != null && _context.Instrument.PMT[0] != null)
+            if (_context.Instrument.PMT != null && _context.Instrument.PMT.Count > 0 && _context.Instrument.PMT[0] != null)
             {
                 sens = _context.Instrument.PMT[0].Sensitivity;
                 // Out-of-range sensitivities fall back to 100, which is a ratio of 1.0. For

@@ -174,6 +174,12 @@ namespace PellaRa.LineGene.Services.Tests
                 var log = OperatorLogManager.Instance.QueryLog().Last(x => x.OperatorType == (int)OperatorType.ExperRun);
                 Assert.StartsWith(name, log.OperatorItem);
                 Assert.False(string.IsNullOrEmpty(log.EndTime));
+
+                // An instrument without PMT data: the readings are kept as read.
+                sim.PMT.Clear();
+                var plain = Bench.Absolute(3);
+                bench.Run(plain);
+                Assert.Equal(sim.BackgroundIntensity, plain.RawData[0].RawIntensities[0][1]);
             }
         }
 

@@ -18,6 +18,7 @@ namespace PellaRa.LineGene.Services.Impl
         private readonly ExperimentRunContext _context;
 
         private bool _userRequestStop;
+        private ExperimentStopReason _userStopReason;
 
         private bool _runCompleted;
         private int _receivedRuntimeCount;
@@ -58,6 +59,8 @@ namespace PellaRa.LineGene.Services.Impl
             _receivedRuntimeCount = 0;
 
             _ingorReceivedFlrIntensity = false;
+
+            _unknownErrorCount = 0;
 
             _context.StopReason = ExperimentStopReason.Unknown;
 
@@ -217,7 +220,7 @@ namespace PellaRa.LineGene.Services.Impl
                     logger.Debug("User stop experiment.last channel intensity is received.");
 
                     _ingorReceivedFlrIntensity = true;
-                    _context.StopReason = ExperimentStopReason.UserStop;
+                    _context.StopReason = _userStopReason;
                     break;
                 }
                  
@@ -243,7 +246,8 @@ namespace PellaRa.LineGene.Services.Impl
                 if (receivedRuntimeCountUnchangedMillisecond > 30000)
                 {
                     logger.Error("Stop run because of disconnect from instrument.");
-                    return;
+                    _context.StopReason = ExperimentStopReason.Communication;
+                    break;
                 }
 
                 if (_unknownErrorCount > 10)
@@ -302,6 +306,7 @@ namespace PellaRa.LineGene.Services.Impl
         {
             logger.Debug("User request stop experiment.");
 
+            _userStopReason = reason;
             _userRequestStop = true;
 
             if (isWaitUntilStop)
@@ -875,8 +880,9 @@ namespace PellaRa.LineGene.Services.Impl
                 return (UpperLoginResult)prot.LoginResult;
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                logger.Error(ex);
                 return UpperLoginResult.ComFail;
 
             }

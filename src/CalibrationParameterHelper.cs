@@ -139,7 +139,7 @@ namespace PellaRa.LineGene.Services
 
                                 //导入剩余参数
                                 byte[] buffer = new byte[entry.Size];
-                                packageZip.Read(buffer, 0, buffer.Length);
+                                StreamUtils.ReadFully(packageZip, buffer);
 
                                 var info = default(InstrumentCalibrationParameterInfo);
                                 using (MemoryStream ms = new MemoryStream(buffer))

@@ -648,9 +648,9 @@ namespace PellaRa.LineGene.Services.Impl
             int ticket = Environment.TickCount + timeoutSeconds * 1000;
             _guardActions.Add(() =>
                 {
-                    // When the guard task is gone, every pending timeout fires at once, so callers
-                    // always get an answer after disconnecting.
-                    if (_guardTask == null || unchecked(Environment.TickCount - ticket) > 0)
+                    // When the guard task is gone, every pending timeout not yet cancelled fires at
+                    // once, so callers always get an answer after disconnecting.
+                    if ((_guardTask == null || unchecked(Environment.TickCount - ticket) > 0) && (cancelPredicate == null || !cancelPredicate()))
                     {
                         timeoutCallback();
                         return true;

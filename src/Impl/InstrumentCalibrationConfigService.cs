@@ -78,7 +78,7 @@ namespace PellaRa.LineGene.Services.Impl
 			{
 				// Channel numbers are zero-based and shown one-based. For example, channels 0 and
 				// 2 display as "F1,F3".
-				info = string.Join(",", crosstalk.Gains.OrderBy(x => x.Channel).Distinct().Select(x => string.Format("F{0}", x.Channel + 1)));
+				info = string.Join(",", crosstalk.Gains.OrderBy(x => x.Channel).Select(x => string.Format("F{0}", x.Channel + 1)).Distinct());
 			}
 			else
 			{

@@ -174,6 +174,12 @@ namespace PellaRa.LineGene.Services.Tests
                 var log = OperatorLogManager.Instance.QueryLog().Last(x => x.OperatorType == (int)OperatorType.ExperRun);
                 Assert.StartsWith(name, log.OperatorItem);
                 Assert.False(string.IsNullOrEmpty(log.EndTime));
+
+                // An instrument without PMT data: the readings are kept as read.
+                sim.PMT.Clear();
+                var plain = Bench.Absolute(3);
+                bench.Run(plain);
+                Assert.Equal(sim.BackgroundIntensity, plain.RawData[0].RawIntensities[0][1]);
             }
         }
 
@@ -206,6 +212,13 @@ namespace PellaRa.LineGene.Services.Tests
                 Assert.True(Bench.Count(exper, x => x.StageIndex == 2) < 51);
                 Bench.Finish(run);
                 Assert.False(bench.Sim.IsRunning);
+
+                // The same controller runs again and keeps the readings of the new run.
+                exper.RawData.Clear();
+                run = bench.Start(controller);
+                Bench.WaitFor(() => Bench.Count(exper) > 0);
+                controller.Stop(ExperimentStopReason.UserStop);
+                Bench.Finish(run);
             }
         }
 
@@ -308,8 +321,10 @@ namespace PellaRa.LineGene.Services.Tests
                 Assert.Equal(levels.Distinct().OrderBy(x => x), levels);
                 Assert.Contains(serialNo, service.GetSerialNos());
 
-                // A dye in A1 (at its plateau from the start) that shows in channel 1, water in A2.
+                // A dye in A1 (at its plateau from the start) that shows in channel 1, water in A2;
+                // A1 reads 1000 per gain step, over the saturation limit of 3750 from gain 4 on.
                 sim.TemplateAmounts[0] = 1e20;
+                sim.SignalIntensity = 5000;
                 sim.DyeChannels = new int[96];
                 foreach (var crosstalk in new[] { ExperimentEditor.CreateCrosstalkCorrectionParameterMeasurementExperiment(PlateType.Pt96), ExperimentEditor.CreateCrosstalkGainParameterMeasurementExperiment(PlateType.Pt96) })
                 {
@@ -319,6 +334,7 @@ namespace PellaRa.LineGene.Services.Tests
                 }
                 var dye = AppHelper.ConfigFile.GetCrosstalkFile(serialNo).Load().Model.DyeCoes.Single();
                 Assert.Equal(sim.CrosstalkShare, dye.Intensities[1] / dye.Intensities[0], 3);
+                Assert.Equal(4, AppHelper.ConfigFile.GetCrosstalkFile(serialNo).Load().Model.Gains.Single().MaxGain);
 
                 var reference = ExperimentEditor.CreateReferenceGainMeasurementExperiment(PlateType.Pt96);
                 reference.Detector_Collection.Add(reference.CreateDetector());
@@ -398,6 +414,8 @@ namespace PellaRa.LineGene.Services.Tests
                 Assert.NotNull(upgrade.Error);
                 Assert.Equal(1, upgrade.Progress);
                 upgrade.AbortUpgrade();
+                // Before any upgrade an abort returns at once.
+                Assert.True(System.Threading.Tasks.Task.Run(() => new FirmwareUpgradeService("/dev/linegene-no-such-port", image).AbortUpgrade()).Wait(5000));
             }
         }
     }

@@ -310,9 +310,10 @@ namespace PellaRa.LineGene.Services.DataQuery
 				List<int> ids = new List<int>();
 				cmd.Parameters.Clear();
 				object condValue = cond.Value;
+				string op = CheckOperator(cond.Operator);
 
 				#region -- set cmd.CommandText --
-				if (CheckOperator(cond.Operator) == "like")
+				if (op == "like")
 				{
 					cmd.CommandText = "select distinct ID from Samples where ColumnName=@ColumnName and like(@ColumnValue, ColumnValue)";
 				}
@@ -336,12 +337,12 @@ namespace PellaRa.LineGene.Services.DataQuery
 					// The cast makes the comparison numeric, so "10" > "9" holds for ints and
 					// doubles. Without it SQLite would compare them as text. DateTime values are
 					// compared as yyyy-MM-dd dates, so the time of day is ignored.
-					cmd.CommandText = string.Format("select distinct ID from Samples where ColumnName=@ColumnName and {0} {1} @ColumnValue", columnValueName, CheckOperator(cond.Operator));
+					cmd.CommandText = string.Format("select distinct ID from Samples where ColumnName=@ColumnName and {0} {1} @ColumnValue", columnValueName, op);
 				}
 				#endregion
 
 				this.AddDbParameter(cmd, "ColumnName", cond.Name);
-				if (CheckOperator(cond.Operator) == "like")
+				if (op == "like")
 				{
 					// A like condition becomes a substring match; for example, the value "ab"
 					// matches "xaby".

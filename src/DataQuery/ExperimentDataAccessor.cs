@@ -145,7 +145,8 @@ namespace PellaRa.LineGene.Services.DataQuery
 				string columnExpr = QuoteIdentifier(cond.Name);
 				// The bound value is kept apart, so the caller's condition can be run again.
 				object condValue = cond.Value;
-				if (CheckOperator(cond.Operator) == "like")
+				string op = CheckOperator(cond.Operator);
+				if (op == "like")
 				{
 					// The like branch assumes a string value. The '\', '_' and '%' characters are
 					// escaped so they match literally, and the query then gets ESCAPE '\'
@@ -165,7 +166,7 @@ namespace PellaRa.LineGene.Services.DataQuery
 					condValue = ((DateTime)cond.Value).ToString("yyyy-MM-dd");
                 }
 				#region -- set cmd.CommandText --
-				cmd.CommandText = string.Format("select ExperID from Experiment where {0} {1} @Value", columnExpr, CheckOperator(cond.Operator));
+				cmd.CommandText = string.Format("select ExperID from Experiment where {0} {1} @Value", columnExpr, op);
 				if (isEsc)
 				{
 					cmd.CommandText = cmd.CommandText + " escape'\\'";

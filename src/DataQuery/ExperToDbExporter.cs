@@ -124,25 +124,25 @@ namespace PellaRa.LineGene.Services.DataQuery
                 foreach (var sample in individualExper.Sample_Collection)
                 {
                     // A sample with no wells, or wells with no assays, adds no dictionary.
-                    var relatedWells_1 = individualExper.Plate.Wells.Where(x => x.SampleId == sample.SampleId);
-                    var relatedAssays = relatedWells_1.SelectMany(x => x.Tasks.SelectMany(y => y.Assays)).Distinct().ToArray();
+                    var relatedWells = individualExper.Plate.Wells.Where(x => x.SampleId == sample.SampleId);
+                    var relatedAssays = relatedWells.SelectMany(x => x.Tasks.SelectMany(y => y.Assays)).Distinct().ToArray();
                     foreach (var assay in relatedAssays)
                     {
                         sav.SetSampleAssay(sample, assay);
                         var data = new Dictionary<String, String>();
                         foreach (var qc in queryColumns)
                         {
-                            var a = sav.GetColumnValue(qc);
-                            if (!String.IsNullOrEmpty(a))
+                            var value = sav.GetColumnValue(qc);
+                            if (!String.IsNullOrEmpty(value))
                             {
                                 if (qc.IsDateOrTime())
                                 {
                                     // Dates are rewritten in a sortable text form. DateTime.Parse
                                     // uses the current culture and throws on text it cannot read.
-                                    a = DateTime.Parse(a).ToString("yyyy-MM-dd HH:mm:ss");
+                                    value = DateTime.Parse(value).ToString("yyyy-MM-dd HH:mm:ss");
                                 }
                                 // Add throws if two query columns share a name.
-                                data.Add(qc.Name, a);
+                                data.Add(qc.Name, value);
                             }
                         }
                         result.Add(data);
@@ -174,14 +174,14 @@ namespace PellaRa.LineGene.Services.DataQuery
                     var data = new Dictionary<String, String>();
                     foreach (var qc in queryColumns)
                     {
-                        var a = sav.GetColumnValue(qc);
-                        if (!String.IsNullOrEmpty(a))
+                        var value = sav.GetColumnValue(qc);
+                        if (!String.IsNullOrEmpty(value))
                         {
                             if (qc.IsDateOrTime())
                             {
-                                a = DateTime.Parse(a).ToString("yyyy-MM-dd HH:mm:ss");
+                                value = DateTime.Parse(value).ToString("yyyy-MM-dd HH:mm:ss");
                             }
-                            data.Add(qc.Name, a);
+                            data.Add(qc.Name, value);
                         }
                     }
                     result.Add(data);

@@ -74,7 +74,7 @@ namespace PellaRa.LineGene.Services.DataQuery
 					{
 						if (upperExperQueryCond.queryConds != null && upperExperQueryCond.queryConds.Count() > 0)
 						{
-							ids = QueryExpertIDs(cmd, upperExperQueryCond.queryConds);
+							ids = QueryExperIDs(cmd, upperExperQueryCond.queryConds);
 							if (ids == null || ids.Count() == 0)
 							{
 								// Returns null when conditions match nothing, but an empty list
@@ -133,7 +133,7 @@ namespace PellaRa.LineGene.Services.DataQuery
 			return list;
 		}
 
-		private IEnumerable<int> QueryExpertIDs(DbCommand cmd, IEnumerable<QueryCond> conds)
+		private IEnumerable<int> QueryExperIDs(DbCommand cmd, IEnumerable<QueryCond> conds)
 		{
 			IList<int> intersectIds = null;
 			foreach (QueryCond cond in conds)
@@ -283,8 +283,8 @@ namespace PellaRa.LineGene.Services.DataQuery
 					// 12:30:05.900, but not one in the next minute.
 					string sql = "select * from Experiment where strftime('%Y-%m-%d %H:%M',CreateTime) = '{0}' and abs(strftime('%f',CreateTime)-{1})<1 and Deleted != 1";
 					string shortTime = createTime.ToString("yyyy-MM-dd HH:mm");
-					string seconed = createTime.ToString("ss.fff");
-					cmd.CommandText = string.Format(sql,shortTime,seconed);
+					string seconds = createTime.ToString("ss.fff");
+					cmd.CommandText = string.Format(sql,shortTime,seconds);
 
 					using (IDataReader dr = cmd.ExecuteReader())
 					{

@@ -30,7 +30,7 @@ namespace PellaRa.LineGene.Services
                 method.IsScanAll = false;
                 // At most 16 flags are read and extra tokens are dropped. Only an exact "1" turns
                 // a line on, so "0", " 1" or an empty token all leave it off.
-                for (int i = 0; i < Math.Min(tokens.Length - 1, 16); i++)
+                for (int i = 0; i < Math.Min(tokens.Length - 1, ScanMethod.MaxLineCount); i++)
                 {
                     if (tokens[i + 1] == "1")
                     {
@@ -50,7 +50,7 @@ namespace PellaRa.LineGene.Services
             var lines = new List<string>();
             if (!scanMethod.IsScanAll)
             {
-                for (int i = 0; i < 16; i++)
+                for (int i = 0; i < ScanMethod.MaxLineCount; i++)
                 {
                     if (scanMethod.IsScanLine(i))
                     {

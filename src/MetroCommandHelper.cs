@@ -37,8 +37,7 @@ namespace PellaRa.LineGene.Services
                 {
                     return null;
                 }
-                MetroCommand cmd = GetMetroCommandByString(content);
-                return cmd;
+                return GetMetroCommandByString(content);
             }
             catch (IOException ex)
             {

@@ -78,8 +78,7 @@ namespace PellaRa.LineGene.Services
 
 		public static Models.JsonModel.Experiment OpenAndroid(string filePath)
 		{
-			var e = ExperimentFileHelper.LoadAndroid(filePath);
-			return e;
+			return ExperimentFileHelper.LoadAndroid(filePath);
 		}
 
 		public static GeneStudyInfo OpenStudy(string filePath)

@@ -25,15 +25,15 @@ namespace PellaRa.LineGene.Services
 			// Splits a trailing number from its prefix, e.g. "S009" gives "S" and "009"; with no
 			// digits numbering starts at 1.
 			var m = Regex.Match(startSampleId, @"^(.*?)(\d*)$");
-			string p0 = m.Groups[1].Value;
-			string p1 = m.Groups[2].Value;
-			BigInteger start = BigInteger.Parse(p1 == string.Empty ? "1" : p1);
+			string prefix = m.Groups[1].Value;
+			string digits = m.Groups[2].Value;
+			BigInteger start = BigInteger.Parse(digits == string.Empty ? "1" : digits);
 			// Width keeps leading zeros and grows on carry: "S098" with 3 samples gives S098,
 			// S099, S100; "S9" with 2 gives S09, S10.
-			int idLen = (int)Math.Max(p1.Length, (start + sampleCount - 1).ToString().Length);
+			int idLen = Math.Max(digits.Length, (start + sampleCount - 1).ToString().Length);
 			for (int i = 0; i < sampleCount; i++)
 			{
-				data.Add(p0 + (start + i).ToString().PadLeft(idLen, '0'));
+				data.Add(prefix + (start + i).ToString().PadLeft(idLen, '0'));
 			}
 			return data.ToArray();
 		}
@@ -49,23 +49,23 @@ namespace PellaRa.LineGene.Services
 
 			// Chinese UI uses GBK; other languages use the system ANSI code page, and import reads
 			// with the same choice, so files round-trip.
-			var lang = System.Text.Encoding.Default;
+			var encoding = System.Text.Encoding.Default;
 			if (I18nHelper.IsChinese())
 			{
-				lang = System.Text.Encoding.GetEncoding("gbk");
+				encoding = System.Text.Encoding.GetEncoding("gbk");
 			}
 			using (var fs = File.Create(csvPath))
-			using (var sw = new StreamWriter(fs, lang))
+			using (var sw = new StreamWriter(fs, encoding))
 			{
 				var csvWriter = new CsvWriter(sw);
 				csvWriter.WriteLine(columns.Select(x => x.GetLocalizedName()).ToArray());
 				List<string> items = new List<string>();
-				foreach (var s in exper.Sample_Collection)
+				foreach (var sample in exper.Sample_Collection)
 				{
 					items.Clear();
-					foreach (var p in columns)
+					foreach (var column in columns)
 					{
-						items.Add(s.Get(p.Name));
+						items.Add(sample.Get(column.Name));
 					}
 					csvWriter.WriteLine(items);
 				}
@@ -99,15 +99,15 @@ namespace PellaRa.LineGene.Services
 
 		public static System.Collections.Generic.IEnumerable<Sample> GetSamplesFromCsv(System.Collections.Generic.IEnumerable<ColumnDef> columns, string csvPath)
 		{
-			var lang = System.Text.Encoding.Default;
+			var encoding = System.Text.Encoding.Default;
 			if (I18nHelper.IsChinese())
 			{
-				lang = System.Text.Encoding.GetEncoding("gbk");
+				encoding = System.Text.Encoding.GetEncoding("gbk");
 			}
 			using (var fs = File.OpenRead(csvPath))
-			using (var sw = new StreamReader(fs, lang))
+			using (var sr = new StreamReader(fs, encoding))
 			{
-				var csvReader = new CsvReader(sw);
+				var csvReader = new CsvReader(sr);
 				var titleArray = csvReader.ReadLine();
 				if (titleArray == null || titleArray.Length == 0)
 				{
@@ -187,13 +187,13 @@ namespace PellaRa.LineGene.Services
 			if (list == null)
 				return;
 
-			var lang = System.Text.Encoding.Default;
+			var encoding = System.Text.Encoding.Default;
 			if (I18nHelper.IsChinese())
 			{
-				lang = System.Text.Encoding.GetEncoding("gbk");
+				encoding = System.Text.Encoding.GetEncoding("gbk");
 			}
 			using (var fs = File.Create(csvPath))
-			using (var sw = new StreamWriter(fs, lang))
+			using (var sw = new StreamWriter(fs, encoding))
 			{
 				var csvWriter = new CsvWriter(sw);
 				csvWriter.WriteLine(columns);
@@ -203,9 +203,9 @@ namespace PellaRa.LineGene.Services
 				foreach (System.Data.DataRowView rv in list)
 				{
 					items.Clear();
-					foreach (var obj in rv.Row.ItemArray)
+					foreach (var value in rv.Row.ItemArray)
 					{
-						items.Add(Convert.ToString(obj));
+						items.Add(Convert.ToString(value));
 					}
 					csvWriter.WriteLine(items);
 				}

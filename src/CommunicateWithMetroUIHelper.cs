@@ -46,8 +46,8 @@ namespace PellaRa.LineGene.Services
             string filePath = Path.Combine(CommunicationPathHelper.GetCommunicationPath(), OPEN_METRO_FILE_NAME);
             using (Stream fs = new FileStream(filePath, FileMode.Create))
             {
-                byte[] barray = Encoding.UTF8.GetBytes(targetPage);
-                fs.Write(barray, 0, barray.Count());
+                byte[] bytes = Encoding.UTF8.GetBytes(targetPage);
+                fs.Write(bytes, 0, bytes.Count());
             }
             // Starts the file through the Windows shell, so the program associated with its
             // extension opens it. This runs after the using block has closed the stream, so the
@@ -70,8 +70,8 @@ namespace PellaRa.LineGene.Services
                 using (FileStream writer = new FileStream(instanceFilePath, FileMode.Create))
                 {
                     string content = curProcess.Id.ToString() + "," + experName;
-                    byte[] barray = Encoding.UTF8.GetBytes(content);
-                    writer.Write(barray, 0, barray.Count());
+                    byte[] bytes = Encoding.UTF8.GetBytes(content);
+                    writer.Write(bytes, 0, bytes.Count());
                     writer.Flush();
                 }
             }

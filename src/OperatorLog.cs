@@ -134,7 +134,7 @@ namespace PellaRa.LineGene.Services
         /// </summary>
         public System.Collections.Generic.List<OperatorLog> Query(OperatorLogCondQuery condQuery = null)
         {
-            System.Collections.Generic.List<OperatorLog> DRItemList = new System.Collections.Generic.List<OperatorLog>();
+            System.Collections.Generic.List<OperatorLog> logItemList = new System.Collections.Generic.List<OperatorLog>();
             using (DbConnection conn = this.NewConnection())
             {
 
@@ -176,9 +176,7 @@ namespace PellaRa.LineGene.Services
 
                     }
 
-                    string orderBy = " order by StartTime desc";
-
-                    where += orderBy;
+                    where += " order by StartTime desc";
 
                     command.CommandText = where;
 
@@ -196,13 +194,13 @@ namespace PellaRa.LineGene.Services
                             log.StartTime = reader.IsDBNull(4) ? null : reader.GetString(4);
                             log.EndTime = reader.IsDBNull(5) ? null : reader.GetString(5);
 
-                            DRItemList.Add(log);
+                            logItemList.Add(log);
                         }
                     }
                 }
             }
 
-            return DRItemList;
+            return logItemList;
         }
 
 
@@ -211,7 +209,7 @@ namespace PellaRa.LineGene.Services
         /// </summary>
         public OperatorLog QuerybyId(int Id)
         {
-            System.Collections.Generic.List<OperatorLog> LogItemList = new System.Collections.Generic.List<OperatorLog>();
+            System.Collections.Generic.List<OperatorLog> logItemList = new System.Collections.Generic.List<OperatorLog>();
             using (DbConnection conn = this.NewConnection())
             {
 
@@ -237,16 +235,16 @@ namespace PellaRa.LineGene.Services
                             log.StartTime = reader.IsDBNull(4) ? null : reader.GetString(4);
                             log.EndTime = reader.IsDBNull(5) ? null : reader.GetString(5);
 
-                            LogItemList.Add(log);
+                            logItemList.Add(log);
                         }
                     }
                 }
             }
 
             // Id is the primary key, so at most one row comes back; null when none does.
-            if (LogItemList.Count > 0)
+            if (logItemList.Count > 0)
             {
-                return LogItemList[0];
+                return logItemList[0];
             }
             
             return null;
@@ -668,7 +666,7 @@ namespace PellaRa.LineGene.Services
 
         #region Instance
         private static OperatorLogManager _instance = null;       
-        private static readonly object lockUser = new object();
+        private static readonly object lockInstance = new object();
 
         /// <summary>
         /// Double-checked lazy creation under a lock, so only one manager and one accessor are ever
@@ -680,7 +678,7 @@ namespace PellaRa.LineGene.Services
             {
                 if (_instance == null)
                 {
-                    lock (lockUser)
+                    lock (lockInstance)
                     {
                         if (_instance == null)
                         {

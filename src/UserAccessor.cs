@@ -81,8 +81,8 @@ namespace PellaRa.LineGene.Services
                         user.Id = reader.GetInt32(0);
                         user.UserName = reader.IsDBNull(1) ? null : reader.GetString(1);
                         user.PassWord = reader.IsDBNull(2) ? null : reader.GetString(2);
-                        user.IsDisabled = reader.GetInt32(3) == (int)UserDisabled.Disabled ? true : false;
-                        user.IsRemembered = reader.GetInt32(4) == (int)UserRemembered.IsRemember ? true : false;
+                        user.IsDisabled = reader.GetInt32(3) == (int)UserDisabled.Disabled;
+                        user.IsRemembered = reader.GetInt32(4) == (int)UserRemembered.IsRemember;
                         user.UserType = reader.GetInt32(5);
                         user.Permission = reader.IsDBNull(6) ? null : reader.GetString(6);
                         user.LoginTime = reader.IsDBNull(7) ? null : reader.GetString(7);
@@ -183,7 +183,7 @@ namespace PellaRa.LineGene.Services
             {
                 UserName = "root",
                 PassWord = AppHelper.Config.Setting.Properties.Get("MaintenancePassword"),
-                UserType = 0
+                UserType = (int)UserType.RootUser
             });
         }
 

@@ -103,7 +103,7 @@ namespace PellaRa.LineGene.Services
         {
             if (!IsLogin) return false;
 
-            if (LoginUser.UserType == 0) return true;
+            if (LoginUser.UserType == (int)UserType.RootUser) return true;
 
             string ps = LoginUser.Permission;
             var permission = (PermissionItems)Enum.Parse(typeof(PermissionItems), ps);
@@ -160,7 +160,7 @@ namespace PellaRa.LineGene.Services
             {
                 UserName = "admin",
                 PassWord = "123456",
-                UserType = 1,
+                UserType = (int)UserType.AdminUser,
                 Permission = pi.ToString(),
                 IsDisabled = false
             };
@@ -228,7 +228,7 @@ namespace PellaRa.LineGene.Services
                 {
                     HasCondition = true
                 };
-                condQuery.UserType = string.Format("{0}", 1);
+                condQuery.UserType = string.Format("{0}", (int)UserType.AdminUser);
 
                 var user = userAccessor.Query(condQuery);
                 return (null != user && user.Count > 0);
@@ -284,11 +284,11 @@ namespace PellaRa.LineGene.Services
             try
             {
                 //根据操作人房建额新用户名的权限，admin智能创建管理员，创建者智能创建操作者
-                if (LoginUser.UserType == 0)
-                    user.UserType = 1;
+                if (LoginUser.UserType == (int)UserType.RootUser)
+                    user.UserType = (int)UserType.AdminUser;
 
-                if (LoginUser.UserType == 1)
-                    user.UserType = 2;
+                if (LoginUser.UserType == (int)UserType.AdminUser)
+                    user.UserType = (int)UserType.NormUser;
 
                 userAccessor.Insert(user);
             }

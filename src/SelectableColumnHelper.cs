@@ -97,15 +97,15 @@ namespace PellaRa.LineGene.Services
         {
             var filePath = GetSaveFilePath();
 
-            var sw = new StringBuilder();
+            var sb = new StringBuilder();
             foreach (var column in columns)
             {
 				// The format matches _Load. A comma inside a localized name or a select item would
 				// break how the line splits on reload.
-				sw.AppendFormat("{0}\t{1},{2}", column.ColumnName, column.LocalizedName.Trim(), string.Join("\t", column.SelectItems)).AppendLine();
+				sb.AppendFormat("{0}\t{1},{2}", column.ColumnName, column.LocalizedName.Trim(), string.Join("\t", column.SelectItems)).AppendLine();
             }
 
-            File.WriteAllText(filePath, sw.ToString());
+            File.WriteAllText(filePath, sb.ToString());
         }
 
         /// <summary>

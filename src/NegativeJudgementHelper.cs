@@ -14,7 +14,7 @@ namespace PellaRa.LineGene.Services
 
             if (modelFile.Exists())
             {
-                return (NegativeJudgementSetting)modelFile.Load().Model;
+                return modelFile.Load().Model;
             }
 
             return new NegativeJudgementSetting(1000, 30, NegativeJudgementTargets.All);

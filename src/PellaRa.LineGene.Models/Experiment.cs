@@ -244,7 +244,7 @@ namespace PellaRa.LineGene.Models
         /// </summary>
         public byte[] GetPlateUsedChannels()
         {
-            return GetPlateUsedDyes().Select(x => (byte)x.Channel).Distinct().OrderBy(x => x).ToArray();
+            return GetPlateUsedDyes().Select(x => x.Channel).Distinct().OrderBy(x => x).ToArray();
         }
 
         /// <summary>
@@ -265,7 +265,7 @@ namespace PellaRa.LineGene.Models
                 var dye = Dye_Collection.FirstOrDefault(x => x.Name == referenceDyeName);
                 if (dye != null)
                 {
-                    channels.Add((byte)dye.Channel);
+                    channels.Add(dye.Channel);
                 }
             }
             return channels.Distinct().OrderBy(x => x).ToArray();

@@ -115,13 +115,13 @@ namespace PellaRa.LineGene.Services
         /// <returns></returns>
         public static IEnumerable<ColumnDef> GetAddableColumns(IEnumerable<SelectableColumn> selectedColumns)
         {
-            var cols = ColumnHelper.ColumnSetting;
-            var sampleColumns = cols.SampleColumnNames();
-            var reportColumns = cols.ReportColumnNames();
-			var reportSettingColumns = cols.ReportSettingColumnNames();
+            var columnSetting = ColumnHelper.ColumnSetting;
+            var sampleColumns = columnSetting.SampleColumnNames();
+            var reportColumns = columnSetting.ReportColumnNames();
+			var reportSettingColumns = columnSetting.ReportSettingColumnNames();
             // Only enum columns used in sample, report or report-setting lists qualify, excluding
             // columns already selected and the fixed columns listed here.
-            return (from ColumnDef x in cols.Columns
+            return (from ColumnDef x in columnSetting.Columns
                     where x.DataType == ColumnDataType.Enum &&
                     (sampleColumns.Contains(x.Name) || reportColumns.Contains(x.Name) || reportSettingColumns.Contains(x.Name)) &&
                           !selectedColumns.Any(y => y.ColumnName == x.Name)

@@ -437,9 +437,9 @@ namespace PellaRa.LineGene.Services.DataQuery
 						}
 					}
 				}
-				catch (Exception exx)
+				catch (Exception ex)
 				{
-                    logger.Error(exx);
+                    logger.Error(ex);
 					FileHelper.Delete(DataPath);
 				}
 			}

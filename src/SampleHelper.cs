@@ -97,7 +97,7 @@ namespace PellaRa.LineGene.Services
 
 		}
 
-		public static System.Collections.Generic.IEnumerable<Sample> GetSamplesFromCsv(System.Collections.Generic.IEnumerable<ColumnDef> columns, string csvPath)
+		public static IEnumerable<Sample> GetSamplesFromCsv(IEnumerable<ColumnDef> columns, string csvPath)
 		{
 			var encoding = System.Text.Encoding.Default;
 			if (I18nHelper.IsChinese())
@@ -182,7 +182,7 @@ namespace PellaRa.LineGene.Services
 			return items;
 		}
 
-		public static void ExportQueryToCsv(System.Collections.IEnumerable list, string csvPath, System.Collections.Generic.List<string> columns)
+		public static void ExportQueryToCsv(System.Collections.IEnumerable list, string csvPath, List<string> columns)
 		{
 			if (list == null)
 				return;

@@ -19,7 +19,7 @@ namespace PellaRa.LineGene.Services.Impl
     {
         protected static readonly ILogger logger = LogManager.GetCurrentClassLogger();
         private IList<RunUnitInfo> _runUnits;     // the run units list
-        private IList<RunStage01> _runStage01s;
+        private IList<RunStageCommand> _runStageCommands;
 
         private int _CycleCount = 40;
 
@@ -41,12 +41,12 @@ namespace PellaRa.LineGene.Services.Impl
             // The program is deep-copied before being expanded into run units, so changing the
             // cycle count later does not alter Run_Program.
             this._runUnits = RunUnitExtender.Extend(this.Experiment.RunInfo.Program);
-            this._runStage01s = RunStage01.GetRunStage01s(Experiment);
+            this._runStageCommands = RunStageCommand.GetRunStageCommands(Experiment);
         }
 
-        public IEnumerable<RunStage01> RunStage01s
+        public IEnumerable<RunStageCommand> RunStageCommands
         {
-            get { return _runStage01s; }
+            get { return _runStageCommands; }
         }
 
         public Experiment Experiment { get; private set; }

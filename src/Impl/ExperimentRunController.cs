@@ -184,19 +184,19 @@ namespace PellaRa.LineGene.Services.Impl
             protCoverTemp.Execute();
 
             SendRunStageProtocol protStage = InstEx.CreateProtocol<SendRunStageProtocol>();
-            RunStage01 preStage = null;
-            foreach (RunStage01 stage01 in _context.RunStage01s)
+            RunStageCommand preStage = null;
+            foreach (RunStageCommand command in _context.RunStageCommands)
             {
-                if (stage01.RunMode == RunMode.Dissociation)
+                if (command.RunMode == RunMode.Dissociation)
                 {
                     protStage.preTemp = (short)(preStage.Steps.Last().TargetTemp * 10);
                 }
 
-                protStage.RunStage = stage01;
+                protStage.RunStage = command;
                 protStage.IsFastMode = program.IsFastControl;
                 protStage.Execute();
 
-                preStage = stage01;
+                preStage = command;
             }
 
             StartRunProtocol protStart = InstEx.CreateProtocol<StartRunProtocol>();
@@ -459,7 +459,7 @@ namespace PellaRa.LineGene.Services.Impl
                 byte buffer = (byte)ri.RunStep;
                 byte buffer2 = (byte)ri.RunStage;
 
-                RunStage01.ConvertStageAndStepIndex(_context.RunStage01s, ref buffer2, ref buffer);
+                RunStageCommand.ConvertStageAndStepIndex(_context.RunStageCommands, ref buffer2, ref buffer);
 
                 
 
@@ -490,7 +490,7 @@ namespace PellaRa.LineGene.Services.Impl
 
                 byte buffer = info.Stage;
 
-                RunStage01.ConvertStageAndStepIndex(_context.RunStage01s, ref buffer, ref beginCycleIndex);
+                RunStageCommand.ConvertStageAndStepIndex(_context.RunStageCommands, ref buffer, ref beginCycleIndex);
 
                 info.Stage = buffer;
                 info.Step = beginCycleIndex;

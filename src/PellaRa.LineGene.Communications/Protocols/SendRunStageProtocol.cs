@@ -21,7 +21,7 @@ namespace PellaRa.LineGene.Communications.Protocols
 
         protected override ProtocolTypes Command { get { return ProtocolTypes.SendRunStage; } }
 
-        public IRunStage01 RunStage { get; set; }
+        public IRunStageCommand RunStage { get; set; }
 
         /// <summary>
         /// Last target temperature before a melt command, in tenths of a degree.

@@ -5,7 +5,7 @@ namespace PellaRa.LineGene.Communications.Protocols
     /// <summary>
     /// One stage command sent to the instrument: a program stage, or a part of a melt stage.
     /// </summary>
-    public interface IRunStage01
+    public interface IRunStageCommand
     {
         /// <summary>
         /// The program stage the command comes from.

@@ -8,73 +8,73 @@ namespace PellaRa.LineGene.Services.Impl
     /// <summary>
     /// 由方案阶段拆分得到的一个运行命令
     /// </summary>
-    public class RunStage01 : IRunStage01
+    public class RunStageCommand : IRunStageCommand
     {
         /// <summary>
         /// 根据实验创建命令集合
         /// </summary>
         /// <param name="exper"></param>
         /// <returns></returns>
-        public static IList<RunStage01> GetRunStage01s(Experiment exper)
+        public static IList<RunStageCommand> GetRunStageCommands(Experiment exper)
         {
             // Each program stage yields one command, except dissociation stages. Those are split
             // into a leading PCR command, one command per dissociation step, and a trailing scan
             // command.
-            var list = new List<RunStage01>();
+            var list = new List<RunStageCommand>();
             foreach (var stage in exper.RunInfo.Program.Stages)
             {
-                var stage01 = new RunStage01();
-                list.Add(stage01);
+                var command = new RunStageCommand();
+                list.Add(command);
 
-                stage01.RunStage = stage;
-                stage01.RunStageIndex = (byte)exper.RunInfo.Program.Stages.IndexOf(stage);
-                stage01.BeginStepIndex = 0;
+                command.RunStage = stage;
+                command.RunStageIndex = (byte)exper.RunInfo.Program.Stages.IndexOf(stage);
+                command.BeginStepIndex = 0;
                 // The experiment's purpose takes precedence over the stage type in choosing the
                 // run mode.
                 if (ExperimentPurpose.IsBaselineMeasurement(exper))
                 {
-                    stage01.RunMode = RunMode.Measure;
+                    command.RunMode = RunMode.Measure;
                 }
                 else if (ExperimentPurpose.IsWellCalMeasurement(exper))
                 {
-                    stage01.RunMode = RunMode.MeasureWellCal;
+                    command.RunMode = RunMode.MeasureWellCal;
                 }
                 else if (ExperimentPurpose.IsCrosstalkCorrectionParameterMeasurement(exper))
                 {
-                    stage01.RunMode = RunMode.Scan;
+                    command.RunMode = RunMode.Scan;
                 }
                 else if (ExperimentPurpose.IsCrosstalkGainParameterMeasurement(exper))
                 {
-                    stage01.RunMode = RunMode.ScanCrosstalkGain;
+                    command.RunMode = RunMode.ScanCrosstalkGain;
                 }
                 else if (ExperimentPurpose.IsProportionMeasurement(exper))
                 {
-                    stage01.RunMode = RunMode.ScanFlrProportion;
+                    command.RunMode = RunMode.ScanFlrProportion;
                 }
                 else if (stage.StageType == RunStageType.Final || stage.StageType == RunStageType.Quantification)
                 {
-                    stage01.RunMode = RunMode.Scan;
+                    command.RunMode = RunMode.Scan;
                 }
                 else if (stage.StageType == RunStageType.Melt)
                 {
-                    stage01.RunMode = RunMode.Dissociation;
+                    command.RunMode = RunMode.Dissociation;
                 }
                 else if (stage.StageType == RunStageType.End)
                 {
-                    stage01.RunMode = RunMode.OpenLid;
+                    command.RunMode = RunMode.OpenLid;
                 }
                 else
                 {
-                    stage01.RunMode = RunMode.None;
+                    command.RunMode = RunMode.None;
                 }
                 // StageIndex is the command's position in the flat list, not the program stage
                 // index, and it is truncated to a byte.
-                stage01.StageIndex = (byte)(list.Count - 1);
+                command.StageIndex = (byte)(list.Count - 1);
 
                 if (stage.StageType != RunStageType.Melt)
                 {
                     //复核曲线必定是PCR阶段/Tm阶段，所以需要设置命令参数：所有步数转为一个命令
-                    stage01.Steps = stage.Steps;
+                    command.Steps = stage.Steps;
                     continue;
                 }
 
@@ -97,11 +97,11 @@ namespace PellaRa.LineGene.Services.Impl
                             {
                                 collection.Add(stage.Steps[i2]);
                             }
-                            stage01.Steps = collection;
-                            stage01.RunMode = RunMode.Scan;
+                            command.Steps = collection;
+                            command.RunMode = RunMode.Scan;
 
-                            stage01 = new RunStage01 { RunStage = stage01.RunStage, RunStageIndex = stage01.RunStageIndex, BeginStepIndex = index, RunMode = RunMode.Dissociation, StageIndex = (byte)list.Count };
-                            list.Add(stage01);
+                            command = new RunStageCommand { RunStage = command.RunStage, RunStageIndex = command.RunStageIndex, BeginStepIndex = index, RunMode = RunMode.Dissociation, StageIndex = (byte)list.Count };
+                            list.Add(command);
                         }
 
                         // The dissociation step is cloned so the program's own step is not
@@ -117,15 +117,15 @@ namespace PellaRa.LineGene.Services.Impl
                             firstDissociationStep.ExtionTargetTemp = AppConsts.RoomTemp;
                         }
                         firstDissociationStep.HoldingSeconds = stage.StepHoldingSeconds;
-                        stage01.Steps = new RunStepCollection();
-                        stage01.Steps.Add(firstDissociationStep);
+                        command.Steps = new RunStepCollection();
+                        command.Steps.Add(firstDissociationStep);
                         prevIndex = index;
                     }
                 }
 
                 //最后一段离解的后面可能还有降温
-                stage01 = new RunStage01 { RunStage = stage01.RunStage, RunStageIndex = stage01.RunStageIndex, BeginStepIndex = prevIndex, RunMode = RunMode.Scan, StageIndex = (byte)list.Count };
-                stage01.Steps = new RunStepCollection();
+                command = new RunStageCommand { RunStage = command.RunStage, RunStageIndex = command.RunStageIndex, BeginStepIndex = prevIndex, RunMode = RunMode.Scan, StageIndex = (byte)list.Count };
+                command.Steps = new RunStepCollection();
                 for (var i2 = prevIndex; i2 < index; i2++)
                 {
                     var step = stage.Steps[i2].DeepClone();
@@ -133,9 +133,9 @@ namespace PellaRa.LineGene.Services.Impl
                     {
                         step.IsScan = false;
                     }
-                    stage01.Steps.Add(step);
+                    command.Steps.Add(step);
                 }
-                list.Add(stage01);
+                list.Add(command);
             }
             return list;
         }
@@ -146,7 +146,7 @@ namespace PellaRa.LineGene.Services.Impl
         /// <param name="stages"></param>
         /// <param name="stageIndex"></param>
         /// <param name="stepIndex"></param>
-        public static void ConvertStageAndStepIndex(IEnumerable<RunStage01> stages, ref byte stageIndex, ref byte stepIndex)
+        public static void ConvertStageAndStepIndex(IEnumerable<RunStageCommand> stages, ref byte stageIndex, ref byte stepIndex)
         {
             foreach (var stage in stages)
             {
@@ -165,7 +165,7 @@ namespace PellaRa.LineGene.Services.Impl
             }
         }
 
-        private RunStage01()
+        private RunStageCommand()
         {
         }
 

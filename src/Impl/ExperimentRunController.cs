@@ -433,8 +433,8 @@ namespace PellaRa.LineGene.Services.Impl
         {
             if (pc.Packet.Command == 'd')
             {
-                char buffer = PacketParser.ParseDryOrRunEnd(pc.Packet);
-                if (buffer == '0')
+                char endState = PacketParser.ParseDryOrRunEnd(pc.Packet);
+                if (endState == '0')
                 {
                     pc.Handled = true;
                     _runCompleted = true;
@@ -456,15 +456,15 @@ namespace PellaRa.LineGene.Services.Impl
                     logger.Debug("HandleRuntimeInfo runtime=" + ri.ToString());
                 }
 
-                byte buffer = (byte)ri.RunStep;
-                byte buffer2 = (byte)ri.RunStage;
+                byte stepIndex = (byte)ri.RunStep;
+                byte stageIndex = (byte)ri.RunStage;
 
-                RunStageCommand.ConvertStageAndStepIndex(_context.RunStageCommands, ref buffer2, ref buffer);
+                RunStageCommand.ConvertStageAndStepIndex(_context.RunStageCommands, ref stageIndex, ref stepIndex);
 
                 
 
-                ri.RunStage = buffer2;
-                ri.RunStep = buffer;
+                ri.RunStage = stageIndex;
+                ri.RunStep = stepIndex;
 
                 RunUnitInfo preUnit = _context.SynchronizeRuntimeInfo(ri);
 
@@ -486,21 +486,21 @@ namespace PellaRa.LineGene.Services.Impl
             if (pc.Packet.Command == 'l')
             {
                 FluorescenceInfo info = PacketParser.ParseFluorescence(pc.Packet, InstEx.InstFeature);
-                byte beginCycleIndex = 0;
+                byte beginStepIndex = 0;
 
-                byte buffer = info.Stage;
+                byte stageIndex = info.Stage;
 
-                RunStageCommand.ConvertStageAndStepIndex(_context.RunStageCommands, ref buffer, ref beginCycleIndex);
+                RunStageCommand.ConvertStageAndStepIndex(_context.RunStageCommands, ref stageIndex, ref beginStepIndex);
 
-                info.Stage = buffer;
-                info.Step = beginCycleIndex;
+                info.Stage = stageIndex;
+                info.Step = beginStepIndex;
 
                 //扩增阶段可能存在两个相同温度的循环跨时段的情况。
-                RunStage stage = Context.Experiment.RunInfo.Program.Stages[buffer];
+                RunStage stage = Context.Experiment.RunInfo.Program.Stages[stageIndex];
 
                 if (stage.StageType == RunStageType.Quantification)
                 {
-                    RawFlrData lastData = Context.Experiment.RawData.Where(x => x.StageIndex == buffer).LastOrDefault();
+                    RawFlrData lastData = Context.Experiment.RawData.Where(x => x.StageIndex == stageIndex).LastOrDefault();
 
                     if (lastData != null)
                     {
@@ -609,12 +609,12 @@ namespace PellaRa.LineGene.Services.Impl
         /// <param name="path">本地文件路径</param>
         public void SendExperiment(string path)
         {
-            int FileLenth = 0;
+            int fileLength = 0;
             int count = 0;
             int totalLength = 0;
 
             SendExperimentProtocol prot = InstEx.CreateProtocol<SendExperimentProtocol>();
-            SendExperimentVerifyProtocol prot1 = InstEx.CreateProtocol<SendExperimentVerifyProtocol>();
+            SendExperimentVerifyProtocol protVerify = InstEx.CreateProtocol<SendExperimentVerifyProtocol>();
 
             using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
@@ -622,18 +622,18 @@ namespace PellaRa.LineGene.Services.Impl
                 {
                     try
                     {
-                        FileLenth = (int)fs.Length;
+                        fileLength = (int)fs.Length;
                         bool isContinue = false;
 
                         while (count < 5)
                         {
-                            SendExperimentRequestProtocol prot2 = InstEx.CreateProtocol<SendExperimentRequestProtocol>();
+                            SendExperimentRequestProtocol protRequest = InstEx.CreateProtocol<SendExperimentRequestProtocol>();
 
-                            prot2.fileLenth = intToBytes(FileLenth);
+                            protRequest.fileLenth = intToBytes(fileLength);
 
-                            prot2.Execute();
+                            protRequest.Execute();
 
-                            if (prot2.callbackResult == 1)
+                            if (protRequest.callbackResult == 1)
                             {
                                 isContinue = true;
                                 break;
@@ -650,23 +650,23 @@ namespace PellaRa.LineGene.Services.Impl
 
                             byte[] packBuffer = new byte[512];
 
-                            int countNo = FileLenth / 512;
-                            int lastPackBufferLen = FileLenth % 512;
+                            int fullPackCount = fileLength / 512;
+                            int lastPackBufferLen = fileLength % 512;
                             byte[] tempLastPackBuffer = new byte[lastPackBufferLen];
 
                             try
                             {
-                                while (totalLength < FileLenth)
+                                while (totalLength < fileLength)
                                 {
-                                    if (countNo >= packNo)
+                                    if (fullPackCount >= packNo)
                                     {
                                         //数据缓冲区循环发送512个数据
-                                        byte buffer = br.ReadByte();
+                                        byte currentData = br.ReadByte();
 
-                                        packBuffer[current] = buffer;
+                                        packBuffer[current] = currentData;
 
                                         current++;
-                                        lrcSum ^= buffer;
+                                        lrcSum ^= currentData;
 
                                         if (current == 512)
                                         {
@@ -701,14 +701,14 @@ namespace PellaRa.LineGene.Services.Impl
 
 
                                     }
-                                    else if (countNo + 1 == packNo)
+                                    else if (fullPackCount + 1 == packNo)
                                     {
-                                        byte buffer = br.ReadByte();
+                                        byte currentData = br.ReadByte();
 
-                                        tempLastPackBuffer[current] = buffer;
+                                        tempLastPackBuffer[current] = currentData;
 
                                         current++;
-                                        lrcSum ^= buffer;
+                                        lrcSum ^= currentData;
 
                                         if (current == lastPackBufferLen)
                                         {
@@ -768,10 +768,10 @@ namespace PellaRa.LineGene.Services.Impl
                             
 
                             //计算校验和
-                            prot1.sum = lrcSum;
-                            prot1.Execute();
+                            protVerify.sum = lrcSum;
+                            protVerify.Execute();
 
-                            if (prot1.sumCallback != prot1.sum)
+                            if (protVerify.sumCallback != protVerify.sum)
                             {
                                 //数据帧错误
                                 throw new ApplicationException(I18nHelper.GetMessage("FirmwareUpgrade.InvalidInstrument"));
@@ -845,19 +845,19 @@ namespace PellaRa.LineGene.Services.Impl
             //上层记录中，用户权限是字符串，下层兼容，所以做这样的转换
             foreach (var item in allusers)
             {
-                var permission_str = (int)(long)(PermissionItems)Enum.Parse(typeof(PermissionItems), item.Permission);
-                item.Permission = permission_str.ToString();
+                var permissionNumber = (int)(long)(PermissionItems)Enum.Parse(typeof(PermissionItems), item.Permission);
+                item.Permission = permissionNumber.ToString();
             }
 
             try
             {
                 prot.Execute();
 
-                List<AppUser> allusers1 = prot.syncUserList;
+                List<AppUser> syncedUsers = prot.syncUserList;
 
-                Console.WriteLine("--" + allusers1.Count.ToString());
+                Console.WriteLine("--" + syncedUsers.Count.ToString());
 
-                foreach (AppUser item in allusers1)
+                foreach (AppUser item in syncedUsers)
                 {
                     //下位机用户权限未全选时会附带-2147483648的值，也需要抹去，否则取消-1时会报异常
                     var permission = PermissionItems.None;

@@ -410,7 +410,7 @@ namespace PellaRa.LineGene.Services.Impl
 
         private bool HandleInstrumentFalt(HandlePacketContext pc)
         {
-            if (pc.Packet.Command == 'o')
+            if (pc.Packet.Command == (char)ProtocolTypes.AdjustXRethodOrigin)
             {
                 InstrumentFaltType falt = PacketParser.ParseInstrumentFalt( pc.Packet);
 
@@ -431,7 +431,7 @@ namespace PellaRa.LineGene.Services.Impl
 
         private bool HandleDryOrRunEnd(HandlePacketContext pc)
         {
-            if (pc.Packet.Command == 'd')
+            if (pc.Packet.Command == (char)ProtocolTypes.Controll)
             {
                 char endState = PacketParser.ParseDryOrRunEnd(pc.Packet);
                 if (endState == '0')
@@ -446,7 +446,7 @@ namespace PellaRa.LineGene.Services.Impl
 
         private bool HandleRuntimeInfo(HandlePacketContext pc)
         {
-            if (pc.Packet.Command == 't')
+            if (pc.Packet.Command == (char)ProtocolTypes.ParamsSetting)
             {
                 RuntimeInfo ri = PacketParser.ParseRuntimeInfo(pc.Packet, InstEx.InstFeature);
                 ri.RealTempSensor = TempSensor.Sample;
@@ -483,7 +483,7 @@ namespace PellaRa.LineGene.Services.Impl
 
         private bool HandleFluorescence(HandlePacketContext pc)
         {
-            if (pc.Packet.Command == 'l')
+            if (pc.Packet.Command == (char)ProtocolTypes.Detection)
             {
                 FluorescenceInfo info = PacketParser.ParseFluorescence(pc.Packet, InstEx.InstFeature);
                 byte beginStepIndex = 0;

@@ -325,8 +325,6 @@ namespace PellaRa.LineGene.Services.Impl
                 return;
             }
 
-            int runStage = Context.Experiment.RuntimeInfo.RunStage;
-
             PlusAndMinusCycleProtocol protocol = InstEx.CreateProtocol<PlusAndMinusCycleProtocol>();
             protocol.IsPlusCycle = true;
             protocol.Execute();
@@ -338,8 +336,6 @@ namespace PellaRa.LineGene.Services.Impl
             {
                 return;
             }
-
-            int runStage = Context.Experiment.RuntimeInfo.RunStage;
 
             PlusAndMinusCycleProtocol protocol = InstEx.CreateProtocol<PlusAndMinusCycleProtocol>();
             protocol.IsPlusCycle = false;

@@ -93,9 +93,9 @@ namespace PellaRa.LineGene.Services.Impl
                         {
                             //先拆分PCR和离解为两个命令
                             var collection = new RunStepCollection();
-                            for (var i2 = prevIndex; i2 < index; i2++)
+                            for (var i = prevIndex; i < index; i++)
                             {
-                                collection.Add(stage.Steps[i2]);
+                                collection.Add(stage.Steps[i]);
                             }
                             command.Steps = collection;
                             command.RunMode = RunMode.Scan;
@@ -126,9 +126,9 @@ namespace PellaRa.LineGene.Services.Impl
                 //最后一段离解的后面可能还有降温
                 command = new RunStageCommand { RunStage = command.RunStage, RunStageIndex = command.RunStageIndex, BeginStepIndex = prevIndex, RunMode = RunMode.Scan, StageIndex = (byte)list.Count };
                 command.Steps = new RunStepCollection();
-                for (var i2 = prevIndex; i2 < index; i2++)
+                for (var i = prevIndex; i < index; i++)
                 {
-                    var step = stage.Steps[i2].DeepClone();
+                    var step = stage.Steps[i].DeepClone();
                     if (step.IsDissociation)
                     {
                         step.IsScan = false;

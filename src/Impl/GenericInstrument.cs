@@ -490,12 +490,12 @@ namespace PellaRa.LineGene.Services.Impl
             var pro = Conn.CreateProtocol<AdjustXAxisProtocol>();
             // Eight slots whatever the channel count; a channel index of 8 or more throws
             // IndexOutOfRange.
-            bool[] ss = new bool[8];
+            bool[] selected = new bool[8];
             foreach (var item in selectedChannels)
             {
-                ss[item] = true;
+                selected[item] = true;
             }
-            pro.ChannelSelected = ss;
+            pro.ChannelSelected = selected;
             pro.Execute();
 
             // If no result packet arrives within 120 s, the callback gets null; a result that
@@ -618,11 +618,11 @@ namespace PellaRa.LineGene.Services.Impl
         public void ResetRunTime()
         {
             CheckConnected();
-            var pro1 = _conn.CreateProtocol<ClearRunTimeProtocol>();
-            pro1.Execute();
-            var pro2 = _conn.CreateProtocol<ReadRunTimeProtocol>();
-            pro2.Execute();
-            HasRunMinutes = pro2.RunMinutes;
+            var clearPro = _conn.CreateProtocol<ClearRunTimeProtocol>();
+            clearPro.Execute();
+            var readPro = _conn.CreateProtocol<ReadRunTimeProtocol>();
+            readPro.Execute();
+            HasRunMinutes = readPro.RunMinutes;
         }
 
         public bool IsInstrumentConnected()
@@ -645,12 +645,12 @@ namespace PellaRa.LineGene.Services.Impl
             // Deadline in milliseconds, e.g. TickCount 1,000,000 with 120 s gives 1,120,000. The
             // unchecked subtraction keeps the compare right when TickCount wraps past
             // int.MaxValue.
-            int ticket = Environment.TickCount + timeoutSeconds * 1000;
+            int deadline = Environment.TickCount + timeoutSeconds * 1000;
             _guardActions.Add(() =>
                 {
                     // When the guard task is gone, every pending timeout not yet cancelled fires at
                     // once, so callers always get an answer after disconnecting.
-                    if ((_guardTask == null || unchecked(Environment.TickCount - ticket) > 0) && (cancelPredicate == null || !cancelPredicate()))
+                    if ((_guardTask == null || unchecked(Environment.TickCount - deadline) > 0) && (cancelPredicate == null || !cancelPredicate()))
                     {
                         timeoutCallback();
                         return true;

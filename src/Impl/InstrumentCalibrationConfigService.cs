@@ -43,28 +43,28 @@ namespace PellaRa.LineGene.Services.Impl
 			result.Add(new KeyValuePair<string, string>(I18nHelper.GetMessage("Calibration.ReferenceGain"), info));
 
 			// The crosstalk file serves both the correction entry and the gain entry. It is loaded
-			// once, and b is true only if it exists, loads without throwing and its SerialNo
-			// property matches, so crosstalk is non-null whenever b is true.
+			// once, and isLoaded is true only if it exists, loads without throwing and its SerialNo
+			// property matches, so crosstalk is non-null whenever isLoaded is true.
 			var crosstalkFile = AppHelper.ConfigFile.GetCrosstalkFile(serialNo);
 			CaliCrosstalk crosstalk = null;
-			var b = crosstalkFile.Exists();
-			if (b)
+			var isLoaded = crosstalkFile.Exists();
+			if (isLoaded)
 			{
 				try
 				{
 					var crosstalkData = crosstalkFile.Load();
-					b = crosstalkData.Properties.Get("SerialNo") == serialNo;
-					if(b)
+					isLoaded = crosstalkData.Properties.Get("SerialNo") == serialNo;
+					if(isLoaded)
 					{
 						crosstalk = crosstalkData.Model;
 					}
 				}
 				catch (Exception)
 				{
-					b = false;
+					isLoaded = false;
 				}
 			}
-			if (b && crosstalk.DyeCoes.Count > 0)
+			if (isLoaded && crosstalk.DyeCoes.Count > 0)
 			{
 				info = string.Join(",", crosstalk.DyeCoes.Select(x => x.DyeName).Distinct().OrderBy(x => x));
 			}
@@ -74,7 +74,7 @@ namespace PellaRa.LineGene.Services.Impl
 			}
 			result.Add(new KeyValuePair<string, string>(I18nHelper.GetMessage("Calibration.CrosstalkCorrection"), info));
 
-			if (b && crosstalk.Gains.Count > 0)
+			if (isLoaded && crosstalk.Gains.Count > 0)
 			{
 				// Channel numbers are zero-based and shown one-based. For example, channels 0 and
 				// 2 display as "F1,F3".
@@ -98,20 +98,20 @@ namespace PellaRa.LineGene.Services.Impl
 		private static string GetBaselineInfo(string serialNo)
 		{
 			var baselineFile = AppHelper.ConfigFile.GetBaselineFile(serialNo);
-			var b = baselineFile.Exists();
-			if (b)
+			var isMeasured = baselineFile.Exists();
+			if (isMeasured)
 			{
 				try
 				{
 					var baselineData = baselineFile.Load();
-					b = baselineData.Properties.Get("SerialNo") == serialNo;
+					isMeasured = baselineData.Properties.Get("SerialNo") == serialNo;
 				}
 				catch (Exception)
 				{
-					b = false;
+					isMeasured = false;
 				}
 			}
-			if (b)
+			if (isMeasured)
 			{
 				return I18nHelper.GetMessage("Calibration.Measured");
 			}
@@ -128,25 +128,25 @@ namespace PellaRa.LineGene.Services.Impl
 		private static string GetReferenceGainInfo(string serialNo)
 		{
 			var referenceGainFile = AppHelper.ConfigFile.GetReferenceGainFile(serialNo);
-			var b = referenceGainFile.Exists();
+			var isMeasured = referenceGainFile.Exists();
 			MeasuredReferenceGain refGains = null;
-			if (b)
+			if (isMeasured)
 			{
 				try
 				{
 					var referenceGainData = referenceGainFile.Load();
-					b = referenceGainData.Properties.Get("SerialNo") == serialNo;
-					if(b)
+					isMeasured = referenceGainData.Properties.Get("SerialNo") == serialNo;
+					if(isMeasured)
 					{
 						refGains = referenceGainData.Model;
 					}
 				}
 				catch (Exception)
 				{
-					b = false;
+					isMeasured = false;
 				}
 			}
-			if (b)
+			if (isMeasured)
 			{
 				return string.Join(",", refGains.Select(x => x.DyeName).OrderBy(x => x).Distinct());
 			}

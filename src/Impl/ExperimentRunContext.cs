@@ -21,7 +21,7 @@ namespace PellaRa.LineGene.Services.Impl
         private IList<RunUnitInfo> _runUnits;     // the run units list
         private IList<RunStageCommand> _runStageCommands;
 
-        private int _CycleCount = 40;
+        private int _cycleCount = 40;
 
         private int _runSeconds;        // seconds runned excluding the cover temp control time.
         private int _totalRunSeconds;  // seconds runned including the cover temp control time.
@@ -324,10 +324,10 @@ namespace PellaRa.LineGene.Services.Impl
             // A cycle count different from the cached one is written back into the program and the
             // unit list is rebuilt, so that estimates follow the new count. This is compared
             // against the current stage only, and the cache starts at 40.
-            if (this._CycleCount != r.CycleCount)
+            if (this._cycleCount != r.CycleCount)
             {
                 this.Experiment.RunInfo.Program.Stages[r.RunStage].CycleCount = r.CycleCount;
-                this._CycleCount = r.CycleCount;
+                this._cycleCount = r.CycleCount;
 
                 this._runUnits = RunUnitExtender.Extend(this.Experiment.RunInfo.Program);
                 this._lastLeaveRunSeconds = 0;
@@ -469,15 +469,14 @@ namespace PellaRa.LineGene.Services.Impl
         /// <param name="runtimeInfo"></param>
         private void UpdateTemp(RuntimeInfo runtimeInfo)
         {
-            var currTemp = runtimeInfo;
             // Temperatures are stored as tenths of a degree in a short, for example 95.04 becomes
             // 950. The cast truncates rather than rounds.
             var temp = new RunTemp()
             {
                 Seconds = this._totalRunSeconds,
-                CoverTemp = (short)(currTemp.CoverTemp * 10),
-                TargetTemp = (short)(currTemp.TargetTemp * 10),
-                RealTemp = (short)(currTemp.RealTemp * 10)
+                CoverTemp = (short)(runtimeInfo.CoverTemp * 10),
+                TargetTemp = (short)(runtimeInfo.TargetTemp * 10),
+                RealTemp = (short)(runtimeInfo.RealTemp * 10)
             };
             // 合并温度
             var last = this.Experiment.RunInfo.Temps.LastOrDefault();

@@ -236,8 +236,7 @@ namespace PellaRa.LineGene.Services
                         }
                         else
                         {
-                            ApplicationException apEx;
-                            throw apEx = new ApplicationException(I18nHelper.GetMessage("FirmwareUpgrade.InvalidInstrument"));//没有找到仪器
+                            throw new ApplicationException(I18nHelper.GetMessage("FirmwareUpgrade.InvalidInstrument"));//没有找到仪器
                         }
                     }
                     catch (Exception ex)

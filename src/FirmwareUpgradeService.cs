@@ -156,8 +156,8 @@ namespace PellaRa.LineGene.Services
                         if (isSuccess)
                         {
                             byte sum = 0;
-                            int packNo = 0;
-                            int packIndex = 1;
+                            int packetLength = 0;
+                            int packetNo = 1;
                             // The file goes out in 512-byte packets numbered from 1. Each packet
                             // must be echoed back with its own number, or the upgrade fails.
                             var packet = new byte[512];
@@ -173,25 +173,25 @@ namespace PellaRa.LineGene.Services
                                     }
 
                                     var currentData = br.ReadByte();
-                                    packet[packNo] = currentData;
+                                    packet[packetLength] = currentData;
 
-                                    packNo = packNo + 1;
+                                    packetLength = packetLength + 1;
                                     // The running checksum is the XOR of every byte in the file,
                                     // sent last for the instrument to confirm.
                                     sum = (byte)(sum ^ currentData);
-                                    if (packNo == 512)
+                                    if (packetLength == 512)
                                     {
-                                        sendFilePkt.packetNo = intToBytes(packIndex);
+                                        sendFilePkt.packetNo = intToBytes(packetNo);
                                         sendFilePkt.fileContent = packet;
                                         sendFilePkt.Execute();
 
-                                        if (SwapInt32(BitConverter.ToInt32(sendFilePkt.packetNoCallBack, 0)) != packIndex)
+                                        if (SwapInt32(BitConverter.ToInt32(sendFilePkt.packetNoCallBack, 0)) != packetNo)
                                         {
                                             throw new ApplicationException(I18nHelper.GetMessage("FirmwareUpgrade.InvalidInstrument"));
                                         }
 
-                                        packIndex = packIndex + 1;
-                                        packNo = 0;
+                                        packetNo = packetNo + 1;
+                                        packetLength = 0;
                                         packet = new byte[512];
                                     }
                                     _sendFileLength++;
@@ -205,13 +205,13 @@ namespace PellaRa.LineGene.Services
                             {
                                 // This sends the partly filled last packet. Its unused tail stays
                                 // zero because each packet buffer is new.
-                                if (packNo != 0)
+                                if (packetLength != 0)
                                 {
-                                    sendFilePkt.packetNo = intToBytes(packIndex);
+                                    sendFilePkt.packetNo = intToBytes(packetNo);
                                     sendFilePkt.fileContent = packet;
                                     sendFilePkt.Execute();
 
-                                    if (SwapInt32(BitConverter.ToInt32(sendFilePkt.packetNoCallBack, 0)) != packIndex)
+                                    if (SwapInt32(BitConverter.ToInt32(sendFilePkt.packetNoCallBack, 0)) != packetNo)
                                     {
                                         throw new ApplicationException(I18nHelper.GetMessage("FirmwareUpgrade.InvalidInstrument"));
                                     }

@@ -51,13 +51,13 @@ namespace PellaRa.LineGene.Services
                 _lastSamplingChannelIndex = channels.Last() - 1;
             }
 
-            byte channels_count = PcrInstrument.GetInstrumentChannelCount(_context.Experiment.RunInfo.SerialNo);
+            byte channelCount = PcrInstrument.GetInstrumentChannelCount(_context.Experiment.RunInfo.SerialNo);
 
             // The value is clamped to the instrument's channel count, which is read from the
             // serial number.
-            if (_lastSamplingChannelIndex >= channels_count)
+            if (_lastSamplingChannelIndex >= channelCount)
             {
-                _lastSamplingChannelIndex = channels_count - 1;
+                _lastSamplingChannelIndex = channelCount - 1;
             }
         }
 
@@ -192,9 +192,9 @@ namespace PellaRa.LineGene.Services
                 {
                     // Cycle 1 copies the data at RawData[1] into RawData[0]. This assumes
                     // RawData[0] and RawData[1] already exist at cycle 1.
-                    for (int z = 0; z < _context.Experiment.GetWellCount(); z++)
+                    for (int wellIndex = 0; wellIndex < _context.Experiment.GetWellCount(); wellIndex++)
                     {
-                        _context.Experiment.RawData[0].Intensities[info.Channel][z] = _context.Experiment.RawData[1].Intensities[info.Channel][z];
+                        _context.Experiment.RawData[0].Intensities[info.Channel][wellIndex] = _context.Experiment.RawData[1].Intensities[info.Channel][wellIndex];
                     }
                 }
                 // Smoothing needs at least 5 points in a stage, so earlier cycles are skipped.

@@ -246,8 +246,8 @@ namespace PellaRa.LineGene.Services
                     // temperature until its channel reports.
                     flr.ChannelTemp = new double[]{info.Temp, info.Temp, info.Temp, info.Temp,
                         info.Temp, info.Temp, info.Temp, info.Temp};
-                    flr.Intensities = ArrayHelper.Initalize<double>((int)AppConsts.ChannelCount, _context.Experiment.GetWellCount());
-                    flr.RawIntensities = ArrayHelper.Initalize<double>((int)AppConsts.ChannelCount, _context.Experiment.GetWellCount());
+                    flr.Intensities = ArrayHelper.Initalize<double>(AppConsts.ChannelCount, _context.Experiment.GetWellCount());
+                    flr.RawIntensities = ArrayHelper.Initalize<double>(AppConsts.ChannelCount, _context.Experiment.GetWellCount());
                     _context.Experiment.RawData.Add(flr);
                 }
 

@@ -897,8 +897,8 @@ namespace PellaRa.LineGene.Services.Impl
 
         public static Int32 SwapInt32(Int32 v)
         {
-            return (Int32)(((SwapInt16((Int16)v) & 0xffff) << 0x10) |
-                           (SwapInt16((Int16)(v >> 0x10)) & 0xffff));
+            return ((SwapInt16((Int16)v) & 0xffff) << 0x10) |
+                   (SwapInt16((Int16)(v >> 0x10)) & 0xffff);
         }
 
         public static Int16 SwapInt16(Int16 v)

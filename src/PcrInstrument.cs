@@ -60,7 +60,7 @@ namespace PellaRa.LineGene.Services
             var failedPortNames = new Dictionary<string, int>();
             // One connection and its protocols are reused for every port, so ports are tested one
             // at a time.
-            Action<IEnumerable<string>> open_and_test = (portNames) =>
+            Action<IEnumerable<string>> openAndTest = (portNames) =>
             {
                 foreach (string portName in portNames)
                 {
@@ -115,7 +115,7 @@ namespace PellaRa.LineGene.Services
             };
 
             conn.ReadTimeoutMillseconds = (int)TimeSpan.FromSeconds(1).TotalMilliseconds;
-            open_and_test(allPortNames);
+            openAndTest(allPortNames);
 
             if (failedPortNames.Count() > 0)
             {
@@ -125,7 +125,7 @@ namespace PellaRa.LineGene.Services
                 failedPortNames.Clear();
 
                 conn.ReadTimeoutMillseconds = (int)TimeSpan.FromSeconds(2).TotalMilliseconds;
-                open_and_test(allPortNames);
+                openAndTest(allPortNames);
             }
 
             if (failedPortNames.Count() > 0)
@@ -136,7 +136,7 @@ namespace PellaRa.LineGene.Services
                 failedPortNames.Clear();
 
                 conn.ReadTimeoutMillseconds = (int)TimeSpan.FromSeconds(3).TotalMilliseconds;
-                open_and_test(allPortNames);
+                openAndTest(allPortNames);
             }
         }
 
@@ -154,24 +154,24 @@ namespace PellaRa.LineGene.Services
 
             // The channel count is the 7th character of the serial number. The serial number must
             // be at least 7 characters long, or Substring throws. An unknown digit returns 0.
-            string tempStr = serialNo.Substring(6, 1);
-            if (tempStr.Equals("2"))
+            string channelDigit = serialNo.Substring(6, 1);
+            if (channelDigit.Equals("2"))
             {
                 return 2;
             }
-            else if (tempStr.Equals("4"))
+            else if (channelDigit.Equals("4"))
             {
                 return 4;
             }
-            else if (tempStr.Equals("5"))
+            else if (channelDigit.Equals("5"))
             {
                 return 5;
             }
-            else if (tempStr.Equals("6"))
+            else if (channelDigit.Equals("6"))
             {
                 return 6;
             }
-            else if (tempStr.Equals("8"))
+            else if (channelDigit.Equals("8"))
             {
                 return 8;
             }

@@ -63,25 +63,25 @@ namespace PellaRa.LineGene.Services
                 string[] channelDyeNames = experDyeNames.Where(dyeName => exper.Dye_Collection.First(x => x.Name == dyeName).Channel == iChannel + 1).ToArray();
                 if (channelDyeNames.Length > 0)
                 {
-                    DyeReferenceGain[] qry = refGain.Where(x => channelDyeNames.Any(y => y == x.DyeName)).ToArray();
-                    if (qry.Length == 0)
+                    DyeReferenceGain[] channelRefGains = refGain.Where(x => channelDyeNames.Any(y => y == x.DyeName)).ToArray();
+                    if (channelRefGains.Length == 0)
                     {
                         // With no reference for the channel's own dyes, any reference measured on
                         // the same channel is used instead.
-                        qry = refGain.Where(x => x.Channel == iChannel + 1).ToArray();
+                        channelRefGains = refGain.Where(x => x.Channel == iChannel + 1).ToArray();
                     }
 
-                    if (qry.Length > 0)
+                    if (channelRefGains.Length > 0)
                     {
                         // The lowest matching gain is chosen so that the brightest dye on the
                         // channel sets it.
-                        gains[iChannel] = qry.Min(x => x.Gain);
+                        gains[iChannel] = channelRefGains.Min(x => x.Gain);
                     }
                     else
                     {// 没有找到参考增益
-                        // Here qry is empty, so every dye on this channel is reported as not
+                        // Here channelRefGains is empty, so every dye on this channel is reported as not
                         // measured and the channel keeps the default gain.
-                        notMeasuredDyeList.AddRange(channelDyeNames.Where(x => !qry.Any(y => y.DyeName == x)));
+                        notMeasuredDyeList.AddRange(channelDyeNames.Where(x => !channelRefGains.Any(y => y.DyeName == x)));
                     }
                 }
             }
@@ -152,12 +152,12 @@ namespace PellaRa.LineGene.Services
                 combinedRefGain = fileData.Model;
                 foreach (DyeReferenceGain dyeGain in newRefGain)
                 {
-                    DyeReferenceGain find = combinedRefGain.Where(x => x.DyeName == dyeGain.DyeName).FirstOrDefault();
-                    if (find != null)
+                    DyeReferenceGain existing = combinedRefGain.Where(x => x.DyeName == dyeGain.DyeName).FirstOrDefault();
+                    if (existing != null)
                     {
                         // Replacing by dye name keeps one entry per dye, and the newest value
                         // wins.
-                        combinedRefGain.Remove(find);
+                        combinedRefGain.Remove(existing);
                     }
                     combinedRefGain.Add(dyeGain);
                 }

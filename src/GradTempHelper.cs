@@ -14,13 +14,13 @@ namespace PellaRa.LineGene.Services
             double[] Step = {0, 0.98, 1.26, 1.38, 1.52, 1, 0.72, 1.19, 1.18, 1.77, 0.96, 0.43};
             double StepSum = 12.39;
             double Range = max - min;
-            double[] tmp = new double[Step.Length];
-            tmp[0] = min;
+            double[] temps = new double[Step.Length];
+            temps[0] = min;
             for (int i = 1; i < Step.Length; i++)
             {
-                tmp[i] = tmp[i - 1] + ((Step[i] * Range) / StepSum);
+                temps[i] = temps[i - 1] + ((Step[i] * Range) / StepSum);
             }
-            return tmp;
+            return temps;
         }
 
         /// <summary>
@@ -37,21 +37,21 @@ namespace PellaRa.LineGene.Services
             double StepSum = 12.1;
             double Range1 = (max - min) / 2;
             double Range2 = (max - min) / 2;
-            double[] tmp = new double[2];
-            double[] temp = new double[2];
-            temp[0] = min;
-            temp[1] = max;
-            double[] all_temp = new double[24];
+            double[] next = new double[2];
+            double[] current = new double[2];
+            current[0] = min;
+            current[1] = max;
+            double[] allTemps = new double[24];
             for (int i = 0; i < 12; i++)
             {
-                tmp[0] = temp[0] + ((Step[0][i] * Range1) / StepSum);
-                tmp[1] = temp[1] - ((Step[1][i] * Range2) / StepSum);
-                all_temp[i] = tmp[0];
-                all_temp[23 - i] = tmp[1];
-                temp[0] = tmp[0];
-                temp[1] = tmp[1];
+                next[0] = current[0] + ((Step[0][i] * Range1) / StepSum);
+                next[1] = current[1] - ((Step[1][i] * Range2) / StepSum);
+                allTemps[i] = next[0];
+                allTemps[23 - i] = next[1];
+                current[0] = next[0];
+                current[1] = next[1];
             }
-            return all_temp;
+            return allTemps;
         }
     }
 }

@@ -39,7 +39,6 @@ namespace PellaRa.LineGene.Stubs
     {
         const byte Refused = 1, Busy = 2, WrongPlate = 3, NoTransfer = 4, UnknownCommand = 0xFF;
         const int FilePacketSize = 512;
-        const double RoomTemp = 25;
         /// <summary>
         /// The highest reading of a gear; a brighter one saturates.
         /// </summary>
@@ -53,7 +52,7 @@ namespace PellaRa.LineGene.Stubs
         bool _skipStage;
         StageCommand _current;
         byte[] _transfer;
-        double _blockTemp = RoomTemp;
+        double _blockTemp = AppConsts.RoomTemp;
 
         public SimulatedInstrument()
         {
@@ -690,7 +689,7 @@ namespace PellaRa.LineGene.Stubs
                 // The lid heats before the block gets a target (target 0).
                 for (int i = 1; i <= 3; i++)
                 {
-                    double cover = RoomTemp + (_owner.CoverTemp - RoomTemp) * i / 3;
+                    double cover = AppConsts.RoomTemp + (_owner.CoverTemp - AppConsts.RoomTemp) * i / 3;
                     Runtime(first, 0, 0, 0, _owner._blockTemp, cover, 0);
                 }
             }
@@ -808,7 +807,7 @@ namespace PellaRa.LineGene.Stubs
             void Runtime(StageCommand command, int step, int cycle, double target, double real, double cover, int secondsLeft, int pause = -1)
             {
                 var body = new BodyWriter().Byte(command.StageIndex).Byte(step).UInt16(cycle).UInt16(CycleCount(command))
-                    .Temp(target).Temp(real).Temp(_owner.IsCoverEnabled ? cover : RoomTemp).Byte(0).Int32(secondsLeft);
+                    .Temp(target).Temp(real).Temp(_owner.IsCoverEnabled ? cover : AppConsts.RoomTemp).Byte(0).Int32(secondsLeft);
                 Emit(ProtocolTypes.ParamsSetting, body.ToArray(), pause < 0 ? _owner.TickMilliseconds : pause);
             }
 

@@ -99,8 +99,7 @@ namespace PellaRa.LineGene.Services
                             if (!String.IsNullOrEmpty(entry.Name) && !entry.Name.EndsWith("//")
                                 && !entry.Name.EndsWith(@"\") && !entry.Name.EndsWith("/"))
                             {
-                                List<string> pathList = new List<string>();
-                                pathList = entry.Name.Split('/').ToList();//取得文件名
+                                List<string> pathList = entry.Name.Split('/').ToList();//取得文件名
                                 //拆分导入，获取增益文件
                                 if (pathList.Last() == "basegain.ini")
                                 {

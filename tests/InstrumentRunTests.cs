@@ -384,7 +384,7 @@ namespace PellaRa.LineGene.Services.Tests
                 users.DefaultAdmin();
                 users.Login("admin", "123456");
                 string instrumentUser = TestEnvironment.NewName("inst");
-                sim.Users.Add(new AppUser { UserName = instrumentUser, PassWord = "pw", UserType = 2, Permission = ((int)(PermissionItems.None | PermissionItems.Experiment)).ToString() });
+                sim.Users.Add(new AppUser { UserName = instrumentUser, PassWord = "pw", UserType = (int)UserType.NormUser, Permission = ((int)(PermissionItems.None | PermissionItems.Experiment)).ToString() });
                 Assert.Equal(UpperLoginResult.Success, controller.LoginUser());
                 Assert.Equal(((int)(PermissionItems.Experiment | PermissionItems.DataExport | PermissionItems.Log | PermissionItems.System)).ToString(), sim.Users.Single(x => x.UserName == "admin").Permission);
                 var added = users.QueryUser(new AppUserCondQuery { UserName = instrumentUser, HasCondition = true }).Single();

@@ -92,7 +92,7 @@ namespace PellaRa.LineGene.Services.Tests
 
             users.Login("admin", "123456");
             var name = TestEnvironment.NewName("made");
-            users.AddUser(new AppUser { UserName = name, PassWord = "pw", UserType = 0, Permission = "Experiment" });
+            users.AddUser(new AppUser { UserName = name, PassWord = "pw", UserType = (int)UserType.RootUser, Permission = "Experiment" });
             Assert.True(users.IsExistUserName(name));
             var user = users.QueryUser(new AppUserCondQuery { UserName = name, HasCondition = true }).Single();
             Assert.Equal(2, user.UserType);

@@ -63,7 +63,7 @@ namespace PellaRa.LineGene.Services
       }
       // This variant keeps the existing AlgorithmName and only refreshes stages, the baseline step
       // and assays.
-      InitializeDefaultCtAnalysisSetting1(setting.CtSetting, exper);
+      UpdateDefaultCtAnalysisSetting(setting.CtSetting, exper);
       //应用模板主其
       if (exper.TemplateSetting != null && exper.TemplateSetting.AssaySettings != null)
       {
@@ -77,7 +77,7 @@ namespace PellaRa.LineGene.Services
 
       if (exper.Experiment_Property.ExperimentType == ExperimentType.Relative)
       {
-        InitializeDefaultRelativeAnalysisSetting1(setting.RqSetting, exper);
+        UpdateDefaultRelativeAnalysisSetting(setting.RqSetting, exper);
       }
       // Unlike CreateDefaultAnalysisSetting, this checks the program for a melt stage rather than
       // for melt results. It also refreshes the melt settings for HRM experiments.
@@ -101,7 +101,7 @@ namespace PellaRa.LineGene.Services
       return setting;
     }
 
-    private static void InitializeDefaultCtAnalysisSetting1(CtAnalysisSetting setting, Experiment exper)
+    private static void UpdateDefaultCtAnalysisSetting(CtAnalysisSetting setting, Experiment exper)
     {
       //算法
       setting.IsSCurveFittingEnabled = false;
@@ -127,7 +127,7 @@ namespace PellaRa.LineGene.Services
 
     }
 
-    private static void InitializeDefaultRelativeAnalysisSetting1(RqAnalysisSetting setting, Experiment exper)
+    private static void UpdateDefaultRelativeAnalysisSetting(RqAnalysisSetting setting, Experiment exper)
     {
       //内参列表（默认都是）
       if ((setting.EndogenousControlDetectors == null || setting.EndogenousControlDetectors.Count() == 0))
@@ -257,7 +257,7 @@ namespace PellaRa.LineGene.Services
       Assay[] assays = exper.Plate.GetUsedAssays();
       double minTem = 0.0;
       double maxTem = 0.0;
-      bool flag = false;
+      bool scanFound = false;
       // Scans stages in order until the first scanning step. minTem ends up as the target of the
       // step just before it and maxTem as the scan target. With no scanning step, maxTem stays 0
       // and minTem is the last step's target.
@@ -268,12 +268,12 @@ namespace PellaRa.LineGene.Services
           if (step.IsScan)
           {
             maxTem = step.TargetTemp;
-            flag = true;
+            scanFound = true;
             break;
           }
           minTem = step.TargetTemp;
         }
-        if (flag)
+        if (scanFound)
         {
           break;
         }
@@ -290,11 +290,11 @@ namespace PellaRa.LineGene.Services
       {
         setting.AssaySettings.Add(AnalysisSettingHelper.CreateDefaultMeltAssayAnalysisSetting(assay));
       }
-      foreach (MeltAssayAnalysisSetting setting2 in setting.AssaySettings)
+      foreach (MeltAssayAnalysisSetting assaySetting in setting.AssaySettings)
       {
-        setting2.MinTem = minTem;
-        setting2.MaxTem = maxTem;
-        setting2.MinTm = 50.0;
+        assaySetting.MinTem = minTem;
+        assaySetting.MaxTem = maxTem;
+        assaySetting.MinTm = 50.0;
       }
       // First() throws if the experiment reports no analysable melt stage.
       setting.UsedStageIndex = exper.GetCanAnalyzedMeltStageIndexesBefore().First<short>();
@@ -549,9 +549,9 @@ namespace PellaRa.LineGene.Services
       // analysis parameters count as changes. The static comparer is reset afterwards; an
       // exception from AreEqual would leave it in place.
       RenderSetting.EqualsComparer = (x, y) => true;
-      bool flag = !plate1.AreEqual(plate2);
+      bool changed = !plate1.AreEqual(plate2);
       RenderSetting.EqualsComparer = null;
-      return flag;
+      return changed;
     }
 
     public static void ImportStdCurve(Experiment currentExper, Experiment importedExper, string importedExperFileName)

@@ -223,8 +223,7 @@ namespace PellaRa.LineGene.Services
           }
           else
           {
-            var clonedSetting = oldSetting.DeepClone();
-            setting.DetectorSettings.Add(clonedSetting);
+            setting.DetectorSettings.Add(oldSetting.DeepClone());
           }
         }
 
@@ -404,8 +403,7 @@ namespace PellaRa.LineGene.Services
       // Creates a setting on demand, since the preparation steps below dereference it.
       if (exper.Analysis.Setting == null)
       {
-        var setting = new AnalysisSetting();
-        exper.Analysis.Setting = setting;
+        exper.Analysis.Setting = new AnalysisSetting();
       }
       AnalysisSettingHelper.PrepareCtAssaySettingsForNoResult(exper.Analysis.Setting.CtSetting.AssaySettings, exper);
 
@@ -519,8 +517,7 @@ namespace PellaRa.LineGene.Services
             {
               if (step.IsScan)
               {
-                int[] group = new[] { i };
-                stageGroups.Add(group);
+                stageGroups.Add(new[] { i });
               }
             }
           }

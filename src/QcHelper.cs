@@ -21,7 +21,7 @@ namespace PellaRa.LineGene.Services
 
             if (modelFile.Exists())
             {
-                setting = (QcSetting)modelFile.Load().Model;
+                setting = modelFile.Load().Model;
             }
 
             if (setting == null)

@@ -62,12 +62,12 @@ namespace PellaRa.LineGene.Services
             foreach (var studyExper in studyInfo.Experiments)
             {
 
-                foreach (var d1 in studyExper.Detectors)
+                foreach (var studyDetector in studyExper.Detectors)
                 {
                     // Detectors are matched by name against every experiment already in the study.
                     // Only the dye of each first assay is compared.
-                    var d2 = exper.Detector_Collection.FirstOrDefault(x => x.Name == d1.Name);
-                    if (d2 != null && !d1.Assays[0].Dye.AreEqual(d2.Assays[0].Dye))
+                    var experDetector = exper.Detector_Collection.FirstOrDefault(x => x.Name == studyDetector.Name);
+                    if (experDetector != null && !studyDetector.Assays[0].Dye.AreEqual(experDetector.Assays[0].Dye))
                     {
                         return ES_DetectorWithDiffDye;
                     }

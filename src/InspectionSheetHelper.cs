@@ -78,10 +78,10 @@ namespace PellaRa.LineGene.Services
                 sb.AppendLine(string.Format("DataField,{0}", item.GetLocalizedName()));
             }
 
-            string p = Path.GetDirectoryName(knownCtrlPath);
-            if (!Directory.Exists(p))
+            string knownCtrlDir = Path.GetDirectoryName(knownCtrlPath);
+            if (!Directory.Exists(knownCtrlDir))
             {
-                Directory.CreateDirectory(p);
+                Directory.CreateDirectory(knownCtrlDir);
             }
             if (File.Exists(knownCtrlPath))
             {

@@ -16,7 +16,7 @@ namespace PellaRa.LineGene.Services
         private const double c_MaxTmSpread = 4.0;     // maximum difference in Tm between Primers
         private const double c_FudgeFactor = 2.0;
        
-        public static TaCalculatedTemperature Calculate(string forwardPrimer, string reversePrimver)
+        public static TaCalculatedTemperature Calculate(string forwardPrimer, string reversePrimer)
         {
             var tmCalculator = new TmCalculator();
             var result = new TaCalculatedTemperature();
@@ -31,9 +31,9 @@ namespace PellaRa.LineGene.Services
                 result.Forward = double.NaN;
             }
 
-            if (!string.IsNullOrEmpty(reversePrimver))
+            if (!string.IsNullOrEmpty(reversePrimer))
             {
-                result.Reverse = tmCalculator.CalculateTm(reversePrimver);
+                result.Reverse = tmCalculator.CalculateTm(reversePrimer);
             }
             else
             {

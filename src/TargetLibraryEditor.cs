@@ -19,9 +19,9 @@ namespace PellaRa.LineGene.Services
 
         public Detector CurrentDetector { get; set; }
 
-        public TargetLibraryEditor(ExperimentType experType, PlateType PlateType)
+        public TargetLibraryEditor(ExperimentType experType, PlateType plateType)
         {
-            _exper = ExperimentEditor.CreateExperiment(experType, PlateType);
+            _exper = ExperimentEditor.CreateExperiment(experType, plateType);
             // The new experiment starts empty so only targets read from the library file are
             // listed.
             _exper.Detector_Collection.Clear();
@@ -71,7 +71,7 @@ namespace PellaRa.LineGene.Services
                             }
 
                             // 如果有 Null 探针，说明该检测线文件是不合法的
-                            if (!detector.Assays.Any(x => (object)x.Dye == null))
+                            if (!detector.Assays.Any(x => x.Dye == null))
                             {
                                 this._exper.Detector_Collection.Add(detector);
                             }
@@ -90,9 +90,9 @@ namespace PellaRa.LineGene.Services
             return ExperimentEditor.CreateDetector(_exper);
         }
 
-        public Assay CreateAssay(string TubeName, bool isSNP)
+        public Assay CreateAssay(string tubeName, bool isSNP)
         {
-            return ExperimentEditor.CreateAssaybyTubeName(_exper, CurrentDetector, TubeName, isSNP);
+            return ExperimentEditor.CreateAssaybyTubeName(_exper, CurrentDetector, tubeName, isSNP);
         }
 
         public void Save()
@@ -108,7 +108,7 @@ namespace PellaRa.LineGene.Services
 
         public void RestoreCurrentDetector()
         {
-            if ((object)this._detectorBackup == null)
+            if (this._detectorBackup == null)
             {
                 return;
             }

@@ -84,7 +84,7 @@ namespace PellaRa.LineGene.Services
                 //合并wells
                 //1. 去除没有样本的孔
                 //2. 去除含有非Copies任务的孔
-                var dict = new System.Collections.Generic.Dictionary<short, short>();
+                var virtualWellIndexes = new System.Collections.Generic.Dictionary<short, short>();
                 // The dictionary maps this experiment's well indexes to virtual ones. It is
                 // rebuilt for each experiment, and a repeated WellIndex within one experiment
                 // makes Add throw.
@@ -99,7 +99,7 @@ namespace PellaRa.LineGene.Services
                     {
                         continue;
                     }
-                    dict.Add(well.WellIndex, virtualWellIndex);
+                    virtualWellIndexes.Add(well.WellIndex, virtualWellIndex);
                     Well vWell = new Well(virtualWellIndex);
                     vWell.SampleId = well.SampleId;
                     foreach (var task in well.Tasks)
@@ -117,15 +117,15 @@ namespace PellaRa.LineGene.Services
                 foreach (var wc in studyExper.WcResults)
                 {
                     // Results of dropped wells are left out.
-                    if (!dict.ContainsKey(wc.WellIndex))
+                    if (!virtualWellIndexes.ContainsKey(wc.WellIndex))
                     {
                         continue;
                     }
                     // The result is cloned before reindexing, so the source experiment's results
                     // keep their own indexes.
-                    var vwc = wc.DeepClone();
-                    vwc.WellIndex = dict[wc.WellIndex];
-                    mergedExper.WcResults.Add(vwc);
+                    var vWc = wc.DeepClone();
+                    vWc.WellIndex = virtualWellIndexes[wc.WellIndex];
+                    mergedExper.WcResults.Add(vWc);
                 }
 
                 // This runs after each experiment is added, so links also cover the objects merged
@@ -139,9 +139,8 @@ namespace PellaRa.LineGene.Services
             studyInfo.MergedExperiment = mergedExper;
         }
 
-        private static void CalculateScResult(MergedStudyExperiment mergedStudyExper)
+        private static void CalculateScResult(MergedStudyExperiment mergedExper)
         {
-            MergedStudyExperiment mergedExper = mergedStudyExper;
             //为每个引物结果assay构造样本结果。
             foreach (var detector in mergedExper.Detectors)
             {

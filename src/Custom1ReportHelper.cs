@@ -94,12 +94,12 @@ namespace PellaRa.LineGene.Services
 
         public static Custom1ReportConfig GetCustom1ReportConfig(Experiment exper)
         {
-            object tmp;
+            object cachedConfig;
             // The config is read once per experiment and cached in its TempCaches, so file changes
             // after the first read are not seen by that experiment.
-            if (exper.TempCaches.TryGetValue(CK_Custom1ReportConfig, out tmp))
+            if (exper.TempCaches.TryGetValue(CK_Custom1ReportConfig, out cachedConfig))
             {
-                return (Custom1ReportConfig)tmp;
+                return (Custom1ReportConfig)cachedConfig;
             }
 
             string configPath = GetCustom1ReportConfigPath();

@@ -105,9 +105,9 @@ namespace PellaRa.LineGene.Services.Impl
 			RawFlrDataCollection backupRawData = exper.RawData.DeepClone();
 			try
 			{
-				foreach (var raw_data in exper.RawData)
+				foreach (var rawData in exper.RawData)
 				{
-					foreach (var intensities in raw_data.Intensities)
+					foreach (var intensities in rawData.Intensities)
 					{
 						for (int i = 0; i < exper.Plate.Wells.Count; i++)
 						{
@@ -118,7 +118,7 @@ namespace PellaRa.LineGene.Services.Impl
 						}
 					}
 
-					foreach (var intensities in raw_data.RawIntensities)
+					foreach (var intensities in rawData.RawIntensities)
 					{
 						for (int i = 0; i < exper.Plate.Wells.Count; i++)
 						{

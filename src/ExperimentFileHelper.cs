@@ -191,9 +191,7 @@ namespace PellaRa.LineGene.Services
             exper.Experiment_Property.Properties.Set("IsArchived", null);
             // The flag is cleared on the source before conversion so the tablet copy does not
             // carry it.
-            var exper2 = exper.Convert();
-
-			GetAndroidFile(filePath).Save(exper2);
+			GetAndroidFile(filePath).Save(exper.Convert());
         }
 
 		/// <summary>

@@ -18,10 +18,10 @@ namespace PellaRa.LineGene.Services.Impl
         /// </summary>
         public string[] GetTemplateCategries()
         {
-            string tempDir = AppHelper.Config.GetTemplateDir();
+            string templateDir = AppHelper.Config.GetTemplateDir();
             // Sorted ordinally by full path, so categories come back in a stable alphabetical
             // order; files directly in the root are not listed.
-            var dirPaths = Directory.GetDirectories(tempDir).OrderBy(x => x);
+            var dirPaths = Directory.GetDirectories(templateDir).OrderBy(x => x);
             return dirPaths.Select(x => Path.GetFileName(x)).ToArray();
         }
 
@@ -31,13 +31,13 @@ namespace PellaRa.LineGene.Services.Impl
         public IList<KeyValuePair<string, string>> GetAllTemplates()
         {
             List<KeyValuePair<string, string>> ret = new List<KeyValuePair<string, string>>();
-            string tempDir = AppHelper.Config.GetTemplateDir();
+            string templateDir = AppHelper.Config.GetTemplateDir();
             string[] dirs = GetTemplateCategries();
             foreach (string dir in dirs)
             {
                 // The extension comes from the message table, so the filter follows the current
                 // language setting; files with any other extension are skipped.
-                var filePaths = Directory.GetFiles(Path.Combine(tempDir, dir), "*" + I18nHelper.GetMessage("PcrFileExt.Template")).OrderBy(x => x);
+                var filePaths = Directory.GetFiles(Path.Combine(templateDir, dir), "*" + I18nHelper.GetMessage("PcrFileExt.Template")).OrderBy(x => x);
                 foreach (var path in filePaths)
                 {
                     // The key is the category folder and the value is the file name without its
@@ -61,21 +61,21 @@ namespace PellaRa.LineGene.Services.Impl
             {
                 foreach (var line in lines)
                 {
-                    var sp = line.Split(',');
+                    var fields = line.Split(',');
                     // Three-field lines carry no well count and are returned for every plate size.
-                    if (sp.Count() == 3)
+                    if (fields.Count() == 3)
                     {
-                        RecentOpenExperItem item = new RecentOpenExperItem(sp[2], sp[1], sp[0]);
+                        RecentOpenExperItem item = new RecentOpenExperItem(fields[2], fields[1], fields[0]);
                         ret.Add(item);
                     }
-                    else if (sp.Count() == 4)
+                    else if (fields.Count() == 4)
                     {
                         // Four-field lines are kept only when the count text matches exactly, so
                         // "96" matches wellCount 96 but " 96" or "096" does not; lines with any
                         // other field count are dropped.
-                        if (sp[3].Equals(wellCount.ToString()))
+                        if (fields[3].Equals(wellCount.ToString()))
                         {
-                            RecentOpenExperItem item = new RecentOpenExperItem(sp[2], sp[1], sp[0], wellCount);
+                            RecentOpenExperItem item = new RecentOpenExperItem(fields[2], fields[1], fields[0], wellCount);
                             ret.Add(item);
                         }
                     }
@@ -143,7 +143,6 @@ namespace PellaRa.LineGene.Services.Impl
             ExperTemplateContents templateContents, 
             bool forAndroid)
         {
-            string tempName = name;
             exper = exper.DeepClone();
             // CtData is never kept in a template, whatever flags are chosen.
             exper.Analysis.CtData = null;
@@ -234,17 +233,17 @@ namespace PellaRa.LineGene.Services.Impl
             {
                 // Only the name is passed, so the target folder is decided inside the file helper,
                 // not by category; the category argument is not used in this method.
-                ExperimentFileHelper.SaveAndroidExperiment(tempName, exper);
+                ExperimentFileHelper.SaveAndroidExperiment(name, exper);
             }
-            else ExperimentFileHelper.Save(tempName, exper);
+            else ExperimentFileHelper.Save(name, exper);
         }
         #endregion
 
         public static string GetTemplateFullPath(string category, string name)
         {
-            string tempDir = AppHelper.Config.GetTemplateDir();
+            string templateDir = AppHelper.Config.GetTemplateDir();
             string ext = I18nHelper.GetMessage("PcrFileExt.Template");
-            string filePath = Path.Combine(Path.Combine(tempDir, category), name);
+            string filePath = Path.Combine(Path.Combine(templateDir, category), name);
             // The extension is not doubled when the name already ends with it. Only the path is
             // lowercased for the check, so an extension with capital letters would never match and
             // would be added again.

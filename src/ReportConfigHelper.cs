@@ -92,12 +92,12 @@ namespace PellaRa.LineGene.Services
         public static string GetDefaultTemplatePath(ReportType reportType)
         {
             string defaultTemplateName = null;
-            string def_file_path = Path.Combine(GetTemplateDir(reportType), "report.def");
-            if (File.Exists(def_file_path))
+            string defFilePath = Path.Combine(GetTemplateDir(reportType), "report.def");
+            if (File.Exists(defFilePath))
             {
                 // The file holds the template name as raw text, with no trimming, so a trailing
                 // newline stops it from matching any template.
-                defaultTemplateName = File.ReadAllText(def_file_path);
+                defaultTemplateName = File.ReadAllText(defFilePath);
             }
             // The ref argument is replaced when the stored name is empty or has no template file.
             GetTemplateNames(reportType, ref defaultTemplateName);

@@ -181,10 +181,10 @@ namespace PellaRa.LineGene.Services.Impl
 				}
 			}
 
-			return GetColumnValue2(column);
+			return GetComputedColumnValue(column);
 		}
 
-		private string GetColumnValue2(ColumnDef column)
+		private string GetComputedColumnValue(ColumnDef column)
 		{
 			if (column.Name == KnownColumns.Ct)
 			{

@@ -382,14 +382,13 @@ namespace PellaRa.LineGene.Services
         private double BasePairTmCalculation()
         {
             // Each A or T adds 2 and each G or C adds 4: ACGT gives 2*2 + 2*4 = 12.
-            var tm = ((this.m_A + this.m_T) * 2) + ((this.m_G + this.m_C) * 4);
-            return tm;
+            return ((this.m_A + this.m_T) * 2) + ((this.m_G + this.m_C) * 4);
         }
 
         private double NearestNeighborTmCalculation()
         {
-            double inMoles = this.PrimerAmount * 1E-10;            	           	// [L]     = uM        /  1E10;
-            double inLiters = this.SaltConcentration * 1E-3;     	               // [mol/L] = mM        /  1E3;
+            double primerInMoles = this.PrimerAmount * 1E-10;            	           	// [L]     = uM        /  1E10;
+            double saltInMolesPerLiter = this.SaltConcentration * 1E-3;     	               // [mol/L] = mM        /  1E3;
 
             // Several pairs share a constant set, for example TT uses the AATT values and GG uses
             // the CCGG values.
@@ -412,9 +411,8 @@ namespace PellaRa.LineGene.Services
             {
                 // The enthalpy is reduced by 5.0 and scaled by 1000 to match the entropy units;
                 // 16.6 * log10(salt) adds a salt term, about -21.6 at 0.05 mol/L.
-                double tm = ((deltaHValue - 5.0) * 1000.0) / (deltaSValue + c_gasLawConst * Math.Log(1.0 / inMoles)) -
-                    273.15 + 16.6 * (Math.Log(inLiters) / Math.Log(10.0));	// T = 16.6 log([x]) + 273.15   (when homotypic) [mol/L]
-                return tm;
+                return ((deltaHValue - 5.0) * 1000.0) / (deltaSValue + c_gasLawConst * Math.Log(1.0 / primerInMoles)) -
+                    273.15 + 16.6 * (Math.Log(saltInMolesPerLiter) / Math.Log(10.0));	// T = 16.6 log([x]) + 273.15   (when homotypic) [mol/L]
             }
         }
     }

@@ -51,14 +51,14 @@ namespace PellaRa.LineGene.Services
         /// </summary>
         private List<DetectorInfo> _detectors;
 
-        public Experiment Load(string xmlFilePath, PlateType PlateType)
+        public Experiment Load(string xmlFilePath, PlateType plateType)
         {
             using (var reader = new XmlTextReader(xmlFilePath))
             {
                 // A null resolver keeps the reader from fetching external DTDs or entities that
                 // the file refers to.
                 reader.XmlResolver = null;
-                return Load(reader, PlateType);
+                return Load(reader, plateType);
             }
         }
 
@@ -66,14 +66,14 @@ namespace PellaRa.LineGene.Services
         /// Returns null when there is no Experiment element. The Type attribute must name an
         /// ExperimentType member, or Enum.Parse throws.
         /// </summary>
-        public Experiment Load(XmlReader reader, PlateType PlateType)
+        public Experiment Load(XmlReader reader, PlateType plateType)
         {
             _detectors = new List<DetectorInfo>();
             if (reader.ReadToDescendant("Experiment"))
             {
                 var experiment = ExperimentEditor.CreateExperiment(
                     (ExperimentType)Enum.Parse(typeof(ExperimentType), reader.GetAttribute("Type")),
-                    PlateType);
+                    plateType);
                 // The template experiment comes with default stages and detectors. These are
                 // cleared so that only what the file lists remains.
                 experiment.Run_Program.Stages.Clear();
@@ -270,21 +270,21 @@ namespace PellaRa.LineGene.Services
             // several assays. A repeated name that is not adjacent starts a new Detector.
             if (exper.Experiment_Property.ExperimentType == ExperimentType.Absolute)
             {
-                Detector detector0 = null;
+                Detector currentDetector = null;
                 foreach (var detector in _detectors)
                 {
                     detector.Assay = new Assay();
                     // First throws when no dye in the experiment has the detector's Dye name.
                     detector.Assay.Dye = exper.Dye_Collection.First(x => x.Name == detector.DyeName);
-                    if (detector0 == null || detector0.Name != detector.Name)
+                    if (currentDetector == null || currentDetector.Name != detector.Name)
                     {
-                        detector0 = new Detector()
+                        currentDetector = new Detector()
                         {
                             Name = detector.Name
                         };
-                        exper.Detector_Collection.Add(detector0);
+                        exper.Detector_Collection.Add(currentDetector);
                     }
-                    detector0.Assays.Add(detector.Assay);
+                    currentDetector.Assays.Add(detector.Assay);
                 }
             }
             else if (exper.Experiment_Property.ExperimentType == ExperimentType.SNP)
@@ -501,7 +501,7 @@ namespace PellaRa.LineGene.Services
                 if (gain.AutoGainTargetIntensities == null)
                 {
                     gain.AutoGainTargetIntensities = new double[
-                        (int)AppConsts.ChannelCount];
+                        AppConsts.ChannelCount];
                 }
                 for (int i = 0; i < values.Length && i < gain.AutoGainTargetIntensities.Length; i++)
                 {
@@ -514,7 +514,7 @@ namespace PellaRa.LineGene.Services
                 var values = reader.ReadElementContentAsString().Trim().Split(',').Select(x => byte.Parse(x.Trim())).ToArray();
                 if (gain.Gains == null)
                 {
-                    gain.Gains = new byte[(int)AppConsts.ChannelCount];
+                    gain.Gains = new byte[AppConsts.ChannelCount];
                 }
                 for (int i = 0; i < values.Length && i < gain.Gains.Length; i++)
                 {

@@ -78,24 +78,24 @@ namespace PellaRa.LineGene.Services.Reports
             int dx = axisBounds.Left + 10;
             int dy = axisBounds.Top + 10;
 
-            string[] ss = new string[] { "Homozygote1", "Homozygote2", "Heterozygote", "CurrentSample" };
-            foreach (string s in ss)
+            string[] legendKeys = new string[] { "Homozygote1", "Homozygote2", "Heterozygote", "CurrentSample" };
+            foreach (string legendKey in legendKeys)
             {
-                Color c = Color.Transparent;
-                string text = I18nHelper.GetMessage("Report.Snp." + s);
-                switch (s)
+                Color color = Color.Transparent;
+                string text = I18nHelper.GetMessage("Report.Snp." + legendKey);
+                switch (legendKey)
                 {
                     case "Homozygote1":
-                        c = ColorTables.Genotype.GetColor(SnpGenotype.First);
+                        color = ColorTables.Genotype.GetColor(SnpGenotype.First);
                         break;
                     case "Homozygote2":
-                        c = ColorTables.Genotype.GetColor(SnpGenotype.Second);
+                        color = ColorTables.Genotype.GetColor(SnpGenotype.Second);
                         break;
                     case "Heterozygote":
-                        c = ColorTables.Genotype.GetColor(SnpGenotype.Both);
+                        color = ColorTables.Genotype.GetColor(SnpGenotype.Both);
                         break;
                     case "CurrentSample":
-                        c = Color.Black;
+                        color = Color.Black;
                         // The 6 px square is centred on the text line; (lineHeight - 6) / 2 is the
                         // top offset.
                         g.FillRectangle(Brushes.Black, new Rectangle(dx, dy + (lineHeight - 6) / 2, 6, 6));
@@ -105,15 +105,15 @@ namespace PellaRa.LineGene.Services.Reports
 
                 // Every entry except the current sample gets a ring, so each entry draws exactly
                 // one marker.
-                if (s.Equals("CurrentSample") == false)
+                if (legendKey.Equals("CurrentSample") == false)
                 {
-                    using (Pen p = new Pen(c, 1))
+                    using (Pen p = new Pen(color, 1))
                     {
                         g.DrawEllipse(p, new Rectangle(dx, dy + (lineHeight - 8) / 2, 8, 8));
                     }
                     dx += 8;
                 }
-                using (Brush b = new SolidBrush(c))
+                using (Brush b = new SolidBrush(color))
                 {
                     g.DrawString(text, elem.LegendFont, b, dx, dy);
                 }
@@ -329,53 +329,53 @@ namespace PellaRa.LineGene.Services.Reports
         /// </summary>
         private List<double> GetGenotypeMaxData()
         {
-            List<double> lst = new List<double>();
+            List<double> maxData = new List<double>();
 
-            List<double> iy = new List<double>();
-            foreach (SnpWdResult cy in Exper.Analysis.Result.SnpResult.WdResults)
+            List<double> yValues = new List<double>();
+            foreach (SnpWdResult wdResult in Exper.Analysis.Result.SnpResult.WdResults)
             {
-                iy.Add(cy.Data[1]);
+                yValues.Add(wdResult.Data[1]);
             }
             // Max() throws on an empty sequence, so this needs at least one well result.
-            double maxY = iy.Max();
+            double maxY = yValues.Max();
 
-            int num = 0;
+            int maxCycleCount = 0;
             foreach (RunStage runStage in Exper.RunInfo.Program.Stages)
             {
-                if (runStage.CycleCount > num && runStage.StageType == RunStageType.Quantification)
+                if (runStage.CycleCount > maxCycleCount && runStage.StageType == RunStageType.Quantification)
                 {
-                    num = runStage.CycleCount;
+                    maxCycleCount = runStage.CycleCount;
                 }
             }
 
-            if (num <= 32)
+            if (maxCycleCount <= 32)
             {
                 double xmax = 33.0d;
-                lst.Add(xmax);
+                maxData.Add(xmax);
                 if (maxY <= 32.0d)
                 {
-                    lst.Add(33.0d);
+                    maxData.Add(33.0d);
                 }
                 else
                 {
-                    lst.Add(maxY + 1);
+                    maxData.Add(maxY + 1);
                 }
             }
             else
             {
-                double xmax = num + 1.0d;
-                lst.Add(xmax);
-                if (maxY <= num)
+                double xmax = maxCycleCount + 1.0d;
+                maxData.Add(xmax);
+                if (maxY <= maxCycleCount)
                 {
-                    lst.Add(num + 1);
+                    maxData.Add(maxCycleCount + 1);
                 }
                 else
                 {
-                    lst.Add(maxY + 1);
+                    maxData.Add(maxY + 1);
                 }
             }
 
-            return lst;
+            return maxData;
         }
 
         public override string GetDataFieldValue(string name)

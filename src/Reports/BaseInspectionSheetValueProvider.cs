@@ -39,7 +39,7 @@ namespace PellaRa.LineGene.Services.Reports
 
         public virtual string GetDataFieldValue(string name)
         {
-            if (IsColumn(name, KnownColumns.Well)) return Exper.Plate.GetWellName((int)CurrentReport.WellIndex);
+            if (IsColumn(name, KnownColumns.Well)) return Exper.Plate.GetWellName(CurrentReport.WellIndex);
             if (IsColumn(name, KnownColumns.ConcentrationUnit))
             {
                 if (!string.IsNullOrEmpty(Exper.Experiment_Property.ConcentrationUnit))
@@ -98,14 +98,14 @@ namespace PellaRa.LineGene.Services.Reports
         {
             if (!_cachedColumns.ContainsKey(columnName))
             {
-                var c = Exper.ColumnSetting.Columns.FirstOrDefault(x => x.Name == columnName);
-                if (c is null)
+                var column = Exper.ColumnSetting.Columns.FirstOrDefault(x => x.Name == columnName);
+                if (column is null)
                 {
-                    c = new ColumnDef();
-                    c.Name = columnName;
+                    column = new ColumnDef();
+                    column.Name = columnName;
                 }
 
-                _cachedColumns[columnName] = c;
+                _cachedColumns[columnName] = column;
             }
 
             return _cachedColumns[columnName];
@@ -114,9 +114,9 @@ namespace PellaRa.LineGene.Services.Reports
 
         protected bool IsColumn(string reportFieldName, string columnName)
         {
-            var c = GetColumn(columnName);
+            var column = GetColumn(columnName);
 
-            return c.Name == reportFieldName || c.GetLocalizedName() == reportFieldName;
+            return column.Name == reportFieldName || column.GetLocalizedName() == reportFieldName;
         }
         #region calculate Plot
         public virtual double GetPlotYMin(string tag)

@@ -80,14 +80,14 @@ namespace PellaRa.LineGene.Services.Reports
 		{
 			if (_printDocument == null)
 			{
-				var pt = new PrintDocument();
-				pt.DefaultPageSettings.Landscape = true;
+				var printDocument = new PrintDocument();
+				printDocument.DefaultPageSettings.Landscape = true;
 
 				// The named printer is only used when it is still installed. Otherwise the system
 				// default stays, so a removed printer does not break printing.
 				if (!_printSetting.IsDefaultPrinterUsed && PrinterSettings.InstalledPrinters.OfType<string>().Any(x => x == _printSetting.PrinterName))
 				{
-					pt.PrinterSettings.PrinterName = _printSetting.PrinterName;
+					printDocument.PrinterSettings.PrinterName = _printSetting.PrinterName;
 				}
 
 				PaperSize paperSize = null;
@@ -99,35 +99,35 @@ namespace PellaRa.LineGene.Services.Reports
 					if (Template.PaperName == PaperNames.A4_2)
 					{
 						_reportCountPerPage = 2;
-						pt.DefaultPageSettings.Landscape = false;
+						printDocument.DefaultPageSettings.Landscape = false;
 					}
 					else if (Template.PaperName == PaperNames.A4_3)
 					{
 						_reportCountPerPage = 3;
-						pt.DefaultPageSettings.Landscape = false;
+						printDocument.DefaultPageSettings.Landscape = false;
 					}
 					else if (Template.PaperName == PaperNames.A5)
 					{
 						_reportCountPerPage = 1;
-						pt.DefaultPageSettings.Landscape = false;
+						printDocument.DefaultPageSettings.Landscape = false;
 					}
-					paperSize = PaperSizeHelper.GetPaperSize("A4", pt);
+					paperSize = PaperSizeHelper.GetPaperSize("A4", printDocument);
 				}
 				else if (_printSetting.PaperName == "Template")
 				{
-					paperSize = PaperSizeHelper.GetPaperSize(Template.PaperName.ToString(), pt);
+					paperSize = PaperSizeHelper.GetPaperSize(Template.PaperName.ToString(), printDocument);
 				}
 				else
 				{
-					paperSize = PaperSizeHelper.GetPaperSize(_printSetting.PaperName, pt);
+					paperSize = PaperSizeHelper.GetPaperSize(_printSetting.PaperName, printDocument);
 				}
 
-				pt.OriginAtMargins = false;
-				pt.DefaultPageSettings.PaperSize = paperSize;
-				pt.PrintPage += OnPrintPage;
-				pt.BeginPrint += OnBeginPrint;
+				printDocument.OriginAtMargins = false;
+				printDocument.DefaultPageSettings.PaperSize = paperSize;
+				printDocument.PrintPage += OnPrintPage;
+				printDocument.BeginPrint += OnBeginPrint;
 
-				_printDocument = pt;
+				_printDocument = printDocument;
 			}
 
 			return _printDocument;
@@ -150,7 +150,7 @@ namespace PellaRa.LineGene.Services.Reports
 		private void OnPrintPage(object sender, PrintPageEventArgs e)
 		{
 			// Index of the first sheet on this page: page 3 at 2 per page starts at sheet 4.
-			int report_index = _reportCountPerPage * (_currentPage - 1);
+			int reportIndex = _reportCountPerPage * (_currentPage - 1);
 
 			int height = _render.Context.Zoom(Template.Size.Height);
 
@@ -167,14 +167,14 @@ namespace PellaRa.LineGene.Services.Reports
 			}
 
 			// Stops early on the last page when fewer sheets remain than fit on it.
-			for (int i = 0; i < _reportCountPerPage && (report_index + i) < _reportCount; i++)
+			for (int i = 0; i < _reportCountPerPage && (reportIndex + i) < _reportCount; i++)
 			{
 				// Every sheet after the first on a page moves down by one spaced step.
 				if (i > 0)
 				{
 					printValueProvider.OffsetHeight += height;
 				}
-				printValueProvider.SetCurrentInspectionSheet(report_index + i);
+				printValueProvider.SetCurrentInspectionSheet(reportIndex + i);
 				_render.Render(e.Graphics, Template);
 			}
 

@@ -141,7 +141,7 @@ namespace PellaRa.LineGene.Services.Reports
                 return;
             }
 
-            // The X axis starts 5 units below the lowest temperature, and line 519 adds 5 above,
+            // The X axis starts 5 units below the lowest temperature, and its maximum below adds 5 above,
             // padding both ends.
             int minX = (int)elem.Lines.Min(x => x.Points.Min(y => y.X)) - 5;
             int maxX = (int)(0.99 + elem.Lines.Max(x => x.Points.Max(y => y.X)));

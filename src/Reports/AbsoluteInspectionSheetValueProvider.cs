@@ -85,7 +85,7 @@ namespace PellaRa.LineGene.Services.Reports
                                 // In medical mode the tube name must also match, because one
                                 // detector can hold several assays on the same channel. Otherwise
                                 // the first assay on that channel is taken.
-                                var arg = new AqReportAssayItemEx
+                                var assayItem = new AqReportAssayItemEx
                                 {
                                     AqAssay = aqAssay,
                                     Assay = AppHelper.IsMedical ?
@@ -95,7 +95,7 @@ namespace PellaRa.LineGene.Services.Reports
                                 _reports.Add(new OneReportData
                                 {
                                     Item = item,
-                                    AqAssays = new List<AqReportAssayItemEx> { arg }
+                                    AqAssays = new List<AqReportAssayItemEx> { assayItem }
                                 });
                             }
                         }
@@ -156,7 +156,7 @@ namespace PellaRa.LineGene.Services.Reports
                         {
                             if (IsPrinted(aqAssay))
                             {
-                                var arg = new AqReportAssayItemEx
+                                var assayItem = new AqReportAssayItemEx
                                 {
                                     AqAssay = aqAssay,
                                     Assay = AppHelper.IsMedical ?
@@ -166,7 +166,7 @@ namespace PellaRa.LineGene.Services.Reports
                                 _reports.Add(new OneReportData
                                 {
                                     Item = item,
-                                    AqAssays = new List<AqReportAssayItemEx> { arg }
+                                    AqAssays = new List<AqReportAssayItemEx> { assayItem }
                                 });
                             }
                         }
@@ -402,9 +402,9 @@ namespace PellaRa.LineGene.Services.Reports
                             // Only the first ValidPeakCount peaks count. The range check includes
                             // both ends, so a peak at exactly the start or end temperature counts
                             // as inside.
-                            foreach (var item1 in wcResult.Peaks.Take(wcResult.ValidPeakCount))
+                            foreach (var peak in wcResult.Peaks.Take(wcResult.ValidPeakCount))
                             {
-                                if (item1.Temp <= endTemp && item1.Temp >= startTemp)
+                                if (peak.Temp <= endTemp && peak.Temp >= startTemp)
                                 {
                                     containPeak = true;
                                     if (columnName == KnownColumns.MeltResult)
@@ -413,7 +413,7 @@ namespace PellaRa.LineGene.Services.Reports
                                         // matching peak, with one optional decimal, for example
                                         // 84.25 prints as "84.3". The text column shows a
                                         // localized positive label.
-                                        return item1.Temp.ToString("0.#");
+                                        return peak.Temp.ToString("0.#");
                                     }
                                     else
                                     {
@@ -471,14 +471,14 @@ namespace PellaRa.LineGene.Services.Reports
                         if (wcResult != null)
                         {
                             var containPeak = false;
-                            foreach (var item1 in wcResult.Peaks.Take(wcResult.ValidPeakCount))
+                            foreach (var peak in wcResult.Peaks.Take(wcResult.ValidPeakCount))
                             {
-                                if (item1.Temp <= endTemp && item1.Temp >= startTemp)
+                                if (peak.Temp <= endTemp && peak.Temp >= startTemp)
                                 {
                                     containPeak = true;
                                     if (columnName == KnownColumns.QualityResult)
                                     {
-                                        return item1.Temp.ToString("0.#");
+                                        return peak.Temp.ToString("0.#");
                                     }
                                     else
                                     {
@@ -539,9 +539,9 @@ namespace PellaRa.LineGene.Services.Reports
                                 if (wcResult != null)
                                 {
                                     var containPeak = false;
-                                    foreach (var item1 in wcResult.Peaks.Take(wcResult.ValidPeakCount))
+                                    foreach (var peak in wcResult.Peaks.Take(wcResult.ValidPeakCount))
                                     {
-                                        if (item1.Temp <= endTemp && item1.Temp >= startTemp)
+                                        if (peak.Temp <= endTemp && peak.Temp >= startTemp)
                                         {
                                             containPeak = true;
                                             return I18nHelper.GetMessage("Report.Melt.Positive");
@@ -581,9 +581,9 @@ namespace PellaRa.LineGene.Services.Reports
                                     if (wcResult != null)
                                     {
                                         var containPeak = false;
-                                        foreach (var item1 in wcResult.Peaks.Take(wcResult.ValidPeakCount))
+                                        foreach (var peak in wcResult.Peaks.Take(wcResult.ValidPeakCount))
                                         {
-                                            if (item1.Temp <= endTemp && item1.Temp >= startTemp)
+                                            if (peak.Temp <= endTemp && peak.Temp >= startTemp)
                                             {
                                                 containPeak = true;
                                                 return I18nHelper.GetMessage("Report.Melt.Positive");
@@ -623,9 +623,9 @@ namespace PellaRa.LineGene.Services.Reports
                     var wcResult = assayResult.WcResults.FirstOrDefault(w => w.ChannelIndex == item.Assay.ChannelIndex && w.WellIndex == well.WellIndex);
                     if (wcResult != null)
                     {
-                        foreach (var item1 in wcResult.Peaks.Take(wcResult.ValidPeakCount))
+                        foreach (var peak in wcResult.Peaks.Take(wcResult.ValidPeakCount))
                         {
-                            if (item1.Temp <= endTemp && item1.Temp >= startTemp)
+                            if (peak.Temp <= endTemp && peak.Temp >= startTemp)
                             {
                                 return true;
                             }
@@ -769,19 +769,19 @@ namespace PellaRa.LineGene.Services.Reports
             if (_standardLines == null || !_standardLines.ContainsKey(channelIndex))
             {
                 _standardLines = _standardLines ?? new Dictionary<int, IList<LineCurveData>>();
-                string tmpDetectorName = CurrentReport.DetectorName;
+                string detectorName = CurrentReport.DetectorName;
                 foreach (var well in Exper.Plate.Wells)
                 {
                     var task = well.FindAssayTasks(x =>
                         x.TaskType == AssayTaskType.Standard
                         && x.Assay.ChannelIndex == channelIndex
-                        && x.Assay.Detector.Name == tmpDetectorName
+                        && x.Assay.Detector.Name == detectorName
                         ).FirstOrDefault();
                     if (task != null)
                     {
-                        var stdWcResuts = Exper.Analysis.Result.WcResults.Where(x => x.WellIndex == well.WellIndex).ToArray();
+                        var stdWcResults = Exper.Analysis.Result.WcResults.Where(x => x.WellIndex == well.WellIndex).ToArray();
 
-                        var wcResult = stdWcResuts.Where(x => x.ChannelIndex == channelIndex).FirstOrDefault();
+                        var wcResult = stdWcResults.Where(x => x.ChannelIndex == channelIndex).FirstOrDefault();
                         // Standards with zero or negative concentration are left out of the
                         // curves.
                         if (wcResult != null && !(wcResult.Concentration < double.Epsilon))
@@ -880,7 +880,7 @@ namespace PellaRa.LineGene.Services.Reports
 
             int lineIndex = 0;
             List<LineCurveData> lines = new List<LineCurveData>();
-            Action<Func<MeltWcResult, double[]>> curveGener = (yProvider) =>
+            Action<Func<MeltWcResult, double[]>> generateCurves = (yProvider) =>
             {
                 foreach (var item in CurrentAqAssays)
                 {
@@ -898,12 +898,12 @@ namespace PellaRa.LineGene.Services.Reports
                             int count = yValues.Length;
                             // Derivative samples are spread evenly over the temperature range. For
                             // example, 60 to 95 degrees with 36 values gives a step of 1 degree.
-                            double grapTemp = (wcResult.EndTemp - wcResult.StartTemp) / (count - 1);
+                            double tempStep = (wcResult.EndTemp - wcResult.StartTemp) / (count - 1);
                             // Starts at -1 so the pre-increment puts the first point at StartTemp.
                             var tempIndex = -1d;
                             LineCurveData curve = new LineCurveData
                             {
-                                Points = yValues.Select(x => new PointF((float)(wcResult.StartTemp + grapTemp * ++tempIndex), (float)x)).ToArray()
+                                Points = yValues.Select(x => new PointF((float)(wcResult.StartTemp + tempStep * ++tempIndex), (float)x)).ToArray()
                             };
                             if (CurrentAqAssays.Length > 0)
                             {
@@ -931,7 +931,7 @@ namespace PellaRa.LineGene.Services.Reports
             };
 
             // Only the derivative curve is drawn on the melt chart.
-            curveGener(x => x.Derivatives);
+            generateCurves(x => x.Derivatives);
             return lines;
         }
 

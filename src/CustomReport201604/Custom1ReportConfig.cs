@@ -27,13 +27,13 @@ namespace PellaRa.LineGene.Services.CustomReport201604
         /// </summary>
         public CrTemplate FindTemplateByFileName(string fileName)
         {
-            foreach (CrTemplate t in Templates)
+            foreach (CrTemplate template in Templates)
             {
                 // The pattern is anchored at both ends, so the whole file name must match and not
                 // just part of it.
-                if (Regex.IsMatch(fileName, "^" + t.FileName.Replace("*", ".*") + "$"))
+                if (Regex.IsMatch(fileName, "^" + template.FileName.Replace("*", ".*") + "$"))
                 {
-                    return t;
+                    return template;
                 }
             }
             return null;

@@ -60,15 +60,15 @@ namespace PellaRa.LineGene.Services.CustomReport201604
                     // rule must appear before a broader one in the config.
                     var result = kit.Results.FirstOrDefault(x =>
                     {
-                        var xchars = x.Cond.ToArray();
-                        if (xchars.Length != cond.Count)
+                        var ruleChars = x.Cond.ToArray();
+                        if (ruleChars.Length != cond.Count)
                         {
                             return false;
                         }
 
-                        for (int i = 0; i < xchars.Length; i++)
+                        for (int i = 0; i < ruleChars.Length; i++)
                         {
-                            if (xchars[i] != '?' && xchars[i] != cond[i])
+                            if (ruleChars[i] != '?' && ruleChars[i] != cond[i])
                             {
                                 return false;
                             }

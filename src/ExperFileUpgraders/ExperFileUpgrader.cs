@@ -118,17 +118,17 @@ namespace PellaRa.LineGene.Services.ExperFileUpgraders
                         {
                             gains[i] = (byte)GainSettingConfig.MaxGainNum;
                         }
-                        DyeCoeCollection dycCol = exper.Calibration.Crosstalk.DyeCoes;
+                        DyeCoeCollection dyeCoes = exper.Calibration.Crosstalk.DyeCoes;
                         foreach (Dye dye in exper.Dye_Collection)
                         {
-                            DyeCoe item = dycCol.FirstOrDefault(x => x.DyeName == dye.Name);
+                            DyeCoe item = dyeCoes.FirstOrDefault(x => x.DyeName == dye.Name);
                             if (item != null)
                             {
                                 // Dye.Channel is treated as 1-based; channel 1 maps to gains[0].
                                 gains[dye.Channel - 1] = item.Gains[dye.Channel - 1];
                             }
                         }
-                        foreach (DyeCoe item in dycCol)
+                        foreach (DyeCoe item in dyeCoes)
                         {
                             // Every DyeCoe gets the same array instance, so a later change through
                             // one entry shows in all of them.
@@ -243,8 +243,8 @@ namespace PellaRa.LineGene.Services.ExperFileUpgraders
                 }
 
                 //在一个实验里不存在证实的和拟证实的结果
-                var set = NegativeJudgementHelper.GetDefaultSetting();
-                set.Judgement = NegativeJudgementTargets.Concentration;
+                var negativeSetting = NegativeJudgementHelper.GetDefaultSetting();
+                negativeSetting.Judgement = NegativeJudgementTargets.Concentration;
 
                 //LG-1824 为了在误差评估中准确判断标曲阳性及检出下限作准备
                 if (exper.Report != null &&
@@ -257,13 +257,13 @@ namespace PellaRa.LineGene.Services.ExperFileUpgraders
                     // unchanged.
                     if (double.TryParse(sReferenceConcentration, out dReferenceConcentration))
                     {
-                        set.ReferenceConcentration = dReferenceConcentration;
+                        negativeSetting.ReferenceConcentration = dReferenceConcentration;
                     }
                 }
 
                 // Replaces any existing default negative judgement setting rather than merging
                 // into it.
-                exper.AnalysisSetting2.DefaultNegativeJudgementSetting = set;
+                exper.AnalysisSetting2.DefaultNegativeJudgementSetting = negativeSetting;
             });
         }
     }
@@ -294,12 +294,12 @@ namespace PellaRa.LineGene.Services.ExperFileUpgraders
                         Name = detector.Name + detector.Assays[1].Name,
                         IsEndogenousControl = true
                     };
-                    Assay remove = detector.Assays[1];
+                    Assay movedAssay = detector.Assays[1];
                     // The assay object is moved, not copied, so tasks referencing it now see its
                     // new detector.
                     detector.Assays.RemoveAt(1);
-                    remove.Name = null;
-                    newDetector.Assays.Add(remove);
+                    movedAssay.Name = null;
+                    newDetector.Assays.Add(movedAssay);
                     newDetectors.Add(newDetector);
 
                     detector.Assays[0].Name = null;
@@ -307,9 +307,9 @@ namespace PellaRa.LineGene.Services.ExperFileUpgraders
             }
             // New detectors are added after the loop because the collection cannot be changed
             // while it is enumerated.
-            foreach (Detector det in newDetectors)
+            foreach (Detector newDetector in newDetectors)
             {
-                exper.Detector_Collection.Add(det);
+                exper.Detector_Collection.Add(newDetector);
             }
 
             // Must follow the detector split: it relies on moved assays now belonging to a
@@ -335,17 +335,17 @@ namespace PellaRa.LineGene.Services.ExperFileUpgraders
             {
                 // ToArray snapshots the tasks because AddAssayTask adds to well.Tasks inside the
                 // loop.
-                DetectorTask[] dts = (from x in well.Tasks
+                DetectorTask[] detectorTasks = (from x in well.Tasks
                                       where x.AssayTasks.Count == 2
                                       select x).ToArray();
-                for (int i = 0; i < dts.Length; i++)
+                for (int i = 0; i < detectorTasks.Length; i++)
                 {
-                    DetectorTask dt = dts[i];
+                    DetectorTask detectorTask = detectorTasks[i];
                     // After the split, the assay whose detector differs from the task's is the
                     // moved control assay; First throws if none does.
-                    var withoutInnerTask = dt.AssayTasks.First(x => x.Assay.Detector != dt.Detector);
-                    dt.AssayTasks.Remove(withoutInnerTask);
-                    well.Tasks.AddAssayTask(withoutInnerTask.Assay, dt.TaskType, dt.KnownConcentration);
+                    var movedTask = detectorTask.AssayTasks.First(x => x.Assay.Detector != detectorTask.Detector);
+                    detectorTask.AssayTasks.Remove(movedTask);
+                    well.Tasks.AddAssayTask(movedTask.Assay, detectorTask.TaskType, detectorTask.KnownConcentration);
                 } 
             }
         }
@@ -402,11 +402,11 @@ namespace PellaRa.LineGene.Services.ExperFileUpgraders
             foreach (Well well in stdcmpWells)
             {
                 //将参照任务转成阴性任务
-                foreach (DetectorTask dt in well.Tasks)
+                foreach (DetectorTask detectorTask in well.Tasks)
                 {
-                    foreach (AssayTask at in dt.AssayTasks)
+                    foreach (AssayTask assayTask in detectorTask.AssayTasks)
                     {
-                        at.TaskType = AssayTaskType.Negative;
+                        assayTask.TaskType = AssayTaskType.Negative;
                     }
                 }
 

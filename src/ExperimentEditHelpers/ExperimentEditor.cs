@@ -537,9 +537,9 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
 
         #region CreatePlate
 
-        public static Experiment CreateProportionMeasurementExperiment(PlateType PlateType)
+        public static Experiment CreateProportionMeasurementExperiment(PlateType plateType)
         {
-            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Relative, PlateType);
+            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Relative, plateType);
             // This name has no underscore, so the old-name rule in CreateExperimentName does not
             // apply. Calibration experiments always get a fresh timestamp.
             exper.Experiment_Property.Name = I18nHelper.GetMessage("ProportionMeasurement.Experiment.Name") + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss");
@@ -831,9 +831,9 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
             }
         }
 
-        public static Experiment CreateBaselineMeasurementExperiment(PlateType PlateType)
+        public static Experiment CreateBaselineMeasurementExperiment(PlateType plateType)
         {
-            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Relative, PlateType);
+            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Relative, plateType);
             exper.Experiment_Property.Name = I18nHelper.GetMessage("BaselineMeasurement.Experiment.Name") + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss");
             exper.Experiment_Property.Comment = I18nHelper.GetMessage("BaselineMeasurement.Experiment.Comment");
             exper.Experiment_Property.Purpose = ExperimentPurpose.BaselineMeasurement;
@@ -875,9 +875,9 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
             return exper;
         }
 
-        public static Experiment CreateCrosstalkCorrectionParameterMeasurementExperiment(PlateType PlateType)
+        public static Experiment CreateCrosstalkCorrectionParameterMeasurementExperiment(PlateType plateType)
         {
-            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Relative, PlateType);
+            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Relative, plateType);
             exper.Experiment_Property.Name = I18nHelper.GetMessage("CrosstalkCorrectionParameterMeasurement.Experiment.Name") + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss");
             exper.Experiment_Property.Comment = I18nHelper.GetMessage("CrosstalkCorrectionParameterMeasurement.Experiment.Comment");
             exper.Experiment_Property.Purpose = ExperimentPurpose.CrosstalkCorrectionParameterMeasurement;
@@ -910,9 +910,9 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
             return exper;
         }
 
-        public static Experiment CreateCrosstalkGainParameterMeasurementExperiment(PlateType PlateType)
+        public static Experiment CreateCrosstalkGainParameterMeasurementExperiment(PlateType plateType)
         {
-            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Relative, PlateType);
+            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Relative, plateType);
             exper.Experiment_Property.Name = I18nHelper.GetMessage("CrosstalkGainParameterMeasurement.Experiment.Name") + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss");
             exper.Experiment_Property.Comment = I18nHelper.GetMessage("CrosstalkGainParameterMeasurement.Experiment.Comment");
             exper.Experiment_Property.Purpose = ExperimentPurpose.CrosstalkGainParameterMeasurement;
@@ -969,9 +969,9 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
             return 0;
         }
 
-        public static Experiment CreateReferenceGainMeasurementExperiment(PlateType PlateType)
+        public static Experiment CreateReferenceGainMeasurementExperiment(PlateType plateType)
         {
-            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Relative, PlateType);
+            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Relative, plateType);
             exper.Experiment_Property.Name = I18nHelper.GetMessage("ReferenceGainMeasurement.Experiment.Name") + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss");
             exper.Experiment_Property.Comment = I18nHelper.GetMessage("ReferenceGainMeasurement.Experiment.Comment");
             exper.Experiment_Property.Purpose = ExperimentPurpose.ReferenceGainMeasurement;
@@ -1563,9 +1563,9 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
             }
         }
 
-        public static Experiment CreateWellCofeeMeasurementExperiment(PlateType PlateType)
+        public static Experiment CreateWellCofeeMeasurementExperiment(PlateType plateType)
         {
-            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Absolute, PlateType);
+            var exper = ExperimentEditor.CreateExperiment(ExperimentType.Absolute, plateType);
             exper.Experiment_Property.Name = I18nHelper.GetMessage("BaselineMeasurement.Experiment.Name") + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss");
             // This reuses the baseline measurement's name and comment texts.
             exper.Experiment_Property.Comment = I18nHelper.GetMessage("BaselineMeasurement.Experiment.Comment");

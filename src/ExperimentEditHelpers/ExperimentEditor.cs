@@ -84,7 +84,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
 
         public static Detector CreateDetector(this Experiment exper)
         {
-            Detector detector = new Detector();
+            Detector detector;
             if (exper.Experiment_Property.ExperimentType == ExperimentType.Relative
                 || exper.Experiment_Property.ExperimentType == ExperimentType.Melt)
             {
@@ -517,8 +517,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
         private static Detector CreateDetector(Experiment exper, string detectorName, Dye dye)
         {
             var detector = new Detector() { Name = detectorName };
-            var assay = new Assay();
-            assay = exper.CreateAssayWithDye(dye);
+            var assay = exper.CreateAssayWithDye(dye);
             assay.Name = detectorName;
             detector.Assays.Add(assay);
             return detector;

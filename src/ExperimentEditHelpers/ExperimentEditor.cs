@@ -182,25 +182,25 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
             Assay assayItem = new Assay();
 
             int j = 0;
-            string AlleleName = I18nHelper.GetMessage("SetupView.Target.Allele");
+            string alleleName = I18nHelper.GetMessage("SetupView.Target.Allele");
             while (++j > 0)
             {
-                AlleleName = I18nHelper.GetMessage("SetupView.Target.Allele") + j;
-                if (!detector.Assays.Any(x => x.Name == AlleleName)) break;
+                alleleName = I18nHelper.GetMessage("SetupView.Target.Allele") + j;
+                if (!detector.Assays.Any(x => x.Name == alleleName)) break;
             }
             if (i == 1)
                 assayItem = new Assay()
                 {
                     Dye = dyeGroup.First().First(),
                     TubeName = tubeName,
-                    Name = AlleleName
+                    Name = alleleName
                 };
             if (i == 2)
                 assayItem = new Assay()
                 {
                     Dye = dyeGroup.Skip(1).First().First(),
                     TubeName = tubeName,
-                    Name = AlleleName
+                    Name = alleleName
                 };
             assayItem.RenderSetting.BackColor = GetNewColor(ColorTables.AssayColors, usedColors);
 
@@ -209,10 +209,10 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
 
         public static Assay CreateAssaybyTubeName(this Experiment exper, Detector detector, string tubeName, bool isSNP)
         {
-            var details = detector.Assays.Where(x => x.TubeName == tubeName).ToList();
+            var tubeAssays = detector.Assays.Where(x => x.TubeName == tubeName).ToList();
             // Channels are read only from assays in the same tube, so another tube may reuse a
             // channel.
-            byte[] usedChannels = details.Select(x => x.Dye.Channel).Distinct().ToArray();
+            byte[] usedChannels = tubeAssays.Select(x => x.Dye.Channel).Distinct().ToArray();
 
             if ("ROX".Equals(exper.Experiment_Property.PassiveReferenceDyeName))
             {
@@ -290,7 +290,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
             Assay assayItem = new Assay() { Dye = dye };
 
             string objectName = I18nHelper.GetMessage("SetupView.Target.Object") + 1;
-            List<string> detectorName = detector.Assays.Select(x => x.Name).ToList();
+            List<string> assayNames = detector.Assays.Select(x => x.Name).ToList();
             int i = 0;
             while (++i > 0)
             {
@@ -298,7 +298,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                     objectName = I18nHelper.GetMessage("SetupView.Target.Object") + i;
                 else
                     objectName = I18nHelper.GetMessage("SetupView.Target.Object") + i;
-                if (!detectorName.Contains(objectName))
+                if (!assayNames.Contains(objectName))
                     break;
             }
 
@@ -614,22 +614,22 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
 
             string basegainConfigFile = Path.Combine(Path.Combine(AppHelper.Config.GetConfigDir(), exper.RunInfo.SerialNo), "basegain.ini");
             GainSettingConfig.SetGainConfig(basegainConfigFile);
-            GainSetting gs = new GainSetting();
-            gs.GainZoom = GainSettingConfig.GainZoom;
-            gs.CrosstalkFlag = GainSettingConfig.CrosstalkFlag;
-            gs.AddGainValuePer3Cycle = GainSettingConfig.AddGainValuePer3Cycle;
-            gs.CrosstalkStartCycleGain = GainSettingConfig.CrosstalkStartCycleGain;
-            gs.BaselineStartCycleGain = GainSettingConfig.BaselineStartCycleGain;
-            gs.MaxGainNum = GainSettingConfig.MaxGainNum;
-            gs.PMTVoltageGain1 = GainSettingConfig.PMTVoltageGain1;
-            gs.PMTVoltageGain2 = GainSettingConfig.PMTVoltageGain2;
-            gs.PMTVoltageGain3 = GainSettingConfig.PMTVoltageGain3;
-            gs.PMTVoltageGain4 = GainSettingConfig.PMTVoltageGain4;
-            gs.PMTVoltageGain5 = GainSettingConfig.PMTVoltageGain5;
-            gs.PMTVoltageGain6 = GainSettingConfig.PMTVoltageGain6;
-            gs.PMTVoltageGain7 = GainSettingConfig.PMTVoltageGain7;
-            gs.PMTVoltageGain8 = GainSettingConfig.PMTVoltageGain8;
-            exper.GainSetting = gs;
+            GainSetting gainSetting = new GainSetting();
+            gainSetting.GainZoom = GainSettingConfig.GainZoom;
+            gainSetting.CrosstalkFlag = GainSettingConfig.CrosstalkFlag;
+            gainSetting.AddGainValuePer3Cycle = GainSettingConfig.AddGainValuePer3Cycle;
+            gainSetting.CrosstalkStartCycleGain = GainSettingConfig.CrosstalkStartCycleGain;
+            gainSetting.BaselineStartCycleGain = GainSettingConfig.BaselineStartCycleGain;
+            gainSetting.MaxGainNum = GainSettingConfig.MaxGainNum;
+            gainSetting.PMTVoltageGain1 = GainSettingConfig.PMTVoltageGain1;
+            gainSetting.PMTVoltageGain2 = GainSettingConfig.PMTVoltageGain2;
+            gainSetting.PMTVoltageGain3 = GainSettingConfig.PMTVoltageGain3;
+            gainSetting.PMTVoltageGain4 = GainSettingConfig.PMTVoltageGain4;
+            gainSetting.PMTVoltageGain5 = GainSettingConfig.PMTVoltageGain5;
+            gainSetting.PMTVoltageGain6 = GainSettingConfig.PMTVoltageGain6;
+            gainSetting.PMTVoltageGain7 = GainSettingConfig.PMTVoltageGain7;
+            gainSetting.PMTVoltageGain8 = GainSettingConfig.PMTVoltageGain8;
+            exper.GainSetting = gainSetting;
 
             if (exper.Experiment_Property.Purpose == ExperimentPurpose.CrosstalkGainParameterMeasurement)
             {
@@ -759,7 +759,7 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                     }
                 }
 
-                var t = new List<byte>();
+                var paddedGains = new List<byte>();
                 if (gains != null)
                 {
                     for (int i = 0; i < gains.Length; i++)
@@ -770,13 +770,13 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                         if (gains[i] == 0)
                             gains[i] = AppConsts.DefaultGain;
                     }
-                    t.AddRange(gains);
+                    paddedGains.AddRange(gains);
                 }
-                while (t.Count < AppConsts.ChannelCount)
+                while (paddedGains.Count < AppConsts.ChannelCount)
                 {
-                    t.Add(AppConsts.DefaultGain);
+                    paddedGains.Add(AppConsts.DefaultGain);
                 }
-                exper.Calibration.Gain.Gains = t.ToArray();
+                exper.Calibration.Gain.Gains = paddedGains.ToArray();
             }
 
             if (ExperimentPurpose.IsReferenceGainMeasurement(exper))
@@ -807,10 +807,10 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                 }
             }
 
-            var qanStages = exper.Run_Program.Stages.Where(x => x.StageType == RunStageType.Quantification || x.StageType == RunStageType.Final).ToArray();
-            if (qanStages.Length > 0)
+            var quanStages = exper.Run_Program.Stages.Where(x => x.StageType == RunStageType.Quantification || x.StageType == RunStageType.Final).ToArray();
+            if (quanStages.Length > 0)
             {
-                if (!qanStages.Any(x => x.Steps.Any(y => y.IsScan)))
+                if (!quanStages.Any(x => x.Steps.Any(y => y.IsScan)))
                 {
                     warningMsgs.Add(I18nHelper.GetMessage("Setup.NoQuanSamplingPoint"));
                 }
@@ -1255,41 +1255,41 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                     if (!reportItems.Any(x => x.SampleId == well.SampleId && x.DetectorName == task.Detector.Name && x.WellIndex == reportWellIndex))
                     {
                         var reportItem = new ExperReportItem() { SampleId = well.SampleId, DetectorName = task.Detector.Name, WellIndex = reportWellIndex, IsPrinted = false };
-                        var _assayTasks = new List<string>();
-                        foreach (var _assayTask in assayTasks)
+                        var addedTubeDyes = new List<string>();
+                        foreach (var unknownTask in assayTasks)
                         {
-                            if (task.Detector.Name == _assayTask.Detector.Name)
+                            if (task.Detector.Name == unknownTask.Detector.Name)
                             {
-                                _assayTasks.Add(_assayTask.Assay.TubeName + _assayTask.Assay.DyeName);
+                                addedTubeDyes.Add(unknownTask.Assay.TubeName + unknownTask.Assay.DyeName);
                                 AqReportAssayItem aqAssayItem = new AqReportAssayItem()
                                 {
-                                    ChannelIndex = _assayTask.Assay.ChannelIndex,
+                                    ChannelIndex = unknownTask.Assay.ChannelIndex,
                                     IsPrinted = false,
-                                    TubeName = _assayTask.Assay.TubeName,
+                                    TubeName = unknownTask.Assay.TubeName,
                                 };
                                 reportItem.AqAssays.Add(aqAssayItem);
                             }
                         }
 
-                        foreach (var x in exper.Plate.Wells)
+                        foreach (var otherWell in exper.Plate.Wells)
                         {
                             // Assays of the same detector from the sample's other wells are merged
                             // in. The tube plus dye key stops duplicates.
-                            if (!x.AreEqual(well) && x.SampleId == well.SampleId)
+                            if (!otherWell.AreEqual(well) && otherWell.SampleId == well.SampleId)
                             {
-                                var _assayTasksEx = x.FindAssayTasks(y => y.TaskType == AssayTaskType.Unknown);
-                                foreach (var _assayTask in _assayTasksEx)
+                                var otherWellTasks = otherWell.FindAssayTasks(y => y.TaskType == AssayTaskType.Unknown);
+                                foreach (var unknownTask in otherWellTasks)
                                 {
-                                    if (!_assayTasks.Contains(_assayTask.Assay.TubeName + _assayTask.Assay.DyeName))
+                                    if (!addedTubeDyes.Contains(unknownTask.Assay.TubeName + unknownTask.Assay.DyeName))
                                     {
-                                        if (task.Detector.Name == _assayTask.Detector.Name)
+                                        if (task.Detector.Name == unknownTask.Detector.Name)
                                         {
-                                            _assayTasks.Add(_assayTask.Assay.TubeName + _assayTask.Assay.DyeName);
+                                            addedTubeDyes.Add(unknownTask.Assay.TubeName + unknownTask.Assay.DyeName);
                                             AqReportAssayItem aqAssayItem = new AqReportAssayItem()
                                             {
-                                                ChannelIndex = _assayTask.Assay.ChannelIndex,
+                                                ChannelIndex = unknownTask.Assay.ChannelIndex,
                                                 IsPrinted = false,
-                                                TubeName = _assayTask.Assay.TubeName,
+                                                TubeName = unknownTask.Assay.TubeName,
                                             };
                                             reportItem.AqAssays.Add(aqAssayItem);
                                         }
@@ -1321,42 +1321,42 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
         {
             foreach (var item in items)
             {
-                foreach (var scAssay in item.AqAssays)
+                foreach (var aqAssay in item.AqAssays)
                 {
                     // A negative result means no value and is stored as 0 with conclusion None. A
                     // reference of 0 or less means no judgement.
-                    if (scAssay.DetectResult >= 0)
+                    if (aqAssay.DetectResult >= 0)
                     {
-                        if (scAssay.ReferenceValue <= 0)
+                        if (aqAssay.ReferenceValue <= 0)
                         {
-                            scAssay.Conclusion = AqResultConclusion.None;
+                            aqAssay.Conclusion = AqResultConclusion.None;
                         }
-                        else if (scAssay.IsJudgeByCt)
+                        else if (aqAssay.IsJudgeByCt)
                         {
                             // With Ct judgement, a lower Ct means more target. Positive needs 1 <
                             // Ct < reference; Ct 0 or 1 counts as negative.
-                            if (scAssay.DetectResult > 1 && scAssay.DetectResult < scAssay.ReferenceValue)
+                            if (aqAssay.DetectResult > 1 && aqAssay.DetectResult < aqAssay.ReferenceValue)
                             {
-                                scAssay.Conclusion = AqResultConclusion.Positive;
+                                aqAssay.Conclusion = AqResultConclusion.Positive;
                             }
                             else
                             {
-                                scAssay.Conclusion = AqResultConclusion.Negative;
+                                aqAssay.Conclusion = AqResultConclusion.Negative;
                             }
                         }
-                        else if (scAssay.DetectResult > scAssay.ReferenceValue)
+                        else if (aqAssay.DetectResult > aqAssay.ReferenceValue)
                         {
-                            scAssay.Conclusion = AqResultConclusion.Positive;
+                            aqAssay.Conclusion = AqResultConclusion.Positive;
                         }
                         else
                         {
-                            scAssay.Conclusion = AqResultConclusion.Negative;
+                            aqAssay.Conclusion = AqResultConclusion.Negative;
                         }
                     }
                     else
                     {
-                        scAssay.DetectResult = 0;
-                        scAssay.Conclusion = AqResultConclusion.None;
+                        aqAssay.DetectResult = 0;
+                        aqAssay.Conclusion = AqResultConclusion.None;
                     }
                 }
             }

@@ -255,12 +255,12 @@ namespace PellaRa.LineGene.Services
                         var assayResult = meltAssayResults.FirstOrDefault(x => x.DetectorName == aTask.Detector.Name);
                         if (assayResult == null)
                             return string.Empty;
-                        var rawData = assayResult.WcResults.FirstOrDefault(x => x.ChannelIndex == dye.Channel - 1 && x.WellIndex == well.WellIndex);
-                        if (rawData == null)
+                        var meltWcResult = assayResult.WcResults.FirstOrDefault(x => x.ChannelIndex == dye.Channel - 1 && x.WellIndex == well.WellIndex);
+                        if (meltWcResult == null)
                             return string.Empty;
                         // Picking every stride-th point makes the derivative columns line up with
                         // the raw read columns. The values are rounded to 4 decimals.
-                        return Math.Round(rawData.Derivatives[derivativeStep * cycleIndex], 4);
+                        return Math.Round(meltWcResult.Derivatives[derivativeStep * cycleIndex], 4);
                     });
                 }
             }
@@ -664,14 +664,14 @@ namespace PellaRa.LineGene.Services
                 int count = 0;
                 foreach (var well in exper.Plate.Wells)
                 {
-                    var HRMaTask = well.FindAssayTasks(x => x.Assay.Dye == dye)
+                    var hrmTask = well.FindAssayTasks(x => x.Assay.Dye == dye)
                                         .FirstOrDefault();
-                    if (HRMaTask != null)
+                    if (hrmTask != null)
                     {
-                        var HRMassayResult = hrmAssayResults.FirstOrDefault(x => x.DetectorName == HRMaTask.Detector.Name);
-                        if (HRMassayResult != null)
+                        var hrmAssayResult = hrmAssayResults.FirstOrDefault(x => x.DetectorName == hrmTask.Detector.Name);
+                        if (hrmAssayResult != null)
                         {
-                            var hrmWcResult = HRMassayResult.HRMWcResults.FirstOrDefault(x => x.WellIndex == well.WellIndex);
+                            var hrmWcResult = hrmAssayResult.HRMWcResults.FirstOrDefault(x => x.WellIndex == well.WellIndex);
                             // This repeats the task lookup made above and returns the same task.
                             var aTask = well.FindAssayTasks(x => x.Assay.Dye == dye)
                                         .FirstOrDefault();
@@ -766,10 +766,10 @@ namespace PellaRa.LineGene.Services
                         .FirstOrDefault();
                     if (aTask != null)
                     {
-                        var HRMassayResult = hrmAssayResults.FirstOrDefault(x => x.DetectorName == aTask.Detector.Name);
-                        if (HRMassayResult != null)
+                        var hrmAssayResult = hrmAssayResults.FirstOrDefault(x => x.DetectorName == aTask.Detector.Name);
+                        if (hrmAssayResult != null)
                         {
-                            var hrmWcResult = HRMassayResult.HRMWcResults.FirstOrDefault(x => x.WellIndex == well.WellIndex);
+                            var hrmWcResult = hrmAssayResult.HRMWcResults.FirstOrDefault(x => x.WellIndex == well.WellIndex);
                             if (count == 0)
                             {
                                 for (int i = 0; i < hrmWcResult.TempData.Count(); i++)
@@ -840,10 +840,10 @@ namespace PellaRa.LineGene.Services
                         .FirstOrDefault();
                     if (aTask != null)
                     {
-                        var HRMassayResult = hrmAssayResults.FirstOrDefault(x => x.DetectorName == aTask.Detector.Name);
-                        if (HRMassayResult != null)
+                        var hrmAssayResult = hrmAssayResults.FirstOrDefault(x => x.DetectorName == aTask.Detector.Name);
+                        if (hrmAssayResult != null)
                         {
-                            var hrmWcResult = HRMassayResult.HRMWcResults.FirstOrDefault(x => x.WellIndex == well.WellIndex);
+                            var hrmWcResult = hrmAssayResult.HRMWcResults.FirstOrDefault(x => x.WellIndex == well.WellIndex);
                             if (count == 0)
                             {
                                 for (int i = 0; i < hrmWcResult.TempData.Count(); i++)

@@ -54,10 +54,10 @@ namespace PellaRa.LineGene.Services
                 double[] intensities = standardExper.Analysis.CtData.GetIntensities(channelIndex, i);
                 deltRn[i] = intensities[maxCycle + 3] - intensities[maxCycle];
             }
-            double maxIntensity = deltRn.Max();
+            double maxDeltaRn = deltRn.Max();
             // Each well's rise is scaled to the largest rise and rounded to three places, so the
             // strongest tube gets 1.0 and a tube at 9,000 against 12,000 gets 0.75.
-            double[] proportions = deltRn.Select(x => Math.Round(x / maxIntensity, 3)).ToArray();
+            double[] proportions = deltRn.Select(x => Math.Round(x / maxDeltaRn, 3)).ToArray();
             
             for (int i = 0; i < proportions.Length; i++)
             {
@@ -87,21 +87,21 @@ namespace PellaRa.LineGene.Services
         /// </summary>
         private static Dictionary<Well, Assay> FindWellAssays(Experiment exper)
         {
-            var well_assayTasks = exper.Plate.Wells.Select(x => new { Well = x, Tasks = x.FindAssayTasks(y => y.TaskType == AssayTaskType.Standard) }).ToArray();
-            if (well_assayTasks.Length < exper.GetWellCount())
+            var wellAssayTasks = exper.Plate.Wells.Select(x => new { Well = x, Tasks = x.FindAssayTasks(y => y.TaskType == AssayTaskType.Standard) }).ToArray();
+            if (wellAssayTasks.Length < exper.GetWellCount())
             {
                 Logger.Warn("Not enough standard task in all tubes.");
                 throw new ApplicationException(I18nHelper.GetMessage("AmplificationEfficiency.InvalidExperiment"));
             }
             //find the defined dye name
-            string[] dyeNames = well_assayTasks.SelectMany(x => x.Tasks.Select(task => task.Assay.DyeName)).Distinct().ToArray();
-            Dictionary<Well, Assay> well_assays = new Dictionary<Well, Assay>();
+            string[] dyeNames = wellAssayTasks.SelectMany(x => x.Tasks.Select(task => task.Assay.DyeName)).Distinct().ToArray();
+            Dictionary<Well, Assay> wellAssays = new Dictionary<Well, Assay>();
             double curKnowTargetConc = -1;
             var ctResults = exper.Analysis.Result.WcResults;
             foreach (var dyeName in dyeNames)
             {
-                well_assays.Clear();
-                foreach (var item in well_assayTasks)
+                wellAssays.Clear();
+                foreach (var item in wellAssayTasks)
                 {
                     //Find all tests which are running this dye
                     Assay assay = item.Tasks.Where(x => x.Assay.DyeName == dyeName).Select(x => x.Assay).FirstOrDefault();
@@ -122,7 +122,7 @@ namespace PellaRa.LineGene.Services
                     }
 
                     var assayTask = item.Tasks.Where(x => x.Detector == assay.Detector).First();
-                    if (well_assays.Count > 0)
+                    if (wellAssays.Count > 0)
                     {
                         // Every well must share the first well's known concentration; otherwise
                         // the wells are not one standard.
@@ -135,22 +135,22 @@ namespace PellaRa.LineGene.Services
                     {
                         curKnowTargetConc = item.Tasks.Where(x => x.Detector == assay.Detector).First().KnownConcentration;
                     }
-                    well_assays.Add(item.Well, assay);
+                    wellAssays.Add(item.Well, assay);
                 }
 
-                if (well_assays.Count == exper.GetWellCount())
+                if (wellAssays.Count == exper.GetWellCount())
                 {
                     break;
                 }
             }
 
-            if (well_assays.Count != exper.GetWellCount())
+            if (wellAssays.Count != exper.GetWellCount())
             {
                 Logger.Warn("Not found the dye of standard task in all tubes.");
                 throw new ApplicationException(I18nHelper.GetMessage("AmplificationEfficiency.InvalidExperiment"));
             }
 
-            return well_assays;
+            return wellAssays;
         }
     }
 }

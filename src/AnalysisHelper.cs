@@ -28,7 +28,7 @@ namespace PellaRa.LineGene.Services
       {
         // This does not copy anything. It only detaches the template from the experiment, so later
         // calls skip the template branch.
-        ApplyTemplateAssaySettings(exper, setting);
+        ClearTemplateSetting(exper, setting);
       }
       //没有使用模板的时候，要使用默认阈值里面的阈值
       if (exper.AnalysisSetting2 != null && exper.AnalysisSetting2.AssaySettings != null)
@@ -67,7 +67,7 @@ namespace PellaRa.LineGene.Services
       //应用模板主其
       if (exper.TemplateSetting != null && exper.TemplateSetting.AssaySettings != null)
       {
-        ApplyTemplateAssaySettings(exper, setting);
+        ClearTemplateSetting(exper, setting);
       }
       //没有使用模板的时候，要使用默认阈值里面的阈值
       if (exper.AnalysisSetting2 != null && exper.AnalysisSetting2.AssaySettings != null)
@@ -163,7 +163,7 @@ namespace PellaRa.LineGene.Services
     /// <summary>
     /// 清除实验的模板设定
     /// </summary>
-    private static void ApplyTemplateAssaySettings(Experiment exper, AnalysisSetting setting)
+    private static void ClearTemplateSetting(Experiment exper, AnalysisSetting setting)
     {
       if (exper.TemplateSetting != null && exper.TemplateSetting.AssaySettings != null)
       {

@@ -1,9 +1,6 @@
-using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Linq;
 using PellaRa.LineGene.Models;
-using PellaRa.LineGene.Reports;
 
 namespace PellaRa.LineGene.Services.Reports
 {

@@ -143,23 +143,23 @@ namespace PellaRa.LineGene.Services.Impl
         /// <summary>
         /// 转换为阶段编号。如果不能转换，则ref值为255。
         /// </summary>
-        /// <param name="stages"></param>
+        /// <param name="commands"></param>
         /// <param name="stageIndex"></param>
         /// <param name="stepIndex"></param>
-        public static void ConvertStageAndStepIndex(IEnumerable<RunStageCommand> stages, ref byte stageIndex, ref byte stepIndex)
+        public static void ConvertStageAndStepIndex(IEnumerable<RunStageCommand> commands, ref byte stageIndex, ref byte stepIndex)
         {
-            foreach (var stage in stages)
+            foreach (var command in commands)
             {
-                if (stage.StageIndex > stageIndex)
+                if (command.StageIndex > stageIndex)
                 {
                     stageIndex = byte.MaxValue;
                     stepIndex = byte.MaxValue;
                     break;
                 }
-                if (stage.StageIndex == stageIndex)
+                if (command.StageIndex == stageIndex)
                 {
-                    stageIndex = stage.RunStageIndex;
-                    stepIndex = (byte)(stage.BeginStepIndex + stepIndex);
+                    stageIndex = command.RunStageIndex;
+                    stepIndex = (byte)(command.BeginStepIndex + stepIndex);
                     break;
                 }
             }

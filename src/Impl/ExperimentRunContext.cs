@@ -199,17 +199,17 @@ namespace PellaRa.LineGene.Services.Impl
             }
         }
 
-        private void SynchronizeUpperFlrInfo(RawFlrDataCollection rawFlrDataCollection, int RunFlrIntensityVersion)
+        private void SynchronizeUpperFlrInfo(RawFlrDataCollection rawFlrDataCollection, int upperFlrIntensityVersion)
         {
             lock (this.Experiment.RawData.SyncObj)
             {
                 // Intensities are merged only when the upstream version number differs from the
                 // local one. The lock on RawData.SyncObj keeps readers from seeing a half-updated
                 // collection.
-                if (this.Experiment.RunFlrIntensityVersion != RunFlrIntensityVersion)
+                if (this.Experiment.RunFlrIntensityVersion != upperFlrIntensityVersion)
                 {
                     // 如果版本改变，则检测是否需要追加和同步；
-                    this.Experiment.RunFlrIntensityVersion = RunFlrIntensityVersion;
+                    this.Experiment.RunFlrIntensityVersion = upperFlrIntensityVersion;
                     var localRawData = this.Experiment.RawData;
                     if (localRawData.Count < rawFlrDataCollection.Count)
                     {

@@ -518,10 +518,10 @@ namespace PellaRa.LineGene.Services.Impl
                 // The AdjustXMoveStep packet is consumed even when no calibration is waiting, and
                 // the result is then discarded.
                 context.Handled = true;
-                int[,] arr = PacketParser.ParseOriginInfo(context.Packet);
+                int[,] originInfo = PacketParser.ParseOriginInfo(context.Packet);
                 if (_adjustXAxisResultCallback != null)
                 {
-                    _adjustXAxisResultCallback(arr);
+                    _adjustXAxisResultCallback(originInfo);
                     _adjustXAxisResultCallback = null;
                 }
             }

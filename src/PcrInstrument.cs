@@ -15,7 +15,7 @@ namespace PellaRa.LineGene.Services
     /// </summary>
     public static class PcrInstrument
     {
-        private static object locked = new object();
+        private static object _currentLock = new object();
         private static IInstrument _current;
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace PellaRa.LineGene.Services
                 // assigned there replaces the default.
                 if (_current == null)
                 {
-                    lock (locked)
+                    lock (_currentLock)
                     {
                         if (_current == null)
                         {

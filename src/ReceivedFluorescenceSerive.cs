@@ -348,11 +348,11 @@ namespace PellaRa.LineGene.Services
                 return;
             }
 
-            Action<RawFlrData[], bool> actionSmoothFitting = (flrs, is_first_stage) =>
+            Action<RawFlrData[], bool> actionSmoothFitting = (flrs, isStageStart) =>
             {
                 // For the first window of a stage, a synthetic leading point is prepended, so the
                 // smoother has a lead-in before the first real cycle.
-                int offset = is_first_stage ? 1 : 0;
+                int offset = isStageStart ? 1 : 0;
                 for (int wellIndex = 0; wellIndex < _context.Experiment.GetWellCount(); wellIndex++)
                 {
                     double[] intensities = new double[flrs.Length + offset];

@@ -14,10 +14,9 @@ namespace PellaRa.LineGene.Services
         {
             CaliBackground baseline = new CaliBackground(exper.Plate.PlateType.WellCount, exper.Experiment_Property.ValidChannelCount, (byte)gainSetting.MaxGainNum);
 
-            int maxGainNum = GainSettingConfig.MaxGainNum;
             // RawData must hold three reads per gain step in order, e.g. 8 gains give 24 entries;
             // any other count saves nothing.
-            if (exper.RawData.Count != maxGainNum * 3)
+            if (exper.RawData.Count != GainSettingConfig.MaxGainNum * 3)
             {
                 return;
             }

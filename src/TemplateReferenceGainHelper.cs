@@ -39,7 +39,7 @@ namespace PellaRa.LineGene.Services
 					{
 						// Columns from the third onward become bytes, with empty cells read as 0;
 						// a value that is not a number from 0 to 255 makes byte.Parse throw.
-						return items.Skip(2).ToArray().Select(x => { return x == string.Empty ? (byte)0 : byte.Parse(x); }).ToArray();
+						return items.Skip(2).Select(x => { return x == string.Empty ? (byte)0 : byte.Parse(x); }).ToArray();
 					}
 					items = csvReader.ReadLine();
 				}

@@ -674,7 +674,7 @@ namespace PellaRa.LineGene.Services.Impl
 
                                             prot.Execute();
 
-                                            Console.WriteLine("包序号:" + packNo.ToString() + "内容：" + string.Join(",", packBuffer.ToArray()));
+                                            Console.WriteLine("包序号:" + packNo.ToString() + "内容：" + string.Join(",", packBuffer));
 
                                             if (SwapInt32(BitConverter.ToInt32(prot.packetNoCallBack, 0)) != packNo)
                                             {
@@ -716,7 +716,7 @@ namespace PellaRa.LineGene.Services.Impl
 
                                             prot.Execute();
 
-                                            Console.WriteLine("最后一次包序号:" + packNo.ToString() + "内容：" + string.Join(",", tempLastPackBuffer.ToArray()));
+                                            Console.WriteLine("最后一次包序号:" + packNo.ToString() + "内容：" + string.Join(",", tempLastPackBuffer));
 
                                             if (SwapInt32(BitConverter.ToInt32(prot.packetNoCallBack, 0)) != packNo)
                                             {

@@ -78,7 +78,7 @@ namespace PellaRa.LineGene.Services.Impl
             if (runState == RunStatus.Running)
             {
                 this.Experiment.RunInfo.SerialNo = this.Instrument.SerialNo;
-                this.Experiment.RunInfo.StartTime = System.DateTime.Now;
+                this.Experiment.RunInfo.StartTime = DateTime.Now;
                 // The program is copied again at start, so edits made after construction are used.
                 // Counters are reset, but _lastLeaveUnits is not.
                 this.Experiment.RunInfo.Program = this.Experiment.Run_Program.DeepClone();
@@ -98,7 +98,7 @@ namespace PellaRa.LineGene.Services.Impl
             }
             else
             {
-                this.Experiment.RunInfo.EndTime = System.DateTime.Now;
+                this.Experiment.RunInfo.EndTime = DateTime.Now;
                 this.IsCoverTempControling = false;
             }
         }

@@ -21,7 +21,7 @@ namespace PellaRa.LineGene.Services.Impl
         /// <summary>
         /// 连接的仪器地址
         /// </summary>
-        public PellaRa.LineGene.Models.InstrumentAddress ConnectedAddress { get; private set; }
+        public InstrumentAddress ConnectedAddress { get; private set; }
 
         /// <summary>
         /// 当前连接状态

@@ -201,7 +201,7 @@ namespace PellaRa.LineGene.Services
                                     Progress = (double)_sendFileLength / (_totalFileLength + 1);
                                 }
                             }
-                            catch (EndOfStreamException ex)
+                            catch (EndOfStreamException)
                             {
                                 // This sends the partly filled last packet. Its unused tail stays
                                 // zero because each packet buffer is new.
@@ -217,7 +217,7 @@ namespace PellaRa.LineGene.Services
                                     }
                                 }
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
                                 // Any other error during sending, including a mismatched packet
                                 // echo, is turned into the same message.
@@ -239,7 +239,7 @@ namespace PellaRa.LineGene.Services
                             throw new ApplicationException(I18nHelper.GetMessage("FirmwareUpgrade.InvalidInstrument"));//没有找到仪器
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         // Every failure in this block shows the user the same "invalid instrument"
                         // message, and the cause is discarded.

@@ -444,31 +444,31 @@ namespace PellaRa.LineGene.Services.Impl
         {
             if (pc.Packet.Command == (char)ProtocolTypes.ParamsSetting)
             {
-                RuntimeInfo ri = PacketParser.ParseRuntimeInfo(pc.Packet, InstEx.InstFeature);
-                ri.RealTempSensor = TempSensor.Sample;
+                RuntimeInfo runtimeInfo = PacketParser.ParseRuntimeInfo(pc.Packet, InstEx.InstFeature);
+                runtimeInfo.RealTempSensor = TempSensor.Sample;
 
                 if (logger.IsDebugEnabled)
                 {
-                    logger.Debug("HandleRuntimeInfo runtime=" + ri.ToString());
+                    logger.Debug("HandleRuntimeInfo runtime=" + runtimeInfo.ToString());
                 }
 
-                byte stepIndex = (byte)ri.RunStep;
-                byte stageIndex = (byte)ri.RunStage;
+                byte stepIndex = (byte)runtimeInfo.RunStep;
+                byte stageIndex = (byte)runtimeInfo.RunStage;
 
                 RunStageCommand.ConvertStageAndStepIndex(_context.RunStageCommands, ref stageIndex, ref stepIndex);
 
                 
 
-                ri.RunStage = stageIndex;
-                ri.RunStep = stepIndex;
+                runtimeInfo.RunStage = stageIndex;
+                runtimeInfo.RunStep = stepIndex;
 
-                RunUnitInfo preUnit = _context.SynchronizeRuntimeInfo(ri);
+                RunUnitInfo currentUnit = _context.SynchronizeRuntimeInfo(runtimeInfo);
 
                 pc.Handled = true;
 
                 _receivedRuntimeCount++;
 
-                if (preUnit != null && preUnit.IsInfinite && _context.Experiment.HasResult())
+                if (currentUnit != null && currentUnit.IsInfinite && _context.Experiment.HasResult())
                 {
                     _runCompleted = true;
                 }

@@ -380,11 +380,11 @@ namespace PellaRa.LineGene.Services.Impl
 
         public IExperimentRunController CreateController(Experiment exper)
         {
-            var rc = new ExperimentRunContext(exper, this);
-            var controller = new ExperimentRunController(rc);
-            rc.Controller = controller;
+            var runContext = new ExperimentRunContext(exper, this);
+            var controller = new ExperimentRunController(runContext);
+            runContext.Controller = controller;
             // Only the last controller's context is kept, and IsBusy reads it.
-            RunContext = rc;
+            RunContext = runContext;
             return controller;
         }
 

@@ -147,8 +147,7 @@ namespace PellaRa.LineGene.Services.Reports
 
             if (maxCycleCount <= 32)
             {
-                double xmax = 33.0d;
-                maxData.Add(xmax);
+                maxData.Add(33.0d);
                 if (maxY <= 32.0d)
                 {
                     maxData.Add(33.0d);
@@ -160,8 +159,7 @@ namespace PellaRa.LineGene.Services.Reports
             }
             else
             {
-                double xmax = maxCycleCount + 1.0d;
-                maxData.Add(xmax);
+                maxData.Add(maxCycleCount + 1.0d);
                 if (maxY <= maxCycleCount)
                 {
                     maxData.Add(maxCycleCount + 1);

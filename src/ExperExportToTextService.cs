@@ -1019,7 +1019,7 @@ namespace PellaRa.LineGene.Services
                             sb.Append(well.SampleId).Append(SEP);
                             ExportSampleName(exper, well.SampleId, sb);
                             sb.Append((task.IsNeedKnownConcentration ? ConcentrationHelper.Format(task.KnownConcentration) : string.Empty)
-).Append(SEP); ;
+).Append(SEP);
                             sb.Append(task.Detector.Name).Append(SEP);
                             sb.Append(dye.Name);
                             for (int i = 0; i < intensities.Count(); i++)

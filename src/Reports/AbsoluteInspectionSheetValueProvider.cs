@@ -392,7 +392,7 @@ namespace PellaRa.LineGene.Services.Reports
                 for (int i = 0; i < wells.Length; i++)
                 {
                     var well = wells[i];
-                    var assayResult = getMeltAssayResult(item.Assay.Detector.Name, item.Assay.ChannelIndex);
+                    var assayResult = GetMeltAssayResult(item.Assay.Detector.Name, item.Assay.ChannelIndex);
                     if (assayResult != null && well != null)
                     {
                         var wcResult = assayResult.WcResults.FirstOrDefault(w => w.ChannelIndex == item.Assay.ChannelIndex && w.WellIndex == well.WellIndex);
@@ -464,7 +464,7 @@ namespace PellaRa.LineGene.Services.Reports
                 for (int i = 0; i < wells.Length; i++)
                 {
                     var well = wells[i];
-                    var assayResult = getMeltAssayResult(item.Assay.Detector.Name, item.Assay.ChannelIndex);
+                    var assayResult = GetMeltAssayResult(item.Assay.Detector.Name, item.Assay.ChannelIndex);
                     if (assayResult != null && well != null)
                     {
                         var wcResult = assayResult.WcResults.FirstOrDefault(w => w.ChannelIndex == item.Assay.ChannelIndex && w.WellIndex == well.WellIndex);
@@ -532,7 +532,7 @@ namespace PellaRa.LineGene.Services.Reports
                         for (int i = 0; i < wells.Length; i++)
                         {
                             var well = wells[i];
-                            var assayResult = getMeltAssayResult(item.Assay.Detector.Name, item.Assay.ChannelIndex);
+                            var assayResult = GetMeltAssayResult(item.Assay.Detector.Name, item.Assay.ChannelIndex);
                             if (assayResult != null && well != null)
                             {
                                 var wcResult = assayResult.WcResults.FirstOrDefault(w => w.ChannelIndex == item.Assay.ChannelIndex && w.WellIndex == well.WellIndex);
@@ -574,7 +574,7 @@ namespace PellaRa.LineGene.Services.Reports
                             for (int i = 0; i < wells.Length; i++)
                             {
                                 var well = wells[i];
-                                var assayResult = getMeltAssayResult(item.Assay.Detector.Name, item.Assay.ChannelIndex);
+                                var assayResult = GetMeltAssayResult(item.Assay.Detector.Name, item.Assay.ChannelIndex);
                                 if (assayResult != null && well != null)
                                 {
                                     var wcResult = assayResult.WcResults.FirstOrDefault(w => w.ChannelIndex == item.Assay.ChannelIndex && w.WellIndex == well.WellIndex);
@@ -617,7 +617,7 @@ namespace PellaRa.LineGene.Services.Reports
             for (int i = 0; i < wells.Length; i++)
             {
                 var well = wells[i];
-                var assayResult = getMeltAssayResult(item.Assay.Detector.Name, item.Assay.ChannelIndex);
+                var assayResult = GetMeltAssayResult(item.Assay.Detector.Name, item.Assay.ChannelIndex);
                 if (assayResult != null && well != null)
                 {
                     var wcResult = assayResult.WcResults.FirstOrDefault(w => w.ChannelIndex == item.Assay.ChannelIndex && w.WellIndex == well.WellIndex);
@@ -640,7 +640,7 @@ namespace PellaRa.LineGene.Services.Reports
         /// A melt result is identified by both detector name and channel, because channel indexes
         /// repeat across detectors.
         /// </summary>
-        private MeltAssayResult getMeltAssayResult(string targetName, int channelIdx)
+        private MeltAssayResult GetMeltAssayResult(string targetName, int channelIdx)
         {
             return Exper.Analysis.Result.MeltResult.AssayResults.FirstOrDefault(r => r.ChannelIndex == channelIdx &&  r.DetectorName == targetName);
         }

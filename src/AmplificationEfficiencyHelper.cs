@@ -48,16 +48,16 @@ namespace PellaRa.LineGene.Services
             // a lowest Ct of 20.7 gives maxCycle 17, and each well's rise is intensity[20] minus
             // intensity[17].
             int maxCycle = (int)(ctResults.Min(x => x.Ct) - 3);
-            double[] deltRn = new double[standardExper.GetWellCount()];
+            double[] deltaRn = new double[standardExper.GetWellCount()];
             for (int i = 0; i < standardExper.GetWellCount(); i++)
             {
                 double[] intensities = standardExper.Analysis.CtData.GetIntensities(channelIndex, i);
-                deltRn[i] = intensities[maxCycle + 3] - intensities[maxCycle];
+                deltaRn[i] = intensities[maxCycle + 3] - intensities[maxCycle];
             }
-            double maxDeltaRn = deltRn.Max();
+            double maxDeltaRn = deltaRn.Max();
             // Each well's rise is scaled to the largest rise and rounded to three places, so the
             // strongest tube gets 1.0 and a tube at 9,000 against 12,000 gets 0.75.
-            double[] proportions = deltRn.Select(x => Math.Round(x / maxDeltaRn, 3)).ToArray();
+            double[] proportions = deltaRn.Select(x => Math.Round(x / maxDeltaRn, 3)).ToArray();
             
             for (int i = 0; i < proportions.Length; i++)
             {

@@ -354,25 +354,25 @@ namespace PellaRa.LineGene.Services.ExperFileUpgraders
         {
             //将参照标准化胜利的化验项转成参照化验项
 
-            Well[] stdcmpWells = (from x in exper.Plate.Wells
+            Well[] referenceWells = (from x in exper.Plate.Wells
                                   where x.Tasks.Any(y => y.TaskType == AssayTaskType.ReferenceGene)
                                   select x).ToArray();
             // A well mixing reference and non-reference tasks stops the sample upgrade, but
             // earlier detector and plate changes stay applied.
-            if (stdcmpWells.Any(x => x.Tasks.Any(y => y.TaskType != AssayTaskType.ReferenceGene)))
+            if (referenceWells.Any(x => x.Tasks.Any(y => y.TaskType != AssayTaskType.ReferenceGene)))
             {
                 //这种情况不能升级了
                 log.Warn("同一孔中有标准较比和非标准较比化验项，无法升级。");
                 return;
             }
 
-            string[] sampleIds = stdcmpWells.Select(x => x.SampleId).Distinct().ToArray();
+            string[] sampleIds = referenceWells.Select(x => x.SampleId).Distinct().ToArray();
             bool isNeedCreateRefSample = true;
             // An existing sample is reused only when all reference wells share one non-empty
             // sample ID that no other well uses; otherwise a new "REF." sample is created.
             if (sampleIds.Length == 1 && 
               !string.IsNullOrEmpty(sampleIds[0]) &&
-               exper.Plate.Wells.Where(x => !stdcmpWells.Contains(x)).All(x => x.SampleId != sampleIds[0]))
+               exper.Plate.Wells.Where(x => !referenceWells.Contains(x)).All(x => x.SampleId != sampleIds[0]))
             {
                 isNeedCreateRefSample = false;
             }
@@ -399,7 +399,7 @@ namespace PellaRa.LineGene.Services.ExperFileUpgraders
             }
 
             //修改任务
-            foreach (Well well in stdcmpWells)
+            foreach (Well well in referenceWells)
             {
                 //将参照任务转成阴性任务
                 foreach (DetectorTask detectorTask in well.Tasks)

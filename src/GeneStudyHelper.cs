@@ -81,27 +81,27 @@ namespace PellaRa.LineGene.Services
                 //第一个实验，作为对比的实验
                 var firstExper = studyInfo.Experiments.First();
                 //检查与已有实验的反应程序是否相同
-                var stages1 = firstExper.Program.Stages
+                var firstExperStages = firstExper.Program.Stages
                    .Where((x) =>
                    {
                        var index = firstExper.Program.Stages.IndexOf(x);
                        return firstExper.CtSetting.UsedStages.Contains(index);
                    })
                     .ToArray();
-                var stages2 = exper.RunInfo.Program.Stages
+                var experStages = exper.RunInfo.Program.Stages
                     .Where((x) =>
                     {
                         var index = exper.RunInfo.Program.Stages.IndexOf(x);
                         return exper.Analysis.Setting.CtSetting.UsedStages.Contains(index);
                     }
                     ).ToArray();
-                if (stages1.Length != stages2.Length)
+                if (firstExperStages.Length != experStages.Length)
                 {
                     return ES_ProgramNotSame;
                 }
-                for (int i = 0; i < stages1.Length; i++)
+                for (int i = 0; i < firstExperStages.Length; i++)
                 {
-                    if (!stages1[i].AreEqual(stages2[i]))
+                    if (!firstExperStages[i].AreEqual(experStages[i]))
                     {
                         return ES_ProgramNotSame;
                     }

@@ -216,17 +216,17 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
 
             if ("ROX".Equals(exper.Experiment_Property.PassiveReferenceDyeName))
             {
-                byte[] used2refChannels = new byte[usedChannels.Length + 1];
+                byte[] usedAndReferenceChannels = new byte[usedChannels.Length + 1];
                 int i = 0;
                 foreach (var usedChannel in usedChannels)
                 {
-                    used2refChannels[i++] = usedChannel;
+                    usedAndReferenceChannels[i++] = usedChannel;
                 }
                 // Channel 3 is reserved whenever ROX is the passive reference, so a new assay in
                 // this tube never gets channel 3.
-                used2refChannels[usedChannels.Length] = 3;
+                usedAndReferenceChannels[usedChannels.Length] = 3;
 
-                var dye = exper.Dye_Collection.Where(x => Array.IndexOf(used2refChannels, x.Channel) < 0).FirstOrDefault();
+                var dye = exper.Dye_Collection.Where(x => Array.IndexOf(usedAndReferenceChannels, x.Channel) < 0).FirstOrDefault();
                 if (dye == null)
                 {
                     throw new ApplicationException(I18nHelper.GetMessage("CannotCreateAssayBecauseOfNoAvaliableChannel"));

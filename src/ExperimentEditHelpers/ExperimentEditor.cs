@@ -168,14 +168,14 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
             return detector;
         }
 
-        public static Assay CreateAssayWithTube(this Experiment exper, Detector detector, string tubeName, bool isSNP, int i)
+        public static Assay CreateAssayWithTube(this Experiment exper, Detector detector, string tubeName, bool isSNP, int alleleNumber)
         {
             if (isSNP)
-                return CreateAssayWithTubeSnp(exper, detector, tubeName, i);
+                return CreateAssayWithTubeSnp(exper, detector, tubeName, alleleNumber);
             else
                 return exper.CreateAssayWithTube(detector, exper.Dye_Collection.Count > 0 ? exper.Dye_Collection[0] : null);
         }
-        private static Assay CreateAssayWithTubeSnp(Experiment exper, Detector detector, string tubeName, int i)
+        private static Assay CreateAssayWithTubeSnp(Experiment exper, Detector detector, string tubeName, int alleleNumber)
         {
             var dyeGroup = exper.Dye_Collection.GroupBy(x => x.Channel);
             var usedColors = exper.Detector_Collection.SelectMany(x => x.Assays.Select(y => y.RenderSetting.BackColor)).ToList();
@@ -188,14 +188,14 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                 alleleName = I18nHelper.GetMessage("SetupView.Target.Allele") + j;
                 if (!detector.Assays.Any(x => x.Name == alleleName)) break;
             }
-            if (i == 1)
+            if (alleleNumber == 1)
                 assayItem = new Assay()
                 {
                     Dye = dyeGroup.First().First(),
                     TubeName = tubeName,
                     Name = alleleName
                 };
-            if (i == 2)
+            if (alleleNumber == 2)
                 assayItem = new Assay()
                 {
                     Dye = dyeGroup.Skip(1).First().First(),

@@ -1042,10 +1042,10 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                 exper.AnalysisSetting2.DefaultNegativeJudgementSetting = NegativeJudgementHelper.GetDefaultSetting();
             }
 
-            var sampleIds = exper.Plate.Wells.Where(x => !string.IsNullOrEmpty(x.SampleId)).GroupBy(x => x.SampleId).ToList();
+            var sampleWellGroups = exper.Plate.Wells.Where(x => !string.IsNullOrEmpty(x.SampleId)).GroupBy(x => x.SampleId).ToList();
             var scResults = exper.Analysis.Result.ScResults;
             var njSetting = exper.AnalysisSetting2.DefaultNegativeJudgementSetting;
-            foreach (var wellsBySampleId in sampleIds)
+            foreach (var wellsBySampleId in sampleWellGroups)
             {
                 var sampleId = wellsBySampleId.Key;
                 var assayTasks = wellsBySampleId

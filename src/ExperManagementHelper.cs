@@ -15,7 +15,7 @@ namespace PellaRa.LineGene.Services
        /// <param name="exper">exper</param>
        /// <param name="isNewRecord">is new record or not</param>
        /// <returns>Experiment Information</returns>
-       public static ExperFileInfo SetExperFileInfo(Models.Experiment exper, bool isNewRecord, string serialNo = "")
+       public static ExperFileInfo SetExperFileInfo(Experiment exper, bool isNewRecord, string serialNo = "")
        {
            ExperFileInfo experFileInfo = null;
            DateTime dateTimeNow = DateTime.Now;

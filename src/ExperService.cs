@@ -13,7 +13,7 @@ namespace PellaRa.LineGene.Services
         /// </summary>
         /// <param name="upperExperQueryCond"></param>
         /// <returns></returns>
-        public System.Collections.Generic.IEnumerable<ExperFileInfo> GetAllExperData(UpperExperQueryCond upperExperQueryCond)
+        public IEnumerable<ExperFileInfo> GetAllExperData(UpperExperQueryCond upperExperQueryCond)
         {
             ExperimentDataAccessor experimentDataAccessor = new ExperimentDataAccessor();
             // Results are queried with a fixed value of 96.

@@ -94,7 +94,7 @@ namespace PellaRa.LineGene.Services.Reports
 
         }
 
-        protected PellaRa.LineGene.Models.ColumnDef GetColumn(string columnName)
+        protected ColumnDef GetColumn(string columnName)
         {
             if (!_cachedColumns.ContainsKey(columnName))
             {

@@ -323,13 +323,13 @@ namespace PellaRa.LineGene.Services
                 {
                     detector.Assay = new Assay();
                     detector.Assay.Dye = exper.Dye_Collection.First(x => x.Name == detector.DyeName);
-                    var exprDetector = new Detector()
+                    var experDetector = new Detector()
                     {
                         Name = detector.Name,
                         IsEndogenousControl = detector.IsEndogenousControl
                     };
-                    exprDetector.Assays.Add(detector.Assay);
-                    exper.Detector_Collection.Add(exprDetector);
+                    experDetector.Assays.Add(detector.Assay);
+                    exper.Detector_Collection.Add(experDetector);
                 }
             }
         }

@@ -168,14 +168,14 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
             return detector;
         }
 
-        public static Assay CreateAssayWithTube(this Experiment exper, Detector detector, string tubeName, bool isSNP, int i)
+        public static Assay CreateAssayWithTube(this Experiment exper, Detector detector, string tubeName, bool isSNP, int alleleNumber)
         {
             if (isSNP)
-                return CreateAssayWithTubeSnp(exper, detector, tubeName, i);
+                return CreateAssayWithTubeSnp(exper, detector, tubeName, alleleNumber);
             else
                 return exper.CreateAssayWithTube(detector, exper.Dye_Collection.Count > 0 ? exper.Dye_Collection[0] : null);
         }
-        private static Assay CreateAssayWithTubeSnp(Experiment exper, Detector detector, string tubeName, int i)
+        private static Assay CreateAssayWithTubeSnp(Experiment exper, Detector detector, string tubeName, int alleleNumber)
         {
             var dyeGroup = exper.Dye_Collection.GroupBy(x => x.Channel);
             var usedColors = exper.Detector_Collection.SelectMany(x => x.Assays.Select(y => y.RenderSetting.BackColor)).ToList();
@@ -188,14 +188,14 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                 alleleName = I18nHelper.GetMessage("SetupView.Target.Allele") + j;
                 if (!detector.Assays.Any(x => x.Name == alleleName)) break;
             }
-            if (i == 1)
+            if (alleleNumber == 1)
                 assayItem = new Assay()
                 {
                     Dye = dyeGroup.First().First(),
                     TubeName = tubeName,
                     Name = alleleName
                 };
-            if (i == 2)
+            if (alleleNumber == 2)
                 assayItem = new Assay()
                 {
                     Dye = dyeGroup.Skip(1).First().First(),
@@ -216,17 +216,17 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
 
             if ("ROX".Equals(exper.Experiment_Property.PassiveReferenceDyeName))
             {
-                byte[] used2refChannels = new byte[usedChannels.Length + 1];
+                byte[] usedAndReferenceChannels = new byte[usedChannels.Length + 1];
                 int i = 0;
                 foreach (var usedChannel in usedChannels)
                 {
-                    used2refChannels[i++] = usedChannel;
+                    usedAndReferenceChannels[i++] = usedChannel;
                 }
                 // Channel 3 is reserved whenever ROX is the passive reference, so a new assay in
                 // this tube never gets channel 3.
-                used2refChannels[usedChannels.Length] = 3;
+                usedAndReferenceChannels[usedChannels.Length] = 3;
 
-                var dye = exper.Dye_Collection.Where(x => Array.IndexOf(used2refChannels, x.Channel) < 0).FirstOrDefault();
+                var dye = exper.Dye_Collection.Where(x => Array.IndexOf(usedAndReferenceChannels, x.Channel) < 0).FirstOrDefault();
                 if (dye == null)
                 {
                     throw new ApplicationException(I18nHelper.GetMessage("CannotCreateAssayBecauseOfNoAvaliableChannel"));
@@ -1042,10 +1042,10 @@ namespace PellaRa.LineGene.Services.ExperimentEditHelpers
                 exper.AnalysisSetting2.DefaultNegativeJudgementSetting = NegativeJudgementHelper.GetDefaultSetting();
             }
 
-            var sampleIds = exper.Plate.Wells.Where(x => !string.IsNullOrEmpty(x.SampleId)).GroupBy(x => x.SampleId).ToList();
+            var sampleWellGroups = exper.Plate.Wells.Where(x => !string.IsNullOrEmpty(x.SampleId)).GroupBy(x => x.SampleId).ToList();
             var scResults = exper.Analysis.Result.ScResults;
             var njSetting = exper.AnalysisSetting2.DefaultNegativeJudgementSetting;
-            foreach (var wellsBySampleId in sampleIds)
+            foreach (var wellsBySampleId in sampleWellGroups)
             {
                 var sampleId = wellsBySampleId.Key;
                 var assayTasks = wellsBySampleId

@@ -355,8 +355,8 @@ namespace PellaRa.LineGene.Services.ExperFileUpgraders
             //将参照标准化胜利的化验项转成参照化验项
 
             Well[] referenceWells = (from x in exper.Plate.Wells
-                                  where x.Tasks.Any(y => y.TaskType == AssayTaskType.ReferenceGene)
-                                  select x).ToArray();
+                                     where x.Tasks.Any(y => y.TaskType == AssayTaskType.ReferenceGene)
+                                     select x).ToArray();
             // A well mixing reference and non-reference tasks stops the sample upgrade, but
             // earlier detector and plate changes stay applied.
             if (referenceWells.Any(x => x.Tasks.Any(y => y.TaskType != AssayTaskType.ReferenceGene)))

@@ -45,11 +45,10 @@ namespace PellaRa.LineGene.Services.DataQuery
             {
                 if (_dataContext == null)
                 {
-                    string connectionString = AppHelper.Config.GetDatabaseFilePath();
-                    // SQL groups loaded into the context; accessors can only use statements from
-                    // these groups.
-                    string[] sqlGroups = new string[] { "Experiment", "Template" };
-                    _dataContext = new SQLiteDataContext(connectionString, sqlGroups, null);
+                    string dbPath = AppHelper.Config.GetDatabaseFilePath();
+                    // Tables the context creates when it first makes the database file.
+                    string[] tableNames = new string[] { "Experiment", "Template" };
+                    _dataContext = new SQLiteDataContext(dbPath, tableNames, null);
                 }
 
                 return _dataContext;

@@ -127,7 +127,7 @@ namespace PellaRa.LineGene.Services.DataQuery
 
 		public int[] GetIDsBySampleIds(string[] sampleIds)
 		{
-			List<int> ints = new List<int>();
+			List<int> ids = new List<int>();
 			using (DbConnection conn = NewConnection())
 			{
 				using (DbCommand cmd = conn.CreateCommand())
@@ -142,18 +142,18 @@ namespace PellaRa.LineGene.Services.DataQuery
 						{
 							while (dr.Read())
 							{
-								int v = dr.GetInt32(0);
+								int id = dr.GetInt32(0);
 								// An ID matched by more than one sample ID is returned once.
-								if (!ints.Contains(v))
+								if (!ids.Contains(id))
 								{
-									ints.Add(v);
+									ids.Add(id);
 								}
 							}
 						}
 					}
 				}
 			}
-			return ints.ToArray();
+			return ids.ToArray();
 		}
 
 		public int DeleteByID(int id)

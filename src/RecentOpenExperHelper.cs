@@ -117,7 +117,7 @@ namespace PellaRa.LineGene.Services
 	    /// Removes the lines for the given well count, plus every legacy four-field line, which has
 	    /// no well count.
 	    /// </summary>
-	    public static void ClearRecentOpenExperItems(int well)
+	    public static void ClearRecentOpenExperItems(int wellCount)
 	    {
             var filePath = GetRecentOpenExperConfigFilePath();
             if (File.Exists(filePath))
@@ -128,7 +128,7 @@ namespace PellaRa.LineGene.Services
                 for (int i = 0; i < lines.Count(); i++)
                 {
                     var items = SplitLine(lines[i]);
-                    if (items.Length == 5 && Convert.ToInt32(items.Last()) == well) // 清除当前板型
+                    if (items.Length == 5 && Convert.ToInt32(items.Last()) == wellCount) // 清除当前板型
                         deleteIds.Add(i);
                     else if (items.Length == 4)// 清除兼容的旧数据
                         deleteIds.Add(i);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
@@ -24,8 +25,8 @@ namespace PellaRa.LineGene.Models
         {
             var writer = new BinaryWriter(stream, Encoding.UTF8);
             writer.Write(_modelFlag);
-            var items = properties == null ? new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>()
-                : new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>(properties.Items);
+            var items = properties == null ? new List<KeyValuePair<string, string>>()
+                : new List<KeyValuePair<string, string>>(properties.Items);
             writer.Write(items.Count);
             foreach (var item in items)
             {

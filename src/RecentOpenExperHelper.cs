@@ -29,51 +29,51 @@ namespace PellaRa.LineGene.Services
 			// 暂支持默认路径
 			var filePath = ExperimentTemplateService.GetTemplateFullPath(category, name);
 
-			var e = ServiceHelper.GetExperimentTemplateService().Open(category, name);
+			var exper = ServiceHelper.GetExperimentTemplateService().Open(category, name);
 
 			// Opening a template records it in the recent list by category and name, together with
 			// its plate's well count.
-			UpdateRecentOpenExperItems(new RecentOpenExperItem(filePath, category, name, e.Plate.PlateType.WellCount));
+			UpdateRecentOpenExperItems(new RecentOpenExperItem(filePath, category, name, exper.Plate.PlateType.WellCount));
 
-			return e;
+			return exper;
 		}
 
 		public static Experiment Open(string filePath)
 		{
-			var e = ExperimentFileHelper.Load(filePath);
+			var exper = ExperimentFileHelper.Load(filePath);
 
-		    if (e != null)
+		    if (exper != null)
 		    {
 		        // Any sample columns from the global column setting that the file lacks are
 		        // appended to it, keeping the file's own order first.
 		        var sampleColumns = ColumnHelper.ColumnSetting.GetColumns(ColumnHelper.Categoies.Sample);
 
-		        var existsSampleColumnNames = e.ColumnSetting.GetColumnNames(ColumnHelper.Categoies.Sample).ToList();
+		        var existsSampleColumnNames = exper.ColumnSetting.GetColumnNames(ColumnHelper.Categoies.Sample).ToList();
 
-		        foreach (var cd in sampleColumns)
+		        foreach (var column in sampleColumns)
 		        {
-		            if (!existsSampleColumnNames.Contains(cd.Name))
+		            if (!existsSampleColumnNames.Contains(column.Name))
 		            {
-		                existsSampleColumnNames.Add(cd.Name);
-		                e.ColumnSetting.Columns.Add(cd);
+		                existsSampleColumnNames.Add(column.Name);
+		                exper.ColumnSetting.Columns.Add(column);
 		            }
 		        }
 
-		        e.ColumnSetting.SetColumnNames(ColumnHelper.Categoies.Sample, existsSampleColumnNames.ToArray());
+		        exper.ColumnSetting.SetColumnNames(ColumnHelper.Categoies.Sample, existsSampleColumnNames.ToArray());
 		    }
 			try 
 			{
 				// Files ending in .tmp are not added to the recent list. If recording the item
 				// fails, the error is logged and the open still succeeds.
 				if (!filePath.EndsWith(".tmp"))
-					UpdateRecentOpenExperItems(new RecentOpenExperItem(filePath, e.Plate.PlateType.WellCount));
+					UpdateRecentOpenExperItems(new RecentOpenExperItem(filePath, exper.Plate.PlateType.WellCount));
 			}
 			catch(Exception ex)
 			{
 				LogManager.GetCurrentClassLogger().Error(ex);
 			}
 
-			return e;
+			return exper;
 		}
 
 		public static Models.JsonModel.Experiment OpenAndroid(string filePath)
@@ -83,7 +83,7 @@ namespace PellaRa.LineGene.Services
 
 		public static GeneStudyInfo OpenStudy(string filePath)
 		{
-			var s = GeneStudyFileHelper.Load(filePath);
+			var study = GeneStudyFileHelper.Load(filePath);
 			try
 			{
 				UpdateRecentOpenExperItems(new RecentOpenExperItem(filePath));
@@ -93,7 +93,7 @@ namespace PellaRa.LineGene.Services
 				LogManager.GetCurrentClassLogger().Error(ex);
 			}
 
-			return s;
+			return study;
 		}
 
 		public static object Open(RecentOpenExperItem experItem)

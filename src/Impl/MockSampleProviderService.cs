@@ -19,13 +19,13 @@ namespace PellaRa.LineGene.Services.Impl
 			// The counter grows on every call, so consecutive samples get distinct values, for
 			// example "Name1" and then "Name2".
 			_sampleIndex++;
-			foreach (var c in ColumnHelper.ColumnSetting.GetSampleColumns())
+			foreach (var column in ColumnHelper.ColumnSetting.GetSampleColumns())
 			{
 				// SampleId was already added above. Adding it again would make Dictionary.Add
 				// throw on the duplicate key, and Color gets no value.
-				if (c.Name != KnownColumns.SampleId && c.Name != KnownColumns.Color)
+				if (column.Name != KnownColumns.SampleId && column.Name != KnownColumns.Color)
 				{
-					dic.Add(c.Name, string.Format("{0}{1}", c.GetLocalizedName(), _sampleIndex));
+					dic.Add(column.Name, string.Format("{0}{1}", column.GetLocalizedName(), _sampleIndex));
 				}
 			}
 			return dic;

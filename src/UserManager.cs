@@ -105,8 +105,7 @@ namespace PellaRa.LineGene.Services
 
             if (LoginUser.UserType == (int)UserType.RootUser) return true;
 
-            string ps = LoginUser.Permission;
-            var permission = (PermissionItems)Enum.Parse(typeof(PermissionItems), ps);
+            var permission = (PermissionItems)Enum.Parse(typeof(PermissionItems), LoginUser.Permission);
 
             return permission.HasFlag(p);
         }

@@ -155,10 +155,10 @@ namespace PellaRa.LineGene.Services.DataQuery
         /// </summary>
         private string GetCreateTableScript(String tableName)
         {
-            var retStr = "";
+            var script = "";
             if (tableName == "Experiment")
             {
-                retStr = "CREATE TABLE Experiment(" +
+                script = "CREATE TABLE Experiment(" +
             "ExperID INTEGER PRIMARY KEY NOT NULL," +
             "ExperType VARCHAR (32) NOT NULL," +
             "ExperName VARCHAR(128)," +
@@ -176,7 +176,7 @@ namespace PellaRa.LineGene.Services.DataQuery
             }
             else if (tableName == "Template")
             {
-                retStr = "CREATE TABLE Template (" +
+                script = "CREATE TABLE Template (" +
                 "TemplateID INTEGER PRIMARY KEY NOT NULL," +
                 "TemplateCategory VARCHAR(60) NOT NULL," +
                 "TemplateName VARCHAR(60) NOT NULL," +
@@ -186,7 +186,7 @@ namespace PellaRa.LineGene.Services.DataQuery
                 "PlateType INT" +
                 ")";
             }
-            return retStr;
+            return script;
         }
     }
 }

@@ -188,7 +188,7 @@ namespace PellaRa.LineGene.Services.Tests
         }
 
         /// <summary>
-        /// An absolute experiment of part 6 with a short program and one Unknown in well A1.
+        /// An absolute experiment with a short program and one Unknown in well A1.
         /// </summary>
         public static Experiment Absolute(int cycles, bool withMelt = false)
         {

@@ -105,11 +105,12 @@ namespace PellaRa.LineGene.Services
                                 {
                                     string folderFromUnZip = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
                                     Directory.CreateDirectory(folderFromUnZip);
-                                    using (FileStream gainFile = File.Create(Path.Combine(folderFromUnZip, "basegain.ini")))
+                                    string gainFilePath = Path.Combine(folderFromUnZip, "basegain.ini");
+                                    using (FileStream gainFile = File.Create(gainFilePath))
                                     {
                                         StreamUtils.Copy(packageZip, gainFile, new byte[4096]);
                                     }
-                                    GainSettingConfig.SetGainConfig(Path.Combine(folderFromUnZip, "basegain.ini"));//设置增益
+                                    GainSettingConfig.SetGainConfig(gainFilePath);//设置增益
                                     if (!String.IsNullOrEmpty(GainSettingConfig.SerialNo))
                                     {
                                         if (IsFolderName(GainSettingConfig.SerialNo))
@@ -118,7 +119,7 @@ namespace PellaRa.LineGene.Services
                                             {
                                                 Directory.CreateDirectory(Path.Combine(AppHelper.Config.GetConfigDir(), GainSettingConfig.SerialNo));
                                             }
-                                            File.Copy(Path.Combine(folderFromUnZip, "basegain.ini"), Path.Combine(AppHelper.Config.GetConfigDir(), GainSettingConfig.SerialNo, "basegain.ini"), true);
+                                            File.Copy(gainFilePath, Path.Combine(AppHelper.Config.GetConfigDir(), GainSettingConfig.SerialNo, "basegain.ini"), true);
                                         }
                                     }
                                     else if (pathList.Count > 1 && IsFolderName(pathList[pathList.Count - 2]))
@@ -129,7 +130,7 @@ namespace PellaRa.LineGene.Services
                                         {
                                             Directory.CreateDirectory(foldertoUnZip);
                                         }
-                                        File.Copy(Path.Combine(folderFromUnZip, "basegain.ini"), Path.Combine(foldertoUnZip, "basegain.ini"), true);
+                                        File.Copy(gainFilePath, Path.Combine(foldertoUnZip, "basegain.ini"), true);
                                     }
                                     DirectoryInfo dir = new DirectoryInfo(folderFromUnZip);
                                     dir.Delete(true);//增益解压完成后，把解压的文件夹删除
